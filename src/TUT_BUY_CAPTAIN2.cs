@@ -1,0 +1,19 @@
+using UnityEngine;
+
+public class TUT_BUY_CAPTAIN2 : MonoBehaviour {
+	
+	public delegate void TutorialBuyCaptain2(TutorialManager.TUTORIAL_TYPES index);
+	public static event TutorialBuyCaptain2 tutorialBuyCaptain2;
+	
+	/// <summary>
+	/// Needs a Collider on this object; the null check covers zero subscribers.
+	/// </summary>
+	void OnMouseDown ()
+	{
+		if(tutorialBuyCaptain2 != null)
+		{
+			tutorialBuyCaptain2(TutorialManager.TUTORIAL_TYPES.TUT_BUY_CAPTAIN2);
+		}
+	}
+	
+}
