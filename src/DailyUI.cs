@@ -18,7 +18,7 @@ public class DailyUI : MonoBehaviour {
         daily_text_ESP = transform.Find("Header_Texts/Daily_Bonus_ESP").gameObject;
         daily_text_ENG = transform.Find("Header_Texts/Daily_Bonus_ENG").gameObject;
 
-        if(LM.selectedLanguage == LM.SelectedLanguage.SPANISH)
+        if(LM.selectedLanguage == LM.LANGUAGES.SPANISH)
         {
             daily_text_ENG.SetActive(false);
             daily_text_ESP.SetActive(true);

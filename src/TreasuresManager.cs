@@ -12,7 +12,6 @@ using CodeStage.AntiCheat.ObscuredTypes;
 using DG.Tweening;
 using DG.Tweening.Core;
 using Spine.Unity;
-using LM = LanguageManager;
 using PlayFab;
 using PlayFab.ClientModels;
 using GameAnalyticsSDK;
@@ -441,14 +440,14 @@ public class TreasuresManager : MonoBehaviour, IData, ISetVisibility
         string name = string.Empty;
         treasureUniqueName = string.Empty;
         name += "<color=" + currentColor + ">";
-        switch ((LanguageManager.LANGUAGES)PlayerPrefs.GetInt(Global.GlobalConstants.LANGUAGE_SELECTED))
+        switch ((LM.LANGUAGES)PlayerPrefs.GetInt(Global.GlobalConstants.LANGUAGE_SELECTED))
         {
-            case LanguageManager.LANGUAGES.ENGLISH:
+            case LM.LANGUAGES.ENGLISH:
                 treasureUniqueName += LM.GetText(typeName, randObject) + " ";
                 treasureUniqueName += LM.GetText(Global.GlobalConstants.T_TREASURE_QUALIFIER, qualifier) + " ";
                 treasureUniqueName += LM.GetText(Global.GlobalConstants.T_TREASURE_CATEGORY, category);
                 break;
-            case LanguageManager.LANGUAGES.SPANISH:
+            case LM.LANGUAGES.SPANISH:
                 treasureUniqueName += LM.GetText(Global.GlobalConstants.T_TREASURE_CATEGORY, category) + " ";
                 treasureUniqueName += LM.GetText(typeName, randObject);
                 // In Spanish, a trailing '*' on a word marks where a gender suffix goes. The '*'
