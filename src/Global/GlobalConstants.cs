@@ -31,6 +31,7 @@ namespace Global {
         public static string SECONDS_SINCE_GOLD_VIDEO = "SECONDS_SINCE_GOLD_VIDEO";
         public static string SYNC_PASS = "SYNC_PASS";
         public static string RATING_STATE = "RATING_STATE";
+        public enum RATINGS { NOTYET = 0, ALREADYRATED = 1, NORATE = 2 }
         public static string TIMES_GOT_TREASURE = "TIMES_GOT_TREASURE";
         /// <summary>
         /// Prefix with a trailing underscore; callers append something to build the full key.

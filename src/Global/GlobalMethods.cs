@@ -5,6 +5,7 @@ using System;
 namespace Global {
     public class GlobalMethods {
         public enum TREASURE_TYPE { COMMON = 0, MAGICAL = 1, RARE = 2, EPIC = 3, LEGENDARY = 4, SET = 5 }
+        public enum WORD_GENDERS { FEMALE = 0, MALE = 1 }
 
         #region  LOGGER
 

@@ -1,0 +1,7 @@
+/// <summary>
+/// Something that goes back to its starting state on a prestige reset (DataManager.ResetObjects).
+/// </summary>
+public interface IReseteable
+{
+    void Reset();
+}
