@@ -37,10 +37,9 @@ namespace Host
             if (what.StartsWith("quit", StringComparison.OrdinalIgnoreCase)) Quitted = true;
         }
 
-        /// Runs one command line and returns what it printed.
+        /// Runs one command line and returns what it printed (with what the device reported since the last call).
         public static string Run(string commandLine)
         {
-            output.Clear();
             string[] w = (commandLine ?? "").Trim().Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
             string rest = w.Length > 1 ? commandLine.Trim().Substring(w[0].Length).Trim() : "";
             try
@@ -55,6 +54,7 @@ namespace Host
                             Engine.Tap(new Vector3(Screen.width / 2f, Screen.height * 0.6f, 0));
                             for (int f = 0; f < 4; f++) Engine.Step();
                         }
+                        Engine.Run(1.5f);
                         output.AppendLine("tapped " + n);
                         break;
                     case "click":
@@ -107,7 +107,9 @@ namespace Host
             {
                 output.AppendLine(Usage);
             }
-            return output.ToString();
+            string printed = output.ToString();
+            output.Clear();
+            return printed;
         }
 
         static float Num(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }

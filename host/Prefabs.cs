@@ -135,8 +135,7 @@ namespace Host
         /// A UI object with a rect of the given size (the scripts read rect widths).
         static GameObject Ui(GameObject g, float size)
         {
-            RectTransform rt = g.GetComponent<RectTransform>() ?? g.AddComponent<RectTransform>();
-            rt.sizeDelta = new Vector2(size, size);
+            g.AddComponent<RectTransform>().sizeDelta = new Vector2(size, size);
             return g;
         }
 
@@ -205,7 +204,7 @@ namespace Host
         }
 
         /// The treasure XML under Resources (the same file the inspector TextAsset held).
-        public static string TreasureXml = "XML/tesoros";
+        public static string TreasureXml = "XML/treasures";
 
         static GameObject MakeTreasureSubstitution()
         {
@@ -277,7 +276,7 @@ namespace Host
             for (int i = 0; i < 5; i++)
             {
                 GameObject prize = O(wheelGo, "Prizes/prize_" + i);
-                float a = i * 72f * Mathf.PI / 180f;
+                double a = i * 72 * Math.PI / 180;
                 prize.transform.localPosition = new Vector3(200f * (float)Math.Sin(a), 200f * (float)Math.Cos(a), 0f);
                 prize.tag = "wheelArea";
                 prize.AddComponent<CircleCollider2D>();

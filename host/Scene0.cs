@@ -27,9 +27,9 @@ namespace Host
             backEnd.AddComponent<BackEndManager>().playfabTitleID = "7F3A";
 
             var lm = Host.Build.Add<LM>("LM");
-            lm.xmlEspañol = Resources.Load<TextAsset>("Languages/Spanish");
-            lm.xmlIngles = Resources.Load<TextAsset>("Languages/English");
-            lm.xmlAleman = Resources.Load<TextAsset>("Languages/German");
+            lm.xmlEspañol = Resources.Load<TextAsset>("Languages/spanish");
+            lm.xmlIngles = Resources.Load<TextAsset>("Languages/english");
+            lm.xmlAleman = Resources.Load<TextAsset>("Languages/german");
 
             var audio = Host.Build.Add<AudioManager>("AudioManager");
             audio.musicAS = Host.Build.Add<AudioSource>("AudioManager/Music");
@@ -52,6 +52,7 @@ namespace Host
 
             // Top bar.
             Text money = Txt(TOP + "Money"), gems = Txt(TOP + "Gems"), fame = Txt(TOP + "Fame");
+            money.text = "0";
             Txt(TOP + "WorldLevel"); Txt(TOP + "WorldSubLevel");
             Txt(TOP + "EventPoints").gameObject.AddComponent<EventPointsText>();
             Text dps = Txt(TOP + "DPS"), dpt = Txt(TOP + "DPT");
@@ -105,10 +106,11 @@ namespace Host
             // Skill bar: SkillController finds these from the time texts.
             for (int i = 0; i < 5; i++)
             {
+                // Only the time texts start active (SkillController finds them); the rest shows once a skill is bought.
                 Txt("SkillCanvas/SkillTimes/Skill" + i + "Time");
-                Img("SkillCanvas/SkillImages/Skill" + i + "Image");
-                Img("SkillCanvas/SkillImages/Skill" + i + "ImageBackground");
-                Btn("SkillCanvas/SkillActivationButtons/Skill" + i + "Button");
+                Img("SkillCanvas/SkillImages/Skill" + i + "Image").gameObject.SetActive(false);
+                Img("SkillCanvas/SkillImages/Skill" + i + "ImageBackground").gameObject.SetActive(false);
+                Btn("SkillCanvas/SkillActivationButtons/Skill" + i + "Button").gameObject.SetActive(false);
             }
 
             // Windows that slide in.
@@ -164,8 +166,9 @@ namespace Host
             lc.bossTextImage1 = Txt(TOP + "BossBanner/Text1"); lc.bossTextImage2 = Txt(TOP + "BossBanner/Text2");
             lc.bg1 = Img(TOP + "BossBanner/Bg1"); lc.bg2 = Img(TOP + "BossBanner/Bg2");
             var ds = controller.AddComponent<DamageSystem>();
-            Host.Build.Fill(ds);
-            Host.Build.Fill(controller.AddComponent<CoinManager>());
+            ds.hitpointsText = Txt(TOP + "EnemyHitpoints");
+            ds.bossTimeText = Txt(TOP + "BossTime");
+            controller.AddComponent<CoinManager>().coinPrefab = Prefabs.Coin;
             var cm = controller.AddComponent<CrewManager>();
             controller.AddComponent<DailyPrizeController>();
             Host.Build.Add<GlobalReferences>("GlobalReferences");
@@ -174,7 +177,7 @@ namespace Host
             gems.gameObject.AddComponent<VirtualCurrencyText>();
             dps.gameObject.AddComponent<UpdateDamage>().type = "DPS"; dps.GetComponent<UpdateDamage>().text = dps;
             dpt.gameObject.AddComponent<UpdateDamage>().type = "DPT"; dpt.GetComponent<UpdateDamage>().text = dpt;
-            Txt(TOP + "Version").gameObject.AddComponent<VersionUpdater>().androidManifestXML = Resources.Load<TextAsset>("AndroidManifest");
+            Txt(TOP + "Version").gameObject.AddComponent<VersionUpdater>().androidManifestXML = Resources.Load<TextAsset>("XML/AndroidManifest");
 
             var menu = Host.Build.Add<Menu>(MENU.TrimEnd('/'));
             menu.deckCanvas = Host.Build.Obj(LAYERS + "Canvas Deck"); menu.crewCanvas = Host.Build.Obj(LAYERS + "Canvas Crew");
@@ -188,6 +191,8 @@ namespace Host
             cm.canvas = crewInfo;
             cm.skills = skillSlots; cm.skillImages = new Sprite[8]; cm.skillNames = skillNames; cm.skillDescriptions = skillTexts;
             cm.closeInfoButton = Btn("Menu/UI/CrewInfo/CloseButton");
+            cm.crewName = Txt("Menu/UI/CrewInfo/Name"); cm.crewDescription = Txt("Menu/UI/CrewInfo/Description");
+            cm.crewLevel = Txt("Menu/UI/CrewInfo/Level"); cm.portraitImage = Img("Menu/UI/CrewInfo/Portrait");
             cm.buyGroupButton = crewGroup; cm.buyGroupButtonCaptain = captainGroup; cm.newCrewMemberButton = newCrew;
             Host.Build.Fill(cm);
 
@@ -207,6 +212,8 @@ namespace Host
                 var skill = Host.Build.Add<SkillController>(p.TrimEnd('/'));
                 skill.skillType = skillTypes[i]; skill.slashAnimation = autoTapSlash; skill.cptSkel = captainSkel; skill.buyCooldownButton = cooldown;
                 Host.Build.Fill(skill);
+                cooldown.gameObject.SetActive(false);
+                skill.skillButton.SetActive(false);
             }
             Btn(DECK + "ScrollView/Content/ResetButton").gameObject.AddComponent<ResetButton>();
 

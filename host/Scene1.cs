@@ -21,7 +21,11 @@ namespace Host
             Host.Build.Add<Image>("UICanvas/Timer/Clock", game);
             Host.Build.Add<Text>("UICanvas/Timer/TimeText", game);
 
-            Host.Build.Fill(Host.Build.Add<S_CaptainAnimation>("CaptainSetup/Captain", game));
+            Host.Build.Add<SkeletonAnimation>("CaptainSetup/Captain", game);
+            S_CaptainAnimation cpt = Host.Build.Add<S_CaptainAnimation>("CaptainSetup/Captain", game);
+            cpt.slashGO = Host.Build.Add<SkeletonAnimation>("CaptainSetup/Slash", game).gameObject;
+            cpt.a_idle = "Idle";
+            cpt.a_attack_1 = "Attack_1"; cpt.a_attack_2 = "Attack_2"; cpt.a_attack_3 = "Attack_3"; cpt.a_attack_4 = "Attack_4"; cpt.a_attack_5 = "Attack_5";
             Host.Build.Fill(Host.Build.Add<S_FinalWantedPoster>("UICanvas/WantedPoster_Final", game));
 
             S_Controller s = game.AddComponent<S_Controller>();

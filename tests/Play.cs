@@ -18,6 +18,12 @@ namespace Game.Tests
         /// Starts the game with the player folder `player` under `folder`, types the commands, returns the output.
         public static string Run(string folder, string player, params string[] commands)
         {
+            return Run(null, folder, player, commands);
+        }
+
+        /// The same with more environment settings (e.g. GAME_SERVER_CLOCK_DAYS).
+        public static string Run(System.Collections.Generic.IDictionary<string, string> env, string folder, string player, params string[] commands)
+        {
             var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Host.dll"))
             {
                 RedirectStandardInput = true,
@@ -28,6 +34,7 @@ namespace Game.Tests
             };
             start.Environment["GAME_DATA_DIR"] = Path.Combine(folder, player);
             start.Environment["GAME_SERVER_DIR"] = Path.Combine(folder, "server");
+            if (env != null) foreach (var pair in env) start.Environment[pair.Key] = pair.Value;
             using (Process p = Process.Start(start))
             {
                 var error = p.StandardError.ReadToEndAsync();
