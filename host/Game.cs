@@ -11,7 +11,7 @@ namespace Host
 {
     public static class Game
     {
-        const string Usage = "commands: tap [n] | click PATH | touch PATH | drag DX DY [frames] | key escape | type PATH TEXT | wait SECONDS | show [PATH] | pause | resume | online on|off | quit";
+        const string Usage = "commands: tap [n] | click PATH | touch PATH | drag DX DY [frames [PATH]] | key escape | type PATH TEXT | wait SECONDS | show [PATH] | pause | resume | online on|off | quit";
 
         static readonly StringBuilder output = new StringBuilder();
 
@@ -22,6 +22,8 @@ namespace Host
         public static void Start()
         {
             Quitted = false;
+            // A phone may start with the network off.
+            if (Environment.GetEnvironmentVariable("GAME_OFFLINE") == "1") Device.Online = false;
             Device.Reported -= OnReported;
             Device.Reported += OnReported;
             Engine.RegisterScene(0, Scene0.Build);
@@ -59,16 +61,19 @@ namespace Host
                         break;
                     case "click":
                         Button b = Find(rest) == null ? null : Find(rest).GetComponent<Button>();
+                        // A tap on a button that also has a collider reaches the collider too (OnMouseDown/OnMouseUp).
+                        if (b != null && b.GetComponent<Collider2D>() != null) Engine.MouseDown(b.gameObject);
                         output.AppendLine(b == null ? "no button at " + rest : Engine.Click(b) ? "clicked " + rest : rest + " is not clickable now");
                         Engine.Step();
                         break;
                     case "touch":
                         GameObject t = Find(rest);
-                        if (t != null) { Engine.MouseDown(t); Engine.Step(); }
                         output.AppendLine(t == null ? "nothing at " + rest : "touched " + rest);
+                        if (t != null) { Engine.MouseDown(t); Engine.Step(); }
                         break;
                     case "drag":
-                        Engine.Drag(new Vector2(Num(w[1]), Num(w[2])), w.Length > 3 ? int.Parse(w[3]) : 10);
+                        // A PATH after the frames names the collider the finger presses (it gets OnMouseDown/OnMouseUp).
+                        Engine.Drag(new Vector2(Num(w[1]), Num(w[2])), w.Length > 3 ? int.Parse(w[3]) : 10, w.Length > 4 ? Find(string.Join(" ", w, 4, w.Length - 4)) : null);
                         output.AppendLine("dragged");
                         break;
                     case "key":
@@ -141,7 +146,7 @@ namespace Host
                     if (b != null && b.enabled && b.interactable) output.AppendLine("[" + PathOf(t) + "]");
                     continue;
                 }
-                if (x != null && !string.IsNullOrEmpty(x.text)) output.AppendLine(PathOf(t) + ": " + x.text);
+                if (x != null && x.enabled && !string.IsNullOrEmpty(x.text)) output.AppendLine(PathOf(t) + ": " + x.text);
                 if (b != null) output.AppendLine("[" + PathOf(t) + "]" + (b.interactable ? "" : " (not now)"));
             }
         }

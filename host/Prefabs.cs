@@ -49,7 +49,13 @@ namespace Host
             Tutorial = Host("Tutorial", MakeTutorial);
             PopUp = Host("PopUp", MakePopUp);
             Wheel = Host("Wheel", MakeWheel);
-            ExitWindow = Host("ExitWindow", () => { GameObject r = Root("ExitWindow"); T(r, "Canvas/Text"); return r; });
+            ExitWindow = Host("ExitWindow", () =>
+            {
+                GameObject r = Root("ExitWindow");
+                LanguageText l = T(r, "Canvas/Text").gameObject.AddComponent<LanguageText>();
+                l.SCREEN = GlobalConstants.T_POPUP; l.ID = 23;
+                return r;
+            });
             InternetPopup = Host("InternetPopup", MakeInternetPopup);
             BuyConfirmation = Host("BuyConfirmation", () =>
             {
@@ -86,7 +92,7 @@ namespace Host
             GemEffect = Host("GemEffect", () => Sprite("GemEffect"));
             CargoBoxEffect = Host("CargoBoxEffect", () => Sprite("CargoBoxEffect"));
             CoinEffect = Host("CoinEffect", () => Sprite("CoinEffect"));
-            Coin = Host("Coin", () => { GameObject r = Sprite("Coin"); r.AddComponent<CircleCollider2D>(); return r; });
+            Coin = Host("Coin", () => Sprite("Coin"));
             CloudDataWindow = Host("CloudDataWindow", MakeCloudDataWindow);
             Options = Host("Options", MakeOptions);
             Tavern = Host("Tavern", MakeTavern);
@@ -191,6 +197,7 @@ namespace Host
             m.treasureTypeText = T(r, "InfoContainer/TreasureType");
             m.treasureEffectsText = T(r, "InfoContainer/TreasureEffects");
             m.orText = T(r, "OrText");
+            m.infoContainer.SetActive(false); m.orText.gameObject.SetActive(false);   // shown on the reveal
             m.getTreasureButton = B(r, "GetTreasureButton").gameObject;
             m.generateTreasureButton = B(r, "GenerateNewTreasure").gameObject;
             m.costText = T(r, "GenerateNewTreasure/CostText");
@@ -263,6 +270,7 @@ namespace Host
             T(p.goldGO, "GoldText");
             p.gemsGO = O(r, "Screen/Gems");
             T(p.gemsGO, "GemText");
+            p.infoID = 17;   // the no-video popup sets its texts before UpdatePopUpInfo reads this
             p.infoID2 = 12;
             return r;
         }
@@ -293,6 +301,7 @@ namespace Host
             clacker.transform.localPosition = new Vector3(0f, 200f, 0f);
             clacker.AddComponent<CircleCollider2D>();
             clacker.AddComponent<Clacker>().wheel = w;
+            clacker.AddComponent<ClackerContact>().wheel = wheelGo.transform;
             w.clacker = clacker;
             GameObject final = O(canvas, "FinalPrize");
             T(final, "prize_text");
@@ -347,6 +356,14 @@ namespace Host
                 "ContactButton", "CreditsButton", "HelpButton", "StatisticsButton" })
                 Build.Set(o, n, B(r, "InfoContainer/" + n));
             o.PlaceHolderFlag = I(r, "InfoContainer/LanguageButton/Flag");
+            o.SpanishFlag = new Sprite { name = "flag_es" }; o.EnglishFlag = new Sprite { name = "flag_en" }; o.GermanFlag = new Sprite { name = "flag_de" };
+            // Button labels in the player's language (Options texts).
+            foreach (var (n, id) in new[] { ("LanguageButton", 1), ("SFXButton", 2), ("MusicButton", 3), ("RateButton", 5), ("CreditsButton", 6),
+                ("HelpButton", 7), ("StatisticsButton", 10), ("CloudUploadButton", 12), ("CloudDownloadButton", 13) })
+            {
+                LanguageText l = T(r, "InfoContainer/" + n + "/Label").gameObject.AddComponent<LanguageText>();
+                l.SCREEN = "Options"; l.ID = id;
+            }
             o.userID = T(r, "InfoContainer/UserID");
             o.RestartGameLabel = T(r, "InfoContainer/RestartGameLabel");
             o.CreditsContainer = O(r, "CreditsContainer");
@@ -374,7 +391,10 @@ namespace Host
             B(r, mf + "RemoveFriendConfirmation/Popup/YesButton");
             B(r, mf + "RemoveFriendConfirmation/Popup/NoButton");
             T(r, mf + "RemoveFriendConfirmation/Popup/NameText");
-            r.AddComponent<SocialPopup>();
+            SocialPopup popup = r.AddComponent<SocialPopup>();
+            popup.popup = O(r, "InfoPopup");
+            popup.messageText = T(r, "InfoPopup/MessageText");
+            popup.popup.SetActive(false);
             SocialScreen s = r.AddComponent<SocialScreen>();
             s.idInputField = Build.Add<InputField>(mf + "IdInputField", r);
             return r;
@@ -443,6 +463,7 @@ namespace Host
                         GameObject r = Sprite(name);
                         r.AddComponent<SkeletonAnimation>();
                         r.AddComponent<CircleCollider2D>();
+                        r.AddComponent<S_Enemy>();
                         return r;
                     });
                 }

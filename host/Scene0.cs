@@ -24,7 +24,6 @@ namespace Host
             backEnd.AddComponent<LoginController>().activateDaily = true;
             backEnd.AddComponent<StoreController>();
             backEnd.AddComponent<NotificationsController>();
-            backEnd.AddComponent<BackEndManager>().playfabTitleID = "7F3A";
 
             var lm = Host.Build.Add<LM>("LM");
             lm.xmlEspañol = Resources.Load<TextAsset>("Languages/spanish");
@@ -98,7 +97,9 @@ namespace Host
             for (int i = 0; i < 8; i++)
             {
                 skillSlots[i] = Img("Menu/UI/CrewInfo/Skills/Skill " + i).gameObject;
-                Host.Build.Obj("Menu/UI/CrewInfo/Skills/Skill " + i + "/t_level_requirement");
+                // The level that unlocks the skill, shown until it is unlocked.
+                var req = Txt("Menu/UI/CrewInfo/Skills/Skill " + i + "/t_level_requirement").gameObject.AddComponent<LanguageText>();
+                req.SCREEN = GlobalConstants.T_UI; req.ID = 6; req.extraCharacters = " " + new[] { 10, 25, 50, 100, 200, 400, 800, 1000 }[i];
                 skillNames[i] = Txt("Menu/UI/CrewInfo/Skills/Skill " + i + "/Name");
                 skillTexts[i] = Txt("Menu/UI/CrewInfo/Skills/Skill " + i + "/Description");
             }
@@ -137,6 +138,7 @@ namespace Host
             confirm.buyConfirmationPopUpPrefabReference = Prefabs.BuyConfirmation;
             confirm.loadingPrefabReference = Prefabs.Loading;
             var ads = confirm.gameObject.AddComponent<VideoAdsManager>();
+            confirm.gameObject.AddComponent<GoldVideo>();
             ads.buttonPrefab = video.gameObject;
             var reward = confirm.gameObject.AddComponent<RewardVisualEffect>();
             reward.gemInstance = Prefabs.GemEffect; reward.cargoBoxInstance = Prefabs.CargoBoxEffect; reward.coinInstance = Prefabs.CoinEffect;
@@ -215,13 +217,13 @@ namespace Host
                 cooldown.gameObject.SetActive(false);
                 skill.skillButton.SetActive(false);
             }
-            Btn(DECK + "ScrollView/Content/ResetButton").gameObject.AddComponent<ResetButton>();
+            Btn(DECK + "ScrollView/Content/ResetButton").gameObject.AddComponent<ResetButton>().videoButton = Btn(DECK + "ScrollView/Content/ResetButton/VideoButton");
 
             var warehouse = warehouseButton.gameObject.AddComponent<Warehouse>();
             warehouse.activateButton = warehouseButton; warehouse.ds = ds;
 
             var missions = Host.Build.Add<MissionManager>("MissionsManager");
-            missions.missionCanvasContent = Host.Build.Obj("MissionCanvas/ButtonContent").transform;
+            missions.missionCanvasContent = Host.Build.Obj("MissionCanvas/Missions/Content").transform;
             missions.missionButtonPrefab = Prefabs.MissionButton;
             missions.missionsContent = Host.Build.Obj("MissionCanvas/Missions/Content");
             missions.missionNotificationImage = Host.Build.Obj(TOP + "MissionsButton/Notification");
@@ -264,6 +266,9 @@ namespace Host
             store.storeGreenButton_4 = store.storeGreenButton_5 = store.storeGreenButton_6 = Prefabs.StoreGreenButton;
             store.storePackButton = Prefabs.StorePackButton; store.storeIdolButton = Prefabs.StoreIdolButton; store.storeFameButton = Prefabs.StoreFameButton;
             store.storePotionButton = Prefabs.StorePotionButton; store.storeChestButton = Prefabs.StoreChestButton;
+            Text offline = Txt("StoreCanvas/offlineLabel");
+            offline.text = "Offline";
+            store.offlineLabel = offline.gameObject;
             Host.Build.Fill(store);
             Btn("StoreCanvas/CloseButton").onClick.AddListener(() => store.SetVisibility = false);
             shop.onClick.AddListener(() => store.SetVisibility = true);
@@ -279,6 +284,7 @@ namespace Host
             tabs[3].gameObject.AddComponent<TUT_SHOW_EVENTS_NEW>();
             missionsButton.gameObject.AddComponent<TUT_MISSIONS2>();
             shop.gameObject.AddComponent<TUT_SHOP2>();
+            foreach (Button t in new[] { tabs[0], tabs[1], tabs[2], tabs[3], missionsButton, shop }) t.gameObject.AddComponent<CircleCollider2D>();
 
             globals.eventsNewButton = eventsBadge;
             globals.TreasureCanvasPrefabReference = Prefabs.TreasureCanvas;
@@ -308,6 +314,8 @@ namespace Host
 
             // Last: its Start asks the device for the network state, which starts the service chain.
             Host.Build.Add<InternetChecker>("InternetChecker").popUp = Prefabs.InternetPopup;
+            // After every other Start: back from the boss fight its Start loads the data at once, once all holders have registered.
+            backEnd.AddComponent<BackEndManager>().playfabTitleID = "7F3A";
         }
 
         /// A captain or crew panel with its UI children at the indices the scripts read.

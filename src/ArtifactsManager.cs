@@ -141,6 +141,7 @@ public class ArtifactsManager : MonoBehaviour, IData {
 			// the serialized price is the price just paid.
 			SerializeToXML();
 			InventoryManager.AddArtifactToInventory(xmlSerialized);
+			UpdateDPSEffect();
 			numArtifactsObtained ++;
 			IDsOwned.Add(selectedID);
 			StartCoroutine( BuyArtifactVisualEffect());

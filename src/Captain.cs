@@ -340,6 +340,7 @@ public class Captain : MonoBehaviour, IData, IReseteable
     public void Reset()
     {
         Init();
+        UpdateStats();
         buyCount = 1;
         SetBuyCount(1);
     }

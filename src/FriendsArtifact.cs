@@ -8,8 +8,9 @@ using Global;
 public class FriendsArtifact : MonoBehaviour, IData
 {
     const int MAX_FRIENDS = 20;
-    const float DPS_PER_LEVEL = 0.1f;
-    const float GOLD_PER_LEVEL = 0.05f;
+    // Quarter steps keep the whole-number percentages the social screen shows exact.
+    const float DPS_PER_LEVEL = 0.25f;
+    const float GOLD_PER_LEVEL = 0.25f;
 
     private static int level;
 
@@ -25,12 +26,12 @@ public class FriendsArtifact : MonoBehaviour, IData
     }
 
     /// <summary>
-    /// Crew DPS multiplier, e.g. 1.3 with three friends.
+    /// Crew DPS multiplier, e.g. 1.75 with three friends.
     /// </summary>
     public static float ExtraDps { get { return DpsAt(level); } }
 
     /// <summary>
-    /// Gold multiplier, e.g. 1.15 with three friends.
+    /// Gold multiplier, e.g. 1.75 with three friends.
     /// </summary>
     public static float ExtraGold { get { return GoldAt(level); } }
 

@@ -223,6 +223,7 @@ public class InventoryManager : MonoBehaviour, IData, ISetVisibility
         }
 
         allArtifacts.RemoveAt(id);
+        ArtifactsManager.UpdateDPSEffect();
 
         // destroy respective object and removing it from the list
         allArtifactsSlots[id].GetComponent<Button>().onClick.RemoveAllListeners();
@@ -286,6 +287,9 @@ public class InventoryManager : MonoBehaviour, IData, ISetVisibility
     /// </summary>
     public static void SubstituteTreasure(int id, XmlDocument xml)
     {
+        // The replaced treasure's bonuses are taken back out of the totals.
+        for (int e = 0; e < allTreasures[id].numEffects; e++) allTreasures[id].effectQuantity[e] *= -1;
+        allTreasures[id].LoadEffect();
         allTreasures.RemoveAt(id);
 
         PlayerPrefs.DeleteKey(Global.GlobalConstants.TRS_ID + id);
@@ -858,6 +862,8 @@ public class InventoryManager : MonoBehaviour, IData, ISetVisibility
 
 
         // to check in new slots
+        while (allEmptySlots.Count > 0) RemoveEmptySlot();
+        if (buySlot != null) Destroy(buySlot);
         int _slotDif = maxSlots - allTreasures.Count;
         for (int i = 0; i < _slotDif; i++)
         {

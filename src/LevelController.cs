@@ -141,7 +141,6 @@ public class LevelController : MonoBehaviour, IData, IReseteable
 
 		enterBossButton.onClick.AddListener(() => { StartCoroutine(EnterBossBattle()); });
 		leaveBossButton.onClick.AddListener(() => { StartCoroutine(LeaveBossBattle()); });
-		DataManager.ReseteableObjects.Add(this);
 		DataManager.DataObjects.Add(this);
 	}
 
@@ -268,6 +267,7 @@ public class LevelController : MonoBehaviour, IData, IReseteable
 		wentToPreviousLevel = false;
 		fameText.transform.parent.gameObject.SetActive(false);
 		fameText.text = string.Empty;
+		givenFame = 0;
 		// A restart begins at level 1 plus the starting-level artifact bonus, e.g. a bonus of 4
 		// starts at level 5.
 		worldLevel = 1 + initialLevelArtifactEffect;
@@ -666,6 +666,7 @@ public class LevelController : MonoBehaviour, IData, IReseteable
 		
 		//Load Enemies
 		
+		if (enemyReference != null) fastPool.FastDestroy(enemyReference);
 		fastPool = FastPoolManager.CreatePool(pooledGameObject, true, 1, 0);
 		enemyReference = fastPool.FastInstantiate(new Vector3(0f, 148f, 426f), Quaternion.identity, null);
 		enemyScript = enemyReference.GetComponent<Enemy>();

@@ -376,6 +376,7 @@ public class LoginController : MonoBehaviour
 	public void OnFacebookLoginCallback(ILoginResult result)
 	{
 		//Actions to perform if player logs in using Facebook
+		if (result.Error != null || !FB.IsLoggedIn) CloudSync.OnFacebookLinkAccountEvent += new CloudSync.CallFacebookLinkAccount(LinkFacebookAccount);
 		if (result.Error != null)
 		{
 			if (OnPlayFabError != null)
@@ -498,6 +499,7 @@ public class LoginController : MonoBehaviour
 	
 	private void OnFacebookSignInResult(LoginResult result)
 	{
+		PlayerPrefs.SetString(GlobalConstants.PLAYFAB_ID, GlobalVariables.UserID = result.PlayFabId);
 		//link device id account to this playfab account once its logged in
 		LinkAndroidDeviceIDRequest reqLinkAndroidDeviceID = new LinkAndroidDeviceIDRequest();
 		reqLinkAndroidDeviceID.AndroidDeviceId = LoginController.androidID;

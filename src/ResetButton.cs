@@ -16,10 +16,20 @@ public class ResetButton : MonoBehaviour
 
     private Button resetButton;
 
+    // Offered after a reset: a video that starts the new run with the gold video's bonus.
+    public Button videoButton;
+
     void Start()
     {
         resetButton = GetComponent<Button>();
         resetButton.onClick.AddListener(OnResetClicked);
+
+        if (videoButton != null)
+        {
+            videoButton.onClick.AddListener(VideoAdsManager.RestartVideoButtonClicked);
+            videoButton.gameObject.SetActive(false);
+            VideoAdsManager.onGoldVideoCompleted += HideVideoButton;
+        }
     }
 
     void OnResetClicked()
@@ -48,10 +58,19 @@ public class ResetButton : MonoBehaviour
 
         if (tutorialReset != null)
             tutorialReset(TutorialManager.TUTORIAL_TYPES.TUT_FIRST_RESET);
+
+        if (videoButton != null)
+            videoButton.gameObject.SetActive(true);
+    }
+
+    void HideVideoButton()
+    {
+        videoButton.gameObject.SetActive(false);
     }
 
     void OnDestroy()
     {
         BuyConfirmation.confirmBuy -= DoReset;
+        VideoAdsManager.onGoldVideoCompleted -= HideVideoButton;
     }
 }

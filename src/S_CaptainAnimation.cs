@@ -24,7 +24,7 @@ public class S_CaptainAnimation : CaptainAnimation
 	/// <summary>
 	/// A new touch (or, off mobile, a mouse press) that is not on a UI element.
 	/// </summary>
-	private bool WasTapped ()
+	public static bool WasTapped ()
 	{
 		if (Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.IPhonePlayer) {
 			for (int i = 0; i < Input.touchCount; i++) {

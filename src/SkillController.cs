@@ -240,9 +240,7 @@ public class SkillController : MonoBehaviour, IData, IReseteable
 
                 cost = 15000000000;
                 duration = 30;
-                // This is integer division, 5/100, so the result is 0. Buy overwrites it with
-                // initial_skill_3 at level 0.
-                criticalDamage = initial_skill_3 / 100;
+                criticalDamage = initial_skill_3;
 
                 cooldown = 3600;
 
@@ -863,6 +861,8 @@ public class SkillController : MonoBehaviour, IData, IReseteable
 
         CancelSkills();
 
+        cooldownText.gameObject.SetActive(true);
+
         Init();
 
         UpdateTexts();
@@ -930,9 +930,7 @@ public class SkillController : MonoBehaviour, IData, IReseteable
                     else
                     {
                         // The loop runs level-1 times, so the value stored for level 1 counts as
-                        // the starting point of the rebuild. Its steps are not the same as the
-                        // steps Buy uses, so a loaded value can differ from the one reached by
-                        // buying.
+                        // the starting point of the rebuild, with the same steps Buy uses.
                         for(var i = 1; i < level; i++)
                         {
                             tps = Mathf.RoundToInt(tps + 1);
@@ -964,7 +962,7 @@ public class SkillController : MonoBehaviour, IData, IReseteable
                     {
                         for (var i = 1; i < level; i++)
                         {
-                            criticalChance = Mathf.RoundToInt(criticalChance + 3);
+                            criticalChance = Mathf.RoundToInt(criticalChance + upgrade_skill_2);
                         }
                     }
 
@@ -1022,7 +1020,7 @@ public class SkillController : MonoBehaviour, IData, IReseteable
                     {
                         for (var i = 1; i < level; i++)
                         {
-                            dpsMultiplier = Mathf.RoundToInt(dpsMultiplier + 20);
+                            dpsMultiplier = Mathf.RoundToInt(dpsMultiplier + upgrade_skill_1);
                         }
                     }
 
@@ -1051,7 +1049,7 @@ public class SkillController : MonoBehaviour, IData, IReseteable
                     {
                         for (var i = 1; i < level; i++)
                         {
-                            tapDamage = Mathf.RoundToInt(tapDamage + 20);
+                            tapDamage = Mathf.RoundToInt(tapDamage + upgrade_skill_4);
                         }
                     }
 

@@ -136,6 +136,7 @@ public class SocialScreen : MonoBehaviour
         // When the name-setting screen is dismissed, the lists are refreshed through the same
         // statistics-then-lists chain, so a changed display name appears.
         SetPlayfabName.OnScreenDismissed += UpdateHighScore;
+        UpdateHighScore();
     }
 
     private void AddFriend()

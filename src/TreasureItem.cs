@@ -108,7 +108,7 @@ public class TreasureItem : IData
 	/// Adds to running totals rather than setting them, so calling this again on the same relic
 	/// would double its bonuses.
 	/// </summary>
-	void LoadEffect()
+	public void LoadEffect()
 	{
 		for (int e = 0; e < effectType.Count; e++)
 		{

@@ -644,10 +644,19 @@ public class TutorialManager : MonoBehaviour {
 		GlobalVariables.videoButtonGO.transform.parent.gameObject.SetActive (true);
         GameController.BoxDropChance = auxCargoBoxChance;
         GlobalVariables.missionsButtonGO.SetActive(true);
+		handOriginalParent = GlobalVariables.handCursor.transform.parent.gameObject;
+		tutorialText = GlobalVariables.tutorialPopup.transform.Find ("TutorialCanvas/TutorialText").GetComponent<Text> ();
+		closeButton = GlobalVariables.closeTextButton.GetComponent<Button> ();
 
         if (OnFinishedInit != null) {
 			OnFinishedInit ();
 		}
+
+		// The main chain goes on from its first step not completed yet.
+		if (!GlobalVariables.GetTutorialCompleted (1)) { tutorialText.text = LM.GetText (GlobalConstants.T_TUTORIAL, 0); LaunchTutorial (TUTORIAL_TYPES.TUT_WELCOME); }
+		else if (!GlobalVariables.GetTutorialCompleted (2)) GameController.tutorialBuyCaptain1 += LaunchTutorial;
+		else if (!GlobalVariables.GetTutorialCompleted (3)) GameController.tutorialBuyCrew1 += LaunchTutorial;
+		else if (!GlobalVariables.GetTutorialCompleted (5)) { GameController.BoxDropChance = 100; Enemy.tutorialFirstBoxDrop1 += LaunchTutorial; }
     }
 
 	public static event ActivateGemsCounterEvent OnActivateGemsCounterEvent;

@@ -240,6 +240,7 @@ public class Warehouse : MonoBehaviour, IData, IReseteable
     {
         // Unlike ResetPositions, this leaves halos and animations alone and only hides the crates.
         Warehouse.currentBoxes = 0;
+        boxesInWater = 0;
 
         for (int i = 0; i < 5; i++)
         {

@@ -575,6 +575,14 @@ namespace Global {
             } else if (ObscuredPrefs.HasKey (NUM_RESETS)) {
                 ResetButton.numResets = ObscuredPrefs.GetInt (NUM_RESETS);
             }
+
+            // TUTORIAL: the saved steps, then the tutorial until its last step (the shop) is done.
+            for (int i = 0; i < tutorialStatus.Length; i++) {
+                tutorialStatus [i] = PlayerPrefs.GetInt (GlobalConstants.TUTORIAL_STATUS_ + i) == 1;
+            }
+            if (!forceNoTutorialStatic && !tutorialStatus [18]) {
+                InstantiateTutorial ();
+            }
         }
         #endregion
         // ---------------------------------------------------------//

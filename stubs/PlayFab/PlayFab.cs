@@ -88,7 +88,8 @@ namespace PlayFab {
       S.Call(true, me => {
         var it = me.Items.FirstOrDefault(i => i.ItemInstanceId == request.ItemInstanceId);
         if (it == null) throw S.Fail(PlayFabErrorCode.ItemNotFound, "Item instance not found");
-        if (request.ConsumeCount < 1 || it.RemainingUses == null || it.RemainingUses < request.ConsumeCount) throw S.Fail(PlayFabErrorCode.NoRemainingUses, "Not enough uses left");
+        if (request.ConsumeCount < 1 || it.RemainingUses < request.ConsumeCount) throw S.Fail(PlayFabErrorCode.NoRemainingUses, "Not enough uses left");
+        if (it.RemainingUses == null) return new ConsumeItemResult();   // a durable item is never used up
         it.RemainingUses -= request.ConsumeCount;
         if (it.RemainingUses == 0) me.Items.Remove(it);
         S.Save(); return new ConsumeItemResult();

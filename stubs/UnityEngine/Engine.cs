@@ -168,12 +168,16 @@ namespace StandIn
             SendAll(target, "OnMouseDown", null, null);
             SendAll(target, "OnMouseUp", null, null);
         }
-        public static void Drag(Vector2 deltaPerFrame, int frames)
+        // pressed: the collider under the finger, which gets OnMouseDown on the first frame and OnMouseUp on release.
+        public static void Drag(Vector2 deltaPerFrame, int frames, GameObject pressed = null)
         {
             int i = Input.FreePointer();
-            Vector3 p = Input.mousePosition;
+            Vector3 p = pressed != null ? pressed.transform.position : Input.mousePosition;
             for (int f = 0; f < frames; f++) { p = p + (Vector3)deltaPerFrame; Input.At(i + f).Press(p, TouchPhase.Moved, deltaPerFrame); }
             Input.At(i + frames).Release(p);
+            if (pressed == null) return;
+            Frames.Later(() => { if (pressed.activeInHierarchy) SendAll(pressed, "OnMouseDown", null, null); }, i + 1);
+            Frames.Later(() => { if (pressed.activeInHierarchy) SendAll(pressed, "OnMouseUp", null, null); }, i + frames + 1);
         }
         public static void KeyDown(KeyCode key) { Input.At(0).keys.Add(key); }
         public static void Trigger(GameObject target, GameObject other)
@@ -439,13 +443,15 @@ namespace StandIn
             return go;
         }
         // Copies the instance fields declared below Component (not MonoBehaviour's), pointing references into the copied hierarchy.
+        // Of the game's own classes only the serialized (public) fields are copied; the rest keep their fresh values.
         static void Fields(object from, object to, Dictionary<object, object> map)
         {
             for (Type t = from.GetType(); t != null && t != typeof(Component) && t != typeof(object); t = t.BaseType)
             {
                 if (t == typeof(MonoBehaviour)) continue;
+                bool game = t.Assembly != typeof(Engine).Assembly;
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (Value(f.GetValue(from), map, out object v)) f.SetValue(to, v);
+                    if ((!game || (f.IsPublic && !f.IsNotSerialized)) && Value(f.GetValue(from), map, out object v)) f.SetValue(to, v);
             }
         }
         // The copy of one field value; false where the copy keeps its own fresh value (delegates, dictionaries, ...).

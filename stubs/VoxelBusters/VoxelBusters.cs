@@ -23,18 +23,19 @@ namespace VoxelBusters.NativePlugins
         public static BillingSettings Billing => billing;
     }
 
-    // The store products: the catalog's real-money items (gems class and the starter pack), prices in USD.
+    // The store products: the catalog's real-money items (gems class and the starter pack), prices in USD
+    // as the catalog's RM prices (cents) give them.
     public class BillingSettings
     {
         public BillingProduct[] Products { get; } =
         {
-            new BillingProduct("starter_pack", 2.99f),
-            new BillingProduct("4300_gems_pack", 0.99f),
-            new BillingProduct("7200_gems_pack", 1.99f),
-            new BillingProduct("14500_gems_pack", 3.99f),
-            new BillingProduct("29000_gems_pack", 7.99f),
-            new BillingProduct("72500_gems_pack", 19.99f),
-            new BillingProduct("145000_gems_pack", 39.99f),
+            new BillingProduct("starter_pack", 1.99f),
+            new BillingProduct("4300_gems_pack", 4.99f),
+            new BillingProduct("7200_gems_pack", 7.99f),
+            new BillingProduct("14500_gems_pack", 14.99f),
+            new BillingProduct("29000_gems_pack", 29.99f),
+            new BillingProduct("72500_gems_pack", 69.99f),
+            new BillingProduct("145000_gems_pack", 129.99f),
         };
     }
 

@@ -1,0 +1,141 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Xml.Linq;
+using Xunit;
+
+namespace Game.Tests
+{
+    // Options, statistics, language, cloud save, friends and the boss fight, played through the start.
+    public class MetaTests
+    {
+        const string TOP = "Menu/UI/Top/Canvas/", OPTIONS = "click " + TOP + "OptionsButton", INFO = "Options(Clone)/InfoContainer/", WIN = "CloudDataWindow(Clone)/";
+        const string EVENTS = "click Menu/UI/Bottom/Menu/ButtonCanvas/button3\nclick Menu/UI/Bottom/Menu/Layers/Canvas Events/layer 0/ScrollView/Content/";
+        const string FR = "Social(Clone)/Container/", PAUSE = "Game/UICanvas/PauseScreen/", POSTER = "Tavern/Scroll View/Viewport/Content/WantedPoster_0/SelectBossButton";
+
+        static string Text(string language, string screen, int id)
+        {
+            XDocument x = XDocument.Load(Path.Combine(AppContext.BaseDirectory, "Resources", "Languages", language + ".xml"));
+            return x.Descendants("pantalla").First(p => (string)p.Attribute("id") == screen).Elements("t").First(t => (string)t.Attribute("id") == id + "").Value;
+        }
+
+        static string En(string screen, int id) { return Text("english", screen, id); }
+
+        static string Value(string output, string path) { return Regex.Match(output, Regex.Escape(path) + ": ([^\n]*)").Groups[1].Value; }
+
+        static string Id(string output) { return Value(output, INFO + "UserID"); }
+
+        [Fact]
+        public void StatisticsPanelShowsTheTapsAndKillsOfThisPlay()
+        {
+            const int taps = 14;
+            string o = Play.Run(Play.NewFolder(), "p", new[] { "wait 5" }.Concat(Enumerable.Repeat("tap 1", taps)).Concat(new[] {
+                "show " + TOP, OPTIONS, "click " + INFO + "StatisticsButton", "show Options(Clone)/StatisticsContainer", "quit" }).ToArray());
+            int kills = int.Parse(Value(o, TOP + "WorldSubLevel").Split(' ')[0]);
+            Assert.True(kills > 0, o);
+            Assert.Contains(En("Options", 18) + ":</color> " + taps + "\n", o);
+            Assert.Contains(En("Options", 19) + ":</color> " + kills + "\n", o);
+        }
+
+        [Fact]
+        public void LanguageButtonCyclesAndTheNextStartSpeaksIt()
+        {
+            string folder = Play.NewFolder();
+            // Each start speaks the language chosen before it; the button offers the next (Options 49 German, 30 Spanish, 50 English).
+            foreach (var (language, next) in new[] { ("english", 49), ("german", 30), ("spanish", 50) })
+            {
+                string o = Play.Run(folder, "p", "wait 4", OPTIONS, "show " + INFO + "LanguageButton", "click " + INFO + "LanguageButton", "show " + INFO + "RestartGameLabel", "quit");
+                Assert.Equal(Text(language, "Options", 1), Value(o, "LanguageButton/Label"));
+                Assert.Equal(Text(language, "Options", next), Value(o, "RestartGameLabel"));
+            }
+        }
+
+        [Fact]
+        public void UploadThenDownloadIntoAFreshSaveBringsTheGameBack()
+        {
+            string folder = Play.NewFolder();
+            string a = Play.Run(folder, "a", "wait 5", "click DailyRewards(Clone)/Collect_Button", "tap 150", "click Menu/UI/Bottom/Menu/ButtonCanvas/button0",
+                "click Menu/UI/Bottom/Menu/Layers/Canvas Deck/layer 0/ScrollView/Content/Captain/BuyButton", "wait 3", "show " + TOP,
+                OPTIONS, "show " + INFO + "UserID", "click " + INFO + "CloudUploadButton", "click " + WIN + "FacebookLogin", "wait 2", "show " + WIN, "quit");
+            Assert.Equal(En("Options", 40), Value(a, WIN + "InfoText"));
+            // Another device: its own account until the Facebook sign-in brings back the uploaded one.
+            string b = Play.Run(folder, "b", "wait 5", OPTIONS, "click " + INFO + "CloudDownloadButton", "click " + WIN + "FacebookLogin", "wait 3", "show " + WIN, "show " + TOP, "quit");
+            Assert.Equal(En("Options", 43), Value(b, WIN + "InfoText"));
+            string again = Play.Run(folder, "b", "wait 5", "show " + TOP, OPTIONS, "show " + INFO + "UserID", "quit");
+            Assert.Equal(Id(a), Id(again));
+            Assert.NotEqual("1", Value(a, TOP + "WorldLevel"));
+            foreach (string shown in new[] { "Money", "WorldLevel", "WorldSubLevel", "DPT", "Fame" })
+                Assert.True(Value(a, TOP + shown) == Value(b, TOP + shown) && Value(b, TOP + shown) == Value(again, TOP + shown), shown);
+        }
+
+        [Fact]
+        public void OfflineBothCloudButtonsFailWithTheGamesMessageAndCanBeTriedAgain()
+        {
+            string o = Play.Run(Play.NewFolder(), "p", "wait 5", "online off", OPTIONS, "click " + INFO + "CloudUploadButton", "click " + WIN + "FacebookLogin", "wait 2",
+                "show " + WIN, "click " + WIN + "CloseMenuButton", "click " + INFO + "CloudDownloadButton", "click " + WIN + "FacebookLogin", "wait 2", "show " + WIN, "quit");
+            Assert.Equal(2, Regex.Matches(o, Regex.Escape(WIN + "InfoText: " + En("Options", 38))).Count);
+            Assert.StartsWith(WIN + "FacebookLogin]\n", o.Substring(o.LastIndexOf(WIN + "FacebookLogin]")));
+        }
+
+        [Fact]
+        public void AddedFriendIsRankedByZoneRaisesTheFlagAndRemovingDropsIt()
+        {
+            const string ADD = "click " + FR + "ManageFriends/AddFriendButton";
+            string folder = Play.NewFolder(), row = FR + "Friendlist/Scroll View/Viewport/Content/Friend(Clone)/", flag = FR + "ArtifactContainer/DescriptionBackground/Value2Text";
+            string b = Play.Run(folder, "b", "wait 5", "tap 150", EVENTS + "SocialButton", "wait 3", "show " + TOP + "WorldLevel", OPTIONS, "show " + INFO + "UserID", "quit");
+            string a = Play.Run(folder, "a", "wait 5", EVENTS + "SocialButton", "wait 3", "show " + flag, "type " + FR + "ManageFriends/IdInputField NOSUCHPLAYER",
+                ADD, "wait 0.5", "show Social(Clone)/InfoPopup", "type " + FR + "ManageFriends/IdInputField " + Id(b),
+                ADD, "wait 3", "show Social(Clone)", "click " + row + "RemoveButton", "wait 1",
+                "click " + FR + "ManageFriends/RemoveFriendConfirmation/Popup/YesButton", "wait 3", "show Social(Clone)", "quit");
+            int add = a.LastIndexOf("clicked" + ADD.Substring(5)), yes = a.IndexOf("clicked " + FR + "ManageFriends/RemoveFriendConfirmation");
+            string added = a.Substring(add, yes - add), removed = a.Substring(yes), friend = added.Substring(added.IndexOf(Id(b)));
+            Assert.NotEqual("", Value(a.Substring(0, add), "InfoPopup/MessageText"));
+            Assert.Equal(Value(b, TOP + "WorldLevel"), Value(friend, row + "Texts/Value"));
+            Assert.Equal("1", Value(friend, row + "Texts/Position"));
+            Assert.StartsWith("1/", Value(added, "FriendsCounterText"));
+            Assert.NotEqual(Value(a, flag), Value(added, flag));
+            Assert.DoesNotContain(Id(b), removed);
+            Assert.StartsWith("0/", Value(removed, "FriendsCounterText"));
+            Assert.Equal(Value(a, flag), Value(removed, flag));
+        }
+
+        const string LEVEL = "26", GEMS = "Tavern/BossSelectedScreen/ButtonFightWithGems";
+        const string FIGHT = "click Tavern/TavernTutorial/BackgroundButton\nclick " + POSTER + "\nwait 1\nclick Tavern/BossSelectedScreen/ButtonFight\nwait 3\n"
+            + "click " + PAUSE + "continueButton\nwait 2\ntap 70\nwait 2\nclick " + PAUSE + "continueButton\nwait 2\ntap 50\nwait 2\nclick " + PAUSE + "continueButton\nwait 2";
+
+        // A player past the first boss's unlock level, with prefs as an earlier play left them.
+        static string Fighter()
+        {
+            string folder = Play.NewFolder();
+            Directory.CreateDirectory(Path.Combine(folder, "p"));
+            File.WriteAllText(Path.Combine(folder, "p", "playerprefs.json"), "{\"WORLD_LEVEL\":[\"int\",\"" + LEVEL
+                + "\"],\"WORLD_SUB_LEVEL\":[\"int\",\"1\"],\"HIGHEST_ZONE\":[\"int\",\"" + LEVEL + "\"],\"CAPTAIN_LEVEL\":[\"int\",\"10\"]}");
+            return folder;
+        }
+
+        [Fact]
+        public void WonBossFightPaysEventPointsAndMarksThePosterDefeated()
+        {
+            string o = Play.Run(Fighter(), "p", "wait 5", "show " + TOP + "DPT", EVENTS + "TavernButton\nwait 2", FIGHT, "tap 110", "show Game/TextCanvas", "wait 8",
+                "show Game/UICanvas", "click " + PAUSE + "continueButton", "wait 5", "show " + TOP, EVENTS + "TavernButton\nwait 2", "show " + POSTER, "quit");
+            Assert.Contains("DamageText(Clone): " + Value(o, TOP + "DPT").Split(' ')[0] + "\n", o);
+            Assert.Equal(En("ShichibukaiNames", 0) + " " + En("Shichibukai", 8), Value(o, PAUSE + "pauseScreenTextImage1"));
+            Assert.True(int.Parse(Value(o, PAUSE + "dataText5_0")) > 0);
+            Assert.Equal(Value(o, PAUSE + "dataText5_0"), Value(o, TOP + "EventPoints"));
+            Assert.Equal(LEVEL, Value(o, TOP + "WorldLevel"));
+            Assert.Contains("[" + POSTER + "] (not now)", o);
+        }
+
+        [Fact]
+        public void LostBossFightAsksGemsForARematchAndRefusesWithoutThem()
+        {
+            string o = Play.Run(Fighter(), "p", "wait 5", EVENTS + "TavernButton\nwait 2", FIGHT, "wait 40", "click " + PAUSE + "replayButton", "wait 3", "show " + PAUSE,
+                "click " + PAUSE + "continueButton", "wait 5", EVENTS + "TavernButton\nwait 2", "click " + POSTER, "wait 1",
+                "click " + GEMS, "wait 3", "show Tavern/BossSelectedScreen", "quit");
+            Assert.Equal(En("Shichibukai", 6), Value(o, PAUSE + "pauseScreenTextImage1"));
+            Assert.Equal("50", Value(o, "ButtonFightWithGems/Text"));
+            Assert.Contains("[" + GEMS + "]\n", o);
+        }
+    }
+}
