@@ -222,6 +222,9 @@ public class InventoryManager : MonoBehaviour, IData, ISetVisibility
             }
         }
 
+        // The sold artifact's effect is taken off before it goes.
+        allArtifacts[id].currentEffectQuantity = 0;
+        allArtifacts[id].LoadEffect();
         allArtifacts.RemoveAt(id);
         ArtifactsManager.UpdateDPSEffect();
 

@@ -652,10 +652,13 @@ public class TutorialManager : MonoBehaviour {
 			OnFinishedInit ();
 		}
 
-		// The main chain goes on from its first step not completed yet.
+		// The main chain goes on from its first step not completed yet; no boxes drop before the first crew member.
 		if (!GlobalVariables.GetTutorialCompleted (1)) { tutorialText.text = LM.GetText (GlobalConstants.T_TUTORIAL, 0); LaunchTutorial (TUTORIAL_TYPES.TUT_WELCOME); }
-		else if (!GlobalVariables.GetTutorialCompleted (2)) GameController.tutorialBuyCaptain1 += LaunchTutorial;
-		else if (!GlobalVariables.GetTutorialCompleted (3)) GameController.tutorialBuyCrew1 += LaunchTutorial;
+		else if (!GlobalVariables.GetTutorialCompleted (3)) {
+			GameController.BoxDropChance = 0;
+			if (!GlobalVariables.GetTutorialCompleted (2)) GameController.tutorialBuyCaptain1 += LaunchTutorial;
+			else GameController.tutorialBuyCrew1 += LaunchTutorial;
+		}
 		else if (!GlobalVariables.GetTutorialCompleted (5)) { GameController.BoxDropChance = 100; Enemy.tutorialFirstBoxDrop1 += LaunchTutorial; }
     }
 

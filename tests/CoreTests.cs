@@ -80,19 +80,21 @@ namespace Game.Tests
             Assert.Equal("0 (" + Last(o, "BossFame/FameText") + ")", Last(o, "Fame"));
             Assert.NotEqual("0 (+0)", Last(o, "Fame"));
             o = Run(Saved("WORLD_LEVEL=95,WORLD_SUB_LEVEL=1,CREW0=1200"), "wait 6", Top, "quit");
-            Assert.Equal(new[] { "0 (+0)", "true" }, new[] { Last(o, "Fame"), (Last(o, "WorldLevel") != "95").ToString().ToLower() });
+            Assert.NotEqual("95", Last(o, "WorldLevel"));   // its boss fell, and paid nothing
+            Assert.Equal("0 (+0)", Last(o, "Fame"));
         }
 
         [Fact]
         public void CaptainBuyFromTapGoldRaisesTapDamage()
         {
-            string o = Run(Play.NewFolder(), "tap 150", "show Captain", Top, "click Captain/BuyButton", "show Captain", Top, "quit");
+            string f = Play.NewFolder(), o = Run(f, "tap 150", "show Captain", Top, "click Captain/BuyButton", "show Captain", Top, "quit");
             string[] level = All(o, "Captain/Level/Text"), cost = All(o, "Captain/BuyButton/Cost"), money = All(o, "Money"), dpt = All(o, "Canvas/DPT");
             Assert.Equal(int.Parse(level[0]) + 1, int.Parse(level[1]));
             Assert.Equal(N(money[0]) - N(cost[0]), N(money[1]));
             Assert.NotEqual(cost[0], cost[1]);
             Assert.NotEqual(N(dpt[0]), N(dpt[1]));
             Assert.Equal(N(Last(o, "Captain/Damage")), N(dpt[1]));
+            Assert.Equal(level[1], Last(Run(f, "wait 3", "show Captain", "quit"), "Captain/Level/Text"));
         }
 
         [Fact]
@@ -166,7 +168,7 @@ namespace Game.Tests
             string f = Saved("WORLD_LEVEL=300,HIGHEST_ZONE=300,CREW0=1000,CAPTAIN_LEVEL=40,SKILL_AUTO_TAP=1",
                 "QUEUED_FAME\t7;OBTAINED_FAME\t3;LAST_SAVED_TIME\t" + DateTime.Now.AddDays(-1).ToBinary());
             // The offline gold of a day at level 300, taken after the first reset, buys 2000 crew levels: one queued fame.
-            var c = new List<string> { "wait 3", Top, "click ResetButton", Yes, "wait 4", Top, "show Crew (0)/Level", "show Captain/Level", "show Skill 0/level scroll",
+            var c = new List<string> { "wait 3", Top, "click ResetButton", Yes, "wait 4", Top, "show Crew (0)/Level", "show Captain", "show Skill 0/level scroll",
                 "click GoldScreen(Clone)/NormalGoldButton", Group, "click Flags_BuyGroup/x100" };
             for (int i = 0; i < 20; i++) c.Add("click Crew (" + i % 10 + ")/BuyButton");
             c.AddRange(new[] { Top + "/Fame", "click ResetButton", Yes, "wait 4", Top, "tap 20", Top + "/Money", "quit" });
@@ -175,6 +177,7 @@ namespace Game.Tests
             Assert.Equal(new[] { "3 (+7)", "10 (+0)", "10 (+1)", "11 (+0)" }, All(o, "Fame"));
             Assert.Equal(new[] { "300", "1", "1" }, All(o, "WorldLevel"));
             Assert.Equal(new[] { "0", "1", "0", "0" }, new[] { All(o, "Crew (0)/Level/Text")[0], All(o, "Captain/Level/Text")[0], Last(o, "nivel"), All(o, "Money")[1] });
+            Assert.Equal(N(All(o, "Captain/Damage")[0]), N(All(o, "Canvas/DPT")[1]));   // taps deal the level-1 captain's damage
             Assert.NotEqual("0", Last(o, "Money"));   // plays on
             o = Run(f, "wait 3", Top, "quit");
             Assert.Equal(new[] { "11 (+0)", "1" }, new[] { Last(o, "Fame"), Last(o, "WorldLevel") });
