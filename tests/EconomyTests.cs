@@ -71,11 +71,14 @@ namespace Game.Tests
         public void GoldVideoDoublesTheGoldOfEachKillAndThenWaits()
         {
             string f = Play.NewFolder();
-            string[] kills = C("tap 30", "wait 5", Show(TOP + "Money", TOP + "WorldSubLevel"));
+            // Three single kills before the video and three after, all in level 1 (a fixed gold per kill).
+            object[] kills = Enumerable.Repeat(C("tap 12", "wait 2", Show(TOP + "Money", TOP + "WorldSubLevel")), 3).ToArray();
             string o = Start(f, "wait 5", COLLECT, "wait 4", Show(TOP + "Money", TOP + "WorldSubLevel"), kills, "click " + TOP + "VideoButton",
                 "click PopUp(Clone)/Screen/OkLeftButton", "wait 2", Show(TOP + "Money", TOP + "WorldSubLevel"), kills, "show " + TOP);
-            Func<int, double> rate = i => (N(o, TOP + "Money", i + 1) - N(o, TOP + "Money", i)) / (N(o, TOP + "WorldSubLevel", i + 1) - N(o, TOP + "WorldSubLevel", i));
-            Assert.Equal(2 * rate(0), rate(2));
+            // The gold of a plain kill: the least one kill paid (a rare mimic pays ten times more).
+            Func<int, double> kill = from => Enumerable.Range(from, 3).Where(i => N(o, TOP + "WorldSubLevel", i + 1) - N(o, TOP + "WorldSubLevel", i) == 1)
+                .Min(i => N(o, TOP + "Money", i + 1) - N(o, TOP + "Money", i));
+            Assert.Equal(2 * kill(0), kill(4));
             Assert.DoesNotContain("VideoButton]", o.Substring(o.LastIndexOf(TOP + "Money")));
             Assert.DoesNotContain("VideoButton]", Start(f, "wait 2", "show " + TOP));   // it waits its time across a restart
         }
