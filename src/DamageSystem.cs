@@ -153,7 +153,9 @@ public class DamageSystem : MonoBehaviour
     {
         double damage = GameController.dpt;
 
-        if (UnityEngine.Random.Range(0f, 100f) < GameController.CriticalChance)
+        // A treasure's critical chance raises the game's chance by its percent, as the artifacts do.
+        float criticalChance = GameController.CriticalChance + GameController.CriticalChance * TreasuresManager.CriticProbabilityEffect / 100;
+        if (UnityEngine.Random.Range(0f, 100f) < criticalChance)
         {
             damage *= GameController.CriticalDamage;
             AudioManager.instance.PlaySFX(AudioManager.SFX.TapCritical);
@@ -217,7 +219,8 @@ public class DamageSystem : MonoBehaviour
 
         if (e.IsBoss)
         {
-            life = Math.Ceiling(life + life * bossLifeArtifactEffect / 100);
+            // The artifacts' effect is negative; the treasures' is kept positive and shown with a minus.
+            life = Math.Ceiling(life + life * (bossLifeArtifactEffect - TreasuresManager.BossLifeEffect) / 100);
         }
 
         e.MaxHitpoints = life;

@@ -111,6 +111,17 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void HeldBossLifeTreasureShortensTheBoss()
+        {
+            string[] f = { Play.NewFolder(), Play.NewFolder() };
+            foreach (string d in f) { Pref(d, "WORLD_LEVEL", "5"); Pref(d, "HIGHEST_ZONE", "5"); }
+            Pref(f[1], "TRS_ID_0", "<slot><name>Held</name><type>Common</type><color>#FFFFFF</color><frameimage>t_comun</frameimage><treasureimage>trs_goblet_0</treasureimage>" +
+                "<effects><effect quantity=\"50\" description=\"boss life\" type=\"BOSS_LIFE\" /></effects><expression>%</expression></slot>", "string");
+            double[] life = f.Select(d => Num(Run(d, "show " + TOP + "EnemyHitpoints"), TOP + "EnemyHitpoints")).ToArray();
+            Assert.Equal(Math.Ceiling(life[0] / 2), life[1]);   // shown as -50%
+        }
+
+        [Fact]
         public void SwapReplacesTheHeldTreasureAndItsBonus()
         {
             string f = Play.NewFolder();
