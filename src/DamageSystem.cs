@@ -146,7 +146,7 @@ public class DamageSystem : MonoBehaviour
     }
 
     /// <summary>
-    /// The captain's damage per tap; a critical hit (CriticalChance percent) multiplies it by
+    /// The captain's damage per tap; a critical hit (CriticalChance percent, raised by treasures) multiplies it by
     /// CriticalDamage.
     /// </summary>
     void DealTapDamage()
@@ -202,7 +202,7 @@ public class DamageSystem : MonoBehaviour
     /// <summary>
     /// Makes the enemy the target and gives it its life for its level: 10 * (1.6^(L-1) + L - 1)
     /// with L capped at 140, times 1.15 per level above 140 (the coin base the gold formulas use),
-    /// more for bosses, where the boss life artifact applies.
+    /// more for bosses, where the boss life artifact and held treasures apply.
     /// </summary>
     public void SetEnemy(Enemy e)
     {
