@@ -820,6 +820,27 @@ public class InventoryManager : MonoBehaviour, IData, ISetVisibility
             idSlotToBuy = ObscuredPrefs.GetInt(Global.GlobalConstants.STORE_SLOT_ID);
         }
 
+        // A reload (after a cloud download) starts from what the prefs hold: the artifacts and
+        // treasures held now, their effects and their slots go first.
+        for (int i = 0; i < allArtifacts.Count; i++)
+        {
+            allArtifacts[i].currentEffectQuantity = 0;
+            allArtifacts[i].LoadEffect();
+            Destroy(allArtifactsSlots[i]);
+        }
+        for (int i = 0; i < allTreasures.Count; i++)
+        {
+            for (int e = 0; e < allTreasures[i].numEffects; e++) allTreasures[i].effectQuantity[e] *= -1;
+            allTreasures[i].LoadEffect();
+            Destroy(allTreasuresSlots[i]);
+        }
+        allArtifacts.Clear();
+        allArtifactsSlots.Clear();
+        allTreasures.Clear();
+        allTreasuresSlots.Clear();
+        ArtifactsManager.IDsOwned.Clear();
+        ArtifactsManager.UpdateDPSEffect();
+
         // Artifacts load before treasures, and all of this must finish before the empty slots and
         // the buy slot are added at the end of the grid.
         LoadArtifacts();
