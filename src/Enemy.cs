@@ -273,6 +273,19 @@ public class Enemy : MonoBehaviour
         {
             // The level-100 boss grants 1 extra fame, queued before the regular boss fame.
             GameController.AddQueuedFame(1);
+
+            if (!Global.GlobalVariables.GetTutorialCompleted(9))
+            {
+                TutorialManager.OnFinishedInit += SendTutorialEvent;
+                if (Global.GlobalVariables.tutorialGO == null)
+                {
+                    Global.GlobalVariables.InstantiateTutorial();
+                }
+                else
+                {
+                    SendTutorialEvent();
+                }
+            }
         }
         if (LevelController.givenFame > 0)
         {

@@ -543,6 +543,15 @@ public class Mission : MonoBehaviour {
 		backgroundImage.transform.parent.transform.DOScale(0.95f, 1).SetLoops(-1, LoopType.Yoyo).SetEase(Ease.Linear);
 
 		missionManager.AddMissionToCounter();
+
+		if (!Global.GlobalVariables.GetTutorialCompleted(4))
+		{
+			TutorialManager.OnFinishedInit += SendTutorialEvent;
+			if (Global.GlobalVariables.tutorialGO == null)
+				Global.GlobalVariables.InstantiateTutorial();
+			else
+				SendTutorialEvent();
+		}
 	}
 
 	private void SendTutorialEvent()

@@ -105,6 +105,8 @@ public class TutorialManager : MonoBehaviour {
 				GameController.BoxDropChance = 0;
 				MoveCursor (new Vector3 (50, 280, 0));
 
+				LoadTutorialText (0);
+
                 GlobalVariables.SetTutorialAsCompleted(0, true);
 
                 // Removing before adding keeps a single subscription if this step runs twice.
@@ -532,6 +534,17 @@ public class TutorialManager : MonoBehaviour {
 		} else {
 			StartCoroutine (ActivateCloseButton (false));
 			Global.GlobalVariables.tutorialPopup.transform.position = new Vector3 (0, -3000, 0);
+
+			// Closing a text starts the step that waits on it.
+			if (tutorialFirstBoxDrop3 != null) {
+				tutorialFirstBoxDrop3 (TUTORIAL_TYPES.TUT_WAREHOUSE1BOX3);
+			}
+			if (tutorialFifthBoxDrop3 != null) {
+				tutorialFifthBoxDrop3 (TUTORIAL_TYPES.TUT_WAREHOUSE5BOX3);
+			}
+			if (tutorialSpinning2 != null) {
+				tutorialSpinning2 (TUTORIAL_TYPES.TUT_SPINNING2);
+			}
 		}
 	}
 
@@ -648,18 +661,41 @@ public class TutorialManager : MonoBehaviour {
 		tutorialText = GlobalVariables.tutorialPopup.transform.Find ("TutorialCanvas/TutorialText").GetComponent<Text> ();
 		closeButton = GlobalVariables.closeTextButton.GetComponent<Button> ();
 
+		// The side steps wait on the first finished mission and the first fame.
+		if (!GlobalVariables.GetTutorialCompleted (4)) {
+			Mission.tutorialMission1 += LaunchTutorial;
+		}
+		if (!GlobalVariables.GetTutorialCompleted (9)) {
+			Enemy.tutorialFirstFame += LaunchTutorial;
+		}
+
         if (OnFinishedInit != null) {
 			OnFinishedInit ();
 		}
 
-		// The main chain goes on from its first step not completed yet; no boxes drop before the first crew member.
-		if (!GlobalVariables.GetTutorialCompleted (1)) { tutorialText.text = LM.GetText (GlobalConstants.T_TUTORIAL, 0); LaunchTutorial (TUTORIAL_TYPES.TUT_WELCOME); }
-		else if (!GlobalVariables.GetTutorialCompleted (3)) {
+		// The main chain goes on from the step after the last one saved; no boxes drop before the first crew member.
+		if (!GlobalVariables.GetTutorialCompleted (1)) {
+			LaunchTutorial (TUTORIAL_TYPES.TUT_WELCOME);
+		} else if (!GlobalVariables.GetTutorialCompleted (3)) {
 			GameController.BoxDropChance = 0;
-			if (!GlobalVariables.GetTutorialCompleted (2)) GameController.tutorialBuyCaptain1 += LaunchTutorial;
-			else GameController.tutorialBuyCrew1 += LaunchTutorial;
+			if (!GlobalVariables.GetTutorialCompleted (2)) {
+				GameController.tutorialBuyCaptain1 += LaunchTutorial;
+			} else {
+				GameController.tutorialBuyCrew1 += LaunchTutorial;
+			}
+		} else if (!GlobalVariables.GetTutorialCompleted (5)) {
+			GameController.BoxDropChance = 100;
+			Enemy.tutorialFirstBoxDrop1 += LaunchTutorial;
+		} else if (!GlobalVariables.GetTutorialCompleted (6)) {
+			Warehouse.tutorialFifthBoxDrop2 += LaunchTutorial;
+		} else if (!GlobalVariables.GetTutorialCompleted (15)) {
+			Wheel.tutorialSpinning1 += LaunchTutorial;
+		} else if (!GlobalVariables.GetTutorialCompleted (17)) {
+			// The wheel's treasure does not outlast a start, so the tutorial's reroll brings it again.
+			Wheel.tutorialSpinning3 += LaunchTutorial;
+		} else if (!GlobalVariables.GetTutorialCompleted (18)) {
+			LaunchTutorial (TUTORIAL_TYPES.TUT_SHOP1);
 		}
-		else if (!GlobalVariables.GetTutorialCompleted (5)) { GameController.BoxDropChance = 100; Enemy.tutorialFirstBoxDrop1 += LaunchTutorial; }
     }
 
 	public static event ActivateGemsCounterEvent OnActivateGemsCounterEvent;
@@ -671,7 +707,7 @@ public class TutorialManager : MonoBehaviour {
 	public delegate void TutorialCloseMission (TUTORIAL_TYPES index);
 
 	/// <summary>
-	/// Raised only from outside this class. LaunchTutorial subscribes to it at TUT_WAREHOUSE1BOX2.
+	/// Raised when the tutorial text is closed. LaunchTutorial subscribes to it at TUT_WAREHOUSE1BOX2.
 	/// </summary>
 	public static event TutorialFirstBoxDrop3 tutorialFirstBoxDrop3;
 

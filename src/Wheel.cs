@@ -739,6 +739,14 @@ public class Wheel : MonoBehaviour, IData
 
     void OnRerollBtnClicked()
     {
+        // The tutorial's reroll is free and lands on the treasure.
+        if (tutorialSpinning3 != null)
+        {
+            tutorialSpinning3(TutorialManager.TUTORIAL_TYPES.TUT_SPINNING3);
+            ResetShot();
+            FakeWheelRotation(1);
+            return;
+        }
         rerollButton.interactable = false;
         acceptButton.interactable = false;
         if (InternetChecker.IsConnected(true) && PlayFabClientAPI.IsClientLoggedIn())
