@@ -6,7 +6,6 @@ namespace PlayFab {
   using S = StandIn.Server;
   public class PlayFabError {
     public PlayFabErrorCode Error; public string ErrorMessage; public Dictionary<string, List<string>> ErrorDetails; public int HttpCode;
-    public string GenerateErrorReport() => Error + ": " + ErrorMessage;
   }
   public static class PlayFabSettings { public static string TitleId; }
   public enum PlayFabErrorCode { AccountAlreadyLinked, AccountBanned, AccountNotFound, InvalidParams, InvalidUsername, InvalidUsernameOrPassword, LinkedAccountAlreadyClaimed,
@@ -160,7 +159,7 @@ namespace PlayFab.ClientModels {
  public class LoginWithAndroidDeviceIDRequest { public string AndroidDeviceId; public string TitleId; public bool? CreateAccount; }
  public class LoginWithFacebookRequest { public string AccessToken; public string TitleId; public bool? CreateAccount; }
  public class LoginWithGoogleAccountRequest { public string ServerAuthCode; public string TitleId; public bool? CreateAccount; }
- public class LoginResult { public string PlayFabId; public string SessionTicket; public bool NewlyCreated; }
+ public class LoginResult { public string PlayFabId; public string SessionTicket; }
  public class RemoveFriendRequest { public string FriendPlayFabId; } public class RemoveFriendResult {}
  public class UnlinkAndroidDeviceIDRequest {} public class UnlinkAndroidDeviceIDResult {} public class UnlinkIOSDeviceIDResult {}
  public class UpdatePlayerStatisticsRequest { public List<StatisticUpdate> Statistics; } public class UpdatePlayerStatisticsResult {}

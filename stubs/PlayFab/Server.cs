@@ -14,33 +14,19 @@ namespace StandIn
 {
     public static class Server
     {
-        /// Added to the server clock; env GAME_SERVER_CLOCK_DAYS adds days too.
-        public static TimeSpan ClockOffset;
-
+        /// The server clock; env GAME_SERVER_CLOCK_DAYS moves it on by days.
         public static DateTime Now
         {
             get
             {
                 double days;
                 double.TryParse(Environment.GetEnvironmentVariable("GAME_SERVER_CLOCK_DAYS"), NumberStyles.Float, CultureInfo.InvariantCulture, out days);
-                return DateTime.UtcNow + ClockOffset + TimeSpan.FromDays(days);
+                return DateTime.UtcNow + TimeSpan.FromDays(days);
             }
         }
 
         /// The logged-in player's id on this server, or null.
         public static string PlayerId { get { return session != null && sessionFile == FilePath ? session : null; } }
-
-        public static int Balance(string playFabId, string currency)
-        {
-            Account a; return Accounts.TryGetValue(playFabId, out a) ? Bal(a, currency) : 0;
-        }
-
-        public static string UserData(string playFabId, string key)
-        {
-            Account a; string v = null;
-            if (Accounts.TryGetValue(playFabId, out a)) a.Data.TryGetValue(key, out v);
-            return v;
-        }
 
         /// A restart: the client session ends and the state is read from disk again when next used.
         public static void Reload() { state = null; session = null; }
@@ -147,8 +133,7 @@ namespace StandIn
         {
             if (string.IsNullOrEmpty(key)) throw Fail(PlayFabErrorCode.InvalidParams, "Invalid input parameters");
             Account a = Accounts.Values.FirstOrDefault(match);
-            bool made = a == null;
-            if (made)
+            if (a == null)
             {
                 if (create != true) throw Fail(PlayFabErrorCode.AccountNotFound, "User not found");
                 a = new Account { Id = NewId() };
@@ -158,7 +143,7 @@ namespace StandIn
             }
             session = a.Id;
             sessionFile = stateFile;
-            return new LoginResult { PlayFabId = a.Id, SessionTicket = a.Id + "-" + NewId(), NewlyCreated = made };
+            return new LoginResult { PlayFabId = a.Id, SessionTicket = a.Id + "-" + NewId() };
         }
 
         /// Links an id (device, Facebook, Google) to the player unless another account holds it.

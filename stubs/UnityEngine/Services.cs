@@ -17,7 +17,6 @@ namespace UnityEngine
         internal static int frames;
         public static float deltaTime => dt;
         public static float time => (float)t;
-        public static int frameCount => frames;
         public static float timeScale { get; set; } = 1;
         public static float timeSinceLevelLoad => (float)level;
     }
@@ -26,7 +25,7 @@ namespace UnityEngine
     {
         internal class Frame
         {
-            public bool down, held, up, pointer;
+            public bool down, held, pointer;
             public Vector3? mouse;
             public Touch[] touches = Array.Empty<Touch>();
             public readonly List<KeyCode> keys = new List<KeyCode>();
@@ -35,7 +34,7 @@ namespace UnityEngine
                 pointer = held = true; down = phase == TouchPhase.Began; mouse = p;
                 touches = new[] { new Touch { ph = phase, pos = p, delta = delta } };
             }
-            public void Release(Vector3 p) { pointer = up = true; mouse = p; touches = new[] { new Touch { ph = TouchPhase.Ended, pos = p } }; }
+            public void Release(Vector3 p) { pointer = true; mouse = p; touches = new[] { new Touch { ph = TouchPhase.Ended, pos = p } }; }
         }
         static readonly List<Frame> queue = new List<Frame>();
         static Frame now = new Frame();
@@ -61,7 +60,6 @@ namespace UnityEngine
         public static bool GetKeyDown(KeyCode key) => now.keys.Contains(key);
         public static bool GetMouseButton(int button) => button == 0 && now.held;
         public static bool GetMouseButtonDown(int button) => button == 0 && now.down;
-        public static bool GetMouseButtonUp(int button) => button == 0 && now.up;
         public static Touch GetTouch(int index) => now.touches[index];
         public static int touchCount => now.touches.Length;
         public static Vector3 mousePosition => mouse;
@@ -202,7 +200,6 @@ namespace UnityEngine
         static readonly bool on = Environment.GetEnvironmentVariable("GAME_LOG") == "1";
         public static void Log(object message) { if (on) Console.Error.WriteLine(message); }
         public static void LogWarning(object message) { if (on) Console.Error.WriteLine("Warning: " + message); }
-        public static void LogError(object message) { if (on) Console.Error.WriteLine("Error: " + message); }
         public static bool isDebugBuild => false;
     }
 
