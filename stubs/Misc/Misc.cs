@@ -7,9 +7,8 @@ using UnityEngine;
 // In-game log viewer; nothing is drawn.
 public class Reporter : MonoBehaviour
 {
-    bool shown;
     public void OnGUIDraw() { }
-    public void doShow() { shown = true; }
+    public void doShow() { }
 }
 
 // Vungle ads: an ad is available while the device is online; a played ad finishes its video a couple of frames later.

@@ -214,10 +214,9 @@ namespace UnityEngine
     }
     public sealed class Animation : Behaviour
     {
-        bool playing;
         public bool playAutomatically { get; set; } = true;
-        public bool Play() { playing = true; return true; }
-        public void Stop() { playing = false; }
+        public bool Play() { return true; }
+        public void Stop() { }
     }
     public sealed class Camera : Behaviour
     {
