@@ -3,8 +3,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
 using Xunit;
+using static Game.Tests.Play;
 
 namespace Game.Tests
 {
@@ -16,28 +16,15 @@ namespace Game.Tests
         /// A player folder with prefs saved as the game saves them: "KEY=5" ints, "KEY=s5" strings; obscured "KEY\tV;KEY\tV".
         static string Saved(string prefs, string obscured = "")
         {
-            string folder = Play.NewFolder(), dir = Directory.CreateDirectory(Path.Combine(folder, "p")).FullName;
-            var items = prefs.Split(',').Select(kv => kv.Split('=')).Select(kv =>
-                "\"" + kv[0] + "\":[\"" + (kv[1][0] == 's' ? "string\",\"" + kv[1].Substring(1) : "int\",\"" + kv[1]) + "\"]");
-            File.WriteAllText(Path.Combine(dir, "playerprefs.json"), "{" + string.Join(",", items) + "}");
-            File.WriteAllText(Path.Combine(dir, "obscuredprefs.txt"), obscured.Replace(';', '\n'));
+            string folder = Play.NewFolder();
+            foreach (string[] kv in prefs.Split(',').Select(kv => kv.Split('='))) Pref(folder, kv[0], kv[1].TrimStart('s'), kv[1][0] == 's' ? "string" : "int");
+            foreach (string[] kv in obscured.Split(';', StringSplitOptions.RemoveEmptyEntries).Select(kv => kv.Split('\t'))) Obscured(folder, kv[0], kv[1]);
             return folder;
         }
 
         static string Run(string folder, params string[] c) => Play.Run(folder, "p", c);
         static string Day(string folder, string days, params string[] c) => Play.Run(new Dictionary<string, string> { ["GAME_SERVER_CLOCK_DAYS"] = days }, folder, "p", c);
-
-        /// Every value shown for a path ending so, in order.
-        static string[] All(string o, string path) => Regex.Matches(o, Regex.Escape(path) + ": (.*)").Select(m => m.Groups[1].Value.Trim()).ToArray();
-        static string Last(string o, string path) => All(o, path).LastOrDefault();
         static TimeSpan T(string clock) => TimeSpan.Parse("0:" + clock);
-
-        /// A number as the game shows it ("1.05K", "90K", "100 DPS").
-        static double N(string shown)
-        {
-            Match m = Regex.Match(shown, @"([\d.]+)([KMB]?)");
-            return double.Parse(m.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture) * Math.Pow(1000, "_KMB".IndexOf((m.Groups[2].Value + "_")[0]));
-        }
 
         [Fact]
         public void TapsKillEnemiesForCoinsAndLevelFiveBringsAMiniBoss()

@@ -1,12 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using Xunit;
 using static Game.Tests.EconomyTests;
+using static Game.Tests.Play;
 
 namespace Game.Tests
 {
@@ -17,14 +16,6 @@ namespace Game.Tests
         internal const string TOP = "Menu/UI/Top/Canvas/", MIS = "Content/Mission 0/", GOLD = "GoldScreen(Clone)/", COLLECT = "click DailyRewards(Clone)/Collect_Button";
         internal const string CREW = "Crew (0)/", CAPTAIN = "Content/Captain/", SHOP = "click ButtonCanvas/ShopButton", YES = "click BuyConfirmation(Clone)/Popup/YesButton";
 
-        internal static List<string> All(string o, string path) { return Regex.Matches(o, Regex.Escape(path) + ": ([^\n]*)").Select(m => m.Groups[1].Value).ToList(); }
-        // A shown number with its thousands suffix (1.44K).
-        internal static double N(string s)
-        {
-            Match m = Regex.Match(s, @"([\d.]+)([KMBT]?)");
-            return double.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture) * Math.Pow(1000, " KMBT".IndexOf(m.Groups[2].Value.PadLeft(1)));
-        }
-        internal static double N(string o, string path, int nth = 0) { return N(All(o, path)[nth]); }
         internal static string[] Show(params string[] paths) { return paths.Select(p => "show " + p).ToArray(); }
         internal static string[] C(params object[] parts) { return parts.SelectMany(p => p is string s ? new[] { s } : C(((IEnumerable<object>)p).ToArray())).ToArray(); }
 
@@ -89,10 +80,7 @@ namespace Game.Tests
             string f = Play.NewFolder(), IDOL = "StoreIdolButton(Clone)", FAME = "StoreFameButton(Clone)", PRICE = "/PriceTexts/NormalPrice";
             string o = Start(f, Crew, SHOP, Show(IDOL, FAME, TOP + "DPS"));
             double idol = N(o, IDOL + PRICE), fame = N(o, FAME + PRICE), dps = N(o, TOP + "DPS");
-            string s = Path.Combine(f, "server", "server.json");
-            JsonNode d = JsonNode.Parse(File.ReadAllText(s));
-            foreach (var account in d.AsObject()) account.Value["Money"]["GM"] = idol + fame - 1;   // gems earned in play
-            File.WriteAllText(s, d.ToJsonString());
+            Gems(f, idol + fame - 1);   // gems earned in play
             o = Start(f, "wait 3", SHOP, "show " + TOP, "click " + IDOL, YES, "wait 2", "show " + TOP, "click " + FAME, YES, "wait 2", "show " + TOP,
                 "click StoreGreenButton(Clone)", "wait 2", "show " + TOP);
             Assert.Equal(2 * dps, N(o, TOP + "DPS", 1));

@@ -1,12 +1,9 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text.Json;
-using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
-using System.Xml.Linq;
 using Xunit;
+using static Game.Tests.Play;
 
 namespace Game.Tests
 {
@@ -23,31 +20,7 @@ namespace Game.Tests
         static readonly string[] Keep = Treasure.Concat(new[] { "click " + TC + "GetTreasureButton", "wait 4" }).ToArray();
 
         static string Run(string f, params object[] cmds) { return Play.Run(f, "p", new object[] { "wait 5" }.Concat(cmds).Append("quit").SelectMany(c => c as string[] ?? new[] { (string)c }).ToArray()); }
-        static string Value(string o, string path, int nth = 0) { return Regex.Matches(o, Regex.Escape(path) + ": ([^\n]*)")[nth].Groups[1].Value; }
-        static double Num(string o, string path, int nth = 0) { return double.Parse(Regex.Match(Value(o, path, nth), @"[\d.]+").Value, System.Globalization.CultureInfo.InvariantCulture); }
-        static string Text(string screen, int id)
-        {
-            var x = XDocument.Load(Path.Combine(AppContext.BaseDirectory, "Resources", "Languages", "english.xml"));
-            return x.Descendants("pantalla").First(p => (string)p.Attribute("id") == screen).Elements("t").First(t => (string)t.Attribute("id") == id + "").Value.Split("\\n")[0];
-        }
-
-        // Saved state written before a start the way the game saves it: player prefs, anti-cheat prefs, the server's gem balance.
-        static void Pref(string f, string key, string value, string type = "int")
-        {
-            string file = Path.Combine(f, "p", "playerprefs.json");
-            Directory.CreateDirectory(Path.GetDirectoryName(file));
-            var d = File.Exists(file) ? JsonSerializer.Deserialize<Dictionary<string, string[]>>(File.ReadAllText(file)) : new Dictionary<string, string[]>();
-            d[key] = new[] { type, value };
-            File.WriteAllText(file, JsonSerializer.Serialize(d));
-        }
-        static void Obscured(string f, string key, string value) { Directory.CreateDirectory(Path.Combine(f, "p")); File.AppendAllText(Path.Combine(f, "p", "obscuredprefs.txt"), key + "\t" + value + "\n"); }
-        static void Gems(string f, int gems)
-        {
-            string file = Path.Combine(f, "server", "server.json");
-            JsonNode d = JsonNode.Parse(File.ReadAllText(file));
-            foreach (var account in d.AsObject()) account.Value["Money"]["GM"] = gems;
-            File.WriteAllText(file, d.ToJsonString());
-        }
+        static string Text(string screen, int id) { return Play.Text("english", screen, id).Split("\\n")[0]; }
 
         [Fact]
         public void ArtifactIsBoughtLevelledUpAndSoldForFame()
@@ -57,15 +30,15 @@ namespace Game.Tests
             Pref(f, "CREW0", "20"); Pref(f, "CAPTAIN_LEVEL", "50"); Pref(f, "NUM_ARTIFACTS_GENERATED", "1"); Pref(f, "ARTIFACT_PLACEHOLDER_0", "11"); Obscured(f, "OBTAINED_FAME", "10");
             string a = Run(f, "show Menu/UI/Top", MERCHANT, "click ArtifactsCanvas/Offers/Offer 0",
                 "show ArtifactsCanvas", "click ArtifactsCanvas/buyButton", "wait 4", "show Menu/UI/Top", INV, "show InventoryCanvas", "click InventoryCanvas/LvlUpButton", "show Menu/UI/Top");
-            Assert.Equal(10 - Num(a, "ArtifactsCanvas/buyArtifactPrice"), Num(a, TOP + "Fame", 1));
+            Assert.Equal(10 - N(a, "ArtifactsCanvas/buyArtifactPrice"), N(a, TOP + "Fame", 1));
             Assert.Equal(Value(a, "ArtifactsCanvas/artifactName"), Value(a, "InventoryCanvas/Description/TreasureName"));
-            Assert.Equal(Num(a, TOP + "Fame", 1) - Num(a, "InventoryCanvas/LvlUpButton/Text"), Num(a, TOP + "Fame", 2));
-            foreach (string stat in new[] { "DPS", "DPT" }) Assert.True(Num(a, TOP + stat) < Num(a, TOP + stat, 1) && Num(a, TOP + stat, 1) < Num(a, TOP + stat, 2), a);
+            Assert.Equal(N(a, TOP + "Fame", 1) - N(a, "InventoryCanvas/LvlUpButton/Text"), N(a, TOP + "Fame", 2));
+            foreach (string stat in new[] { "DPS", "DPT" }) Assert.True(N(a, TOP + stat) < N(a, TOP + stat, 1) && N(a, TOP + stat, 1) < N(a, TOP + stat, 2), a);
             string b = Run(f, "show Menu/UI/Top", INV, "show InventoryCanvas", "click InventoryCanvas/sellArtifactButtonGO", "show SellArtifact(Clone)",
                 "click SellArtifact(Clone)/sellNormalButton", "wait 3", "show Menu/UI/Top", "show InventoryCanvas");
             Assert.Equal("Lvl. 2", Value(b, "Slot(Clone)/LevelText"));
-            Assert.Equal(Num(b, TOP + "Fame") + Num(b, "SellArtifact(Clone)/normalFameText"), Num(b, TOP + "Fame", 1));
-            foreach (string stat in new[] { "DPS", "DPT" }) Assert.Equal((Num(a, TOP + stat, 2), Num(a, TOP + stat)), (Num(b, TOP + stat), Num(b, TOP + stat, 1)));
+            Assert.Equal(N(b, TOP + "Fame") + N(b, "SellArtifact(Clone)/normalFameText"), N(b, TOP + "Fame", 1));
+            foreach (string stat in new[] { "DPS", "DPT" }) Assert.Equal((N(a, TOP + stat, 2), N(a, TOP + stat)), (N(b, TOP + stat), N(b, TOP + stat, 1)));
             Assert.Single(Regex.Matches(b, @"Slot\(Clone\)/LevelText"));
         }
 
@@ -78,7 +51,7 @@ namespace Game.Tests
                 "click ArtifactsCanvas/buyButton", "click ArtifactsCanvas/rerollButton", "wait 3", "show Menu/UI/Top", "click ArtifactsCanvas/rerollButton");
             Assert.Contains("buyButton is not clickable now", o);
             Assert.Contains("rerollButton is not clickable now", o);
-            Assert.Equal(0, Num(o, TOP + "Fame"));
+            Assert.Equal(0, N(o, TOP + "Fame"));
             Assert.DoesNotContain("ArtifactsScrollView/Content/Slot(Clone)", Run(f, INV, "show InventoryCanvas"));
         }
 
@@ -107,7 +80,7 @@ namespace Game.Tests
             string rich = Run(f, Treasure, "click " + TC + "GenerateNewTreasure", "wait 3", "show " + TC, "show Menu/UI/Top");
             Assert.Equal("90", Value(rich, TC + "GenerateNewTreasure/CostText", 2));
             Assert.Equal("72%", Value(rich, TC + "Odds/Common", 2));
-            Assert.Equal(55, Num(rich, TOP + "Gems"));
+            Assert.Equal(55, N(rich, TOP + "Gems"));
         }
 
         [Fact]
@@ -117,7 +90,7 @@ namespace Game.Tests
             foreach (string d in f) { Pref(d, "WORLD_LEVEL", "5"); Pref(d, "HIGHEST_ZONE", "5"); }
             Pref(f[1], "TRS_ID_0", "<slot><name>Held</name><type>Common</type><color>#FFFFFF</color><frameimage>t_comun</frameimage><treasureimage>trs_goblet_0</treasureimage>" +
                 "<effects><effect quantity=\"50\" description=\"boss life\" type=\"BOSS_LIFE\" /></effects><expression>%</expression></slot>", "string");
-            double[] life = f.Select(d => Num(Run(d, "show " + TOP + "EnemyHitpoints"), TOP + "EnemyHitpoints")).ToArray();
+            double[] life = f.Select(d => N(Run(d, "show " + TOP + "EnemyHitpoints"), TOP + "EnemyHitpoints")).ToArray();
             Assert.Equal(Math.Ceiling(life[0] / 2), life[1]);   // shown as -50%
         }
 
@@ -133,8 +106,8 @@ namespace Game.Tests
                 "show Menu/UI/Top", INV, "show InventoryCanvas"), name = Value(o, TC + "InfoContainer/TreasureName");
             Assert.Equal("<color=#FFFFFF>Held 0</color>", Value(o, "InventoryTreasureName"));
             Match bonus = Regex.Match(o.Split("NewTreasure/Effects: ")[1].Split("clicked")[0], @"\+(\d+)% crew DPS");
-            double expected = Num(o, TOP + "DPS") / 1.3 * (1.2 + (bonus.Success ? double.Parse(bonus.Groups[1].Value) : 0) / 100);
-            Assert.InRange(Num(o, TOP + "DPS", 1), expected - 1, expected + 1);
+            double expected = N(o, TOP + "DPS") / 1.3 * (1.2 + (bonus.Success ? double.Parse(bonus.Groups[1].Value) : 0) / 100);
+            Assert.InRange(N(o, TOP + "DPS", 1), expected - 1, expected + 1);
             Assert.Equal(name, Value(o, "InventoryCanvas/Description/TreasureName"));
         }
 
@@ -147,7 +120,7 @@ namespace Game.Tests
                 Spin("-20 5 10"), "show " + W, "show Menu/UI/Top", ACCEPT, "wait 3", "show Menu/UI/Top", BAR + "Warehouse", "wait 2", "show " + W);
             Assert.Contains("touched CargoBox(Clone)", o);
             Assert.Equal(Value(o, W + "wheel/Prizes/prize_1/prize_text"), Value(o, W + "FinalPrize/prize_text"));
-            Assert.True(Num(o, TOP + "Money", 1) >= Num(o, TOP + "Money") + Num(o, W + "FinalPrize/prize_text"), o);
+            Assert.True(N(o, TOP + "Money", 1) >= N(o, TOP + "Money") + N(o, W + "FinalPrize/prize_text"), o);
             Assert.Contains("nothing at " + W, o);
             Assert.Contains("\"NUM_BOXES\":[\"int\",\"0\"]", File.ReadAllText(Path.Combine(f, "p", "playerprefs.json")));
         }
@@ -165,7 +138,7 @@ namespace Game.Tests
             Pref(f, "NUM_BOXES", "5");
             string gems = Run(f, Spin("-10 5 5"), "show " + W, ACCEPT, "wait 3", "show Menu/UI/Top");
             Assert.Equal(Value(gems, W + "wheel/Prizes/prize_3/prize_text"), Value(gems, W + "FinalPrize/prize_text"));
-            Assert.InRange(Num(gems, TOP + "Gems"), Num(gems, W + "FinalPrize/prize_text"), Num(gems, W + "FinalPrize/prize_text") + 1);
+            Assert.InRange(N(gems, TOP + "Gems"), N(gems, W + "FinalPrize/prize_text"), N(gems, W + "FinalPrize/prize_text") + 1);
         }
 
         [Fact]

@@ -1,9 +1,7 @@
-using System;
-using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Xml.Linq;
 using Xunit;
+using static Game.Tests.Play;
 
 namespace Game.Tests
 {
@@ -14,15 +12,7 @@ namespace Game.Tests
         const string EVENTS = "click Menu/UI/Bottom/Menu/ButtonCanvas/button3\nclick Menu/UI/Bottom/Menu/Layers/Canvas Events/layer 0/ScrollView/Content/";
         const string FR = "Social(Clone)/Container/", PAUSE = "Game/UICanvas/PauseScreen/", POSTER = "Tavern/Scroll View/Viewport/Content/WantedPoster_0/SelectBossButton";
 
-        static string Text(string language, string screen, int id)
-        {
-            XDocument x = XDocument.Load(Path.Combine(AppContext.BaseDirectory, "Resources", "Languages", language + ".xml"));
-            return x.Descendants("pantalla").First(p => (string)p.Attribute("id") == screen).Elements("t").First(t => (string)t.Attribute("id") == id + "").Value;
-        }
-
         static string En(string screen, int id) { return Text("english", screen, id); }
-
-        static string Value(string output, string path) { return Regex.Match(output, Regex.Escape(path) + ": ([^\n]*)").Groups[1].Value; }
 
         static string Id(string output) { return Value(output, INFO + "UserID"); }
 
@@ -108,9 +98,7 @@ namespace Game.Tests
         static string Fighter()
         {
             string folder = Play.NewFolder();
-            Directory.CreateDirectory(Path.Combine(folder, "p"));
-            File.WriteAllText(Path.Combine(folder, "p", "playerprefs.json"), "{\"WORLD_LEVEL\":[\"int\",\"" + LEVEL
-                + "\"],\"WORLD_SUB_LEVEL\":[\"int\",\"1\"],\"HIGHEST_ZONE\":[\"int\",\"" + LEVEL + "\"],\"CAPTAIN_LEVEL\":[\"int\",\"10\"]}");
+            Pref(folder, "WORLD_LEVEL", LEVEL); Pref(folder, "WORLD_SUB_LEVEL", "1"); Pref(folder, "HIGHEST_ZONE", LEVEL); Pref(folder, "CAPTAIN_LEVEL", "10");
             return folder;
         }
 

@@ -1,7 +1,15 @@
-// Runs the start program as a player would: a data folder, typed commands, what it printed.
+// Runs the start program as a player would: a data folder, typed commands, what it printed; reads what it
+// showed and writes a save before a start.
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
+using System.Linq;
+using System.Text.Json;
+using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
+using System.Xml.Linq;
 
 namespace Game.Tests
 {
@@ -22,7 +30,7 @@ namespace Game.Tests
         }
 
         /// The same with more environment settings (e.g. GAME_SERVER_CLOCK_DAYS).
-        public static string Run(System.Collections.Generic.IDictionary<string, string> env, string folder, string player, params string[] commands)
+        public static string Run(IDictionary<string, string> env, string folder, string player, params string[] commands)
         {
             var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Host.dll"))
             {
@@ -44,6 +52,44 @@ namespace Game.Tests
                 p.WaitForExit();
                 return output + error.Result;
             }
+        }
+
+        /// Every value shown for a path ending so ("PATH: value" lines), in order.
+        public static string[] All(string output, string path) { return Regex.Matches(output, Regex.Escape(path) + ": ([^\n]*)").Select(m => m.Groups[1].Value).ToArray(); }
+        public static string Value(string output, string path, int nth = 0) { return All(output, path)[nth]; }
+        public static string Last(string output, string path) { return All(output, path).LastOrDefault(); }
+
+        /// A number as the game shows it, with its thousands suffix ("1.05K", "90K", "100 DPS").
+        public static double N(string shown)
+        {
+            Match m = Regex.Match(shown, @"([\d.]+)([KMBT]?)");
+            return double.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture) * Math.Pow(1000, " KMBT".IndexOf(m.Groups[2].Value.PadLeft(1)));
+        }
+        public static double N(string output, string path, int nth = 0) { return N(Value(output, path, nth)); }
+
+        /// A text of the game's language file.
+        public static string Text(string language, string screen, int id)
+        {
+            XDocument x = XDocument.Load(Path.Combine(AppContext.BaseDirectory, "Resources", "Languages", language + ".xml"));
+            return x.Descendants("pantalla").First(p => (string)p.Attribute("id") == screen).Elements("t").First(t => (string)t.Attribute("id") == id + "").Value;
+        }
+
+        // Saved state written before a start the way the game saves it (player "p"): player prefs, anti-cheat prefs, the server's gem balance.
+        public static void Pref(string f, string key, string value, string type = "int")
+        {
+            string file = Path.Combine(f, "p", "playerprefs.json");
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            var d = File.Exists(file) ? JsonSerializer.Deserialize<Dictionary<string, string[]>>(File.ReadAllText(file)) : new Dictionary<string, string[]>();
+            d[key] = new[] { type, value };
+            File.WriteAllText(file, JsonSerializer.Serialize(d));
+        }
+        public static void Obscured(string f, string key, string value) { Directory.CreateDirectory(Path.Combine(f, "p")); File.AppendAllText(Path.Combine(f, "p", "obscuredprefs.txt"), key + "\t" + value + "\n"); }
+        public static void Gems(string f, double gems)
+        {
+            string file = Path.Combine(f, "server", "server.json");
+            JsonNode d = JsonNode.Parse(File.ReadAllText(file));
+            foreach (var account in d.AsObject()) account.Value["Money"]["GM"] = gems;
+            File.WriteAllText(file, d.ToJsonString());
         }
     }
 }
