@@ -14,7 +14,7 @@ namespace Game.Tests
         const string TOP = "Top/Canvas/", BAR = "click ButtonCanvas/", INV = "click Content/InventoryButton", MERCHANT = "click Content/ArtifactsButton", TUT = "show Tutorial(Clone)";
         const string W = "SpinningWheel(Clone)/Canvas/", ACCEPT = "click ReplaySet/AcceptPrizeButton", TC = "TreasureCanvas(Clone)/", CAPTAIN = "click Captain/BuyButton", CREW = "click Crew (0)/BuyButton";
 
-        // The wheel starts at rest, so a drag decides the prize: "-10 5 10" the treasure, "-20 5 10" the bag, "-10 5 5" the gems.
+        // The wheel starts at rest, so a drag decides the prize: "-10 5 10" the treasure, "-20 5 10" the bag.
         static string[] Spin(string drag) { return new[] { BAR + "Warehouse", "wait 2", "drag " + drag + " " + W + "wheel", "wait 20" }; }
         static readonly string[] Treasure = Spin("-10 5 10").Concat(new[] { ACCEPT, "wait 2", "show " + TC, "click " + TC + "RevealTreasureButton", "wait 3", "show " + TC }).ToArray();
         static readonly string[] Keep = Treasure.Concat(new[] { "click " + TC + "GetTreasureButton", "wait 4" }).ToArray();
@@ -132,13 +132,12 @@ namespace Game.Tests
             Pref(f, "NUM_BOXES", "4");
             Assert.Contains("nothing at " + W, Run(f, BAR + "Warehouse", "wait 2", "show " + W));
             Pref(f, "NUM_BOXES", "5");
-            string o = Run(f, "online off", BAR + "Warehouse", "wait 2", "show " + W, "online on", "wait 1", BAR + "Warehouse", "wait 2", "drag -1 1 3 " + W + "wheel", "wait 10", "show " + W);
+            string o = Run(f, "online off", BAR + "Warehouse", "wait 2", "show " + W, "online on", "wait 1", BAR + "Warehouse", "wait 2", "drag -1 1 3 " + W + "wheel", "wait 10", "show " + W,
+                "drag -12 5 5 " + W + "wheel", "wait 20", "show " + W, ACCEPT, "wait 3", "show Menu/UI/Top");   // spun again from where the short spin left it: the gems
             Assert.Contains("nothing at " + W, o);
             Assert.Equal(Text("SpinningWheelScreen", 2), Value(o, "ReplaySet/ReplayText"));
-            Pref(f, "NUM_BOXES", "5");
-            string gems = Run(f, Spin("-10 5 5"), "show " + W, ACCEPT, "wait 3", "show Menu/UI/Top");
-            Assert.Equal(Value(gems, W + "wheel/Prizes/prize_3/prize_text"), Value(gems, W + "FinalPrize/prize_text"));
-            Assert.InRange(N(gems, TOP + "Gems"), N(gems, W + "FinalPrize/prize_text"), N(gems, W + "FinalPrize/prize_text") + 1);
+            Assert.Equal(Value(o, W + "wheel/Prizes/prize_3/prize_text"), Value(o, W + "FinalPrize/prize_text"));
+            Assert.InRange(N(o, TOP + "Gems"), N(o, W + "FinalPrize/prize_text"), N(o, W + "FinalPrize/prize_text") + 1);
         }
 
         [Fact]
