@@ -130,20 +130,11 @@ namespace Game.Tests
         // A start in this process, the missions' type forced as the inspector's debug setting does (NONE: not forced).
         static string Play(MissionManager.MISSION_TYPE missions, params string[] c)
         {
-            string f = Game.Tests.Play.NewFolder();
-            Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(f, "p"));
-            Environment.SetEnvironmentVariable("GAME_SERVER_DIR", Path.Combine(f, "server"));
-            StandIn.Engine.Reset(); StandIn.Server.Reload();
-            StandIn.Engine.RegisterScene(0, () =>
+            return InProcess(() =>
             {
-                Host.Scene0.Build();
                 var m = UnityEngine.GameObject.Find("MissionsManager").GetComponent<MissionManager>();
                 m.forceMissionType = missions != MissionManager.MISSION_TYPE.NONE; m.missionType = missions;
-            });
-            Host.Prefabs.Make();
-            StandIn.Engine.LoadScene(0);
-            try { return string.Concat(c.Select(Host.Game.Run)); }
-            finally { StandIn.Engine.Reset(); }
+            }, c);
         }
 
         [Fact]

@@ -172,16 +172,9 @@ namespace Game.Tests
         [Fact]
         public void ForceNoTutorialShowsNoTutorial()
         {
-            string f = Play.NewFolder();
-            Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(f, "p"));
-            Environment.SetEnvironmentVariable("GAME_SERVER_DIR", Path.Combine(f, "server"));
-            StandIn.Engine.Reset(); StandIn.Server.Reload();
             // Scene 0 as built with the inspector's "force no tutorial" ticked.
-            StandIn.Engine.RegisterScene(0, () => { Host.Scene0.Build(); UnityEngine.GameObject.Find("GlobalVariables").GetComponent<Global.GlobalVariables>().forceNoTutorial = true; });
-            Host.Prefabs.Make();
-            StandIn.Engine.LoadScene(0);
-            string o = string.Concat(new[] { "wait 5", "tap 20", "show Menu/UI/Top/Canvas/WorldSubLevel", "show Tutorial(Clone)" }.Select(Host.Game.Run));
-            StandIn.Engine.Reset();
+            string o = InProcess(() => UnityEngine.GameObject.Find("GlobalVariables").GetComponent<Global.GlobalVariables>().forceNoTutorial = true,
+                "wait 5", "tap 20", "show Menu/UI/Top/Canvas/WorldSubLevel", "show Tutorial(Clone)");
             Assert.Matches("WorldSubLevel: [1-9]", o);
             Assert.Contains("nothing at Tutorial(Clone)", o);
         }

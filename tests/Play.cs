@@ -54,6 +54,20 @@ namespace Game.Tests
             }
         }
 
+        /// Starts the game in this process, scene 0 as built and then changed by `scene` (as an inspector setting does), types the commands, returns the output.
+        public static string InProcess(Action scene, params string[] commands)
+        {
+            string f = NewFolder();
+            Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(f, "p"));
+            Environment.SetEnvironmentVariable("GAME_SERVER_DIR", Path.Combine(f, "server"));
+            StandIn.Engine.Reset(); StandIn.Server.Reload();
+            StandIn.Engine.RegisterScene(0, () => { Host.Scene0.Build(); scene(); });
+            Host.Prefabs.Make();
+            StandIn.Engine.LoadScene(0);
+            try { return string.Concat(commands.Select(Host.Game.Run)); }
+            finally { StandIn.Engine.Reset(); }
+        }
+
         /// Every value shown for a path ending so ("PATH: value" lines), in order.
         public static string[] All(string output, string path) { return Regex.Matches(output, Regex.Escape(path) + ": ([^\n]*)").Select(m => m.Groups[1].Value).ToArray(); }
         public static string Value(string output, string path, int nth = 0) { return All(output, path)[nth]; }
