@@ -13,6 +13,7 @@ namespace Game.Tests
         // Paths are matched by their end (the start's lookup).
         const string TOP = "Top/Canvas/", BAR = "click ButtonCanvas/", INV = "click Content/InventoryButton", MERCHANT = "click Content/ArtifactsButton", TUT = "show Tutorial(Clone)";
         const string W = "SpinningWheel(Clone)/Canvas/", ACCEPT = "click ReplaySet/AcceptPrizeButton", TC = "TreasureCanvas(Clone)/", CAPTAIN = "click Captain/BuyButton", CREW = "click Crew (0)/BuyButton";
+        const string CLOSE = "wait 2\nclick Tutorial(Clone)/Tutorial Popup/TutorialCanvas/CloseButton";
 
         // The wheel starts at rest, so a drag decides the prize: "-10 5 10" the treasure, "-20 5 10" the bag.
         static string[] Spin(string drag) { return new[] { BAR + "Warehouse", "wait 2", "drag " + drag + " " + W + "wheel", "wait 20" }; }
@@ -88,8 +89,7 @@ namespace Game.Tests
         {
             string[] f = { Play.NewFolder(), Play.NewFolder() };
             foreach (string d in f) { Pref(d, "WORLD_LEVEL", "5"); Pref(d, "HIGHEST_ZONE", "5"); }
-            Pref(f[1], "TRS_ID_0", "<slot><name>Held</name><type>Common</type><color>#FFFFFF</color><frameimage>t_comun</frameimage><treasureimage>trs_goblet_0</treasureimage>" +
-                "<effects><effect quantity=\"50\" description=\"boss life\" type=\"BOSS_LIFE\" /></effects><expression>%</expression></slot>", "string");
+            Treasure(f[1], 0, "50", "boss life", "BOSS_LIFE");
             double[] life = f.Select(d => N(Run(d, "show " + TOP + "EnemyHitpoints"), TOP + "EnemyHitpoints")).ToArray();
             Assert.Equal(Math.Ceiling(life[0] / 2), life[1]);   // shown as -50%
         }
@@ -100,8 +100,7 @@ namespace Game.Tests
             string f = Play.NewFolder();
             Pref(f, "CREW0", "20"); Pref(f, "NUM_BOXES", "5");
             for (int i = 0; i < 3; i++)
-                Pref(f, "TRS_ID_" + i, "<slot><name>Held " + i + "</name><type>Common</type><color>#FFFFFF</color><frameimage>t_comun</frameimage><treasureimage>trs_goblet_0</treasureimage>" +
-                    "<effects><effect quantity=\"+10\" description=\"crew DPS\" type=\"DPS\" /></effects><expression>%</expression></slot>", "string");
+                Treasure(f, i, "+10", "crew DPS", "DPS");
             string o = Run(f, "show Menu/UI/Top", Keep, "show TreasureSubstitution(Clone)", "click TreasureSubstitution(Clone)/MainContainer/SubstituteButton", "wait 4",
                 "show Menu/UI/Top", INV, "show InventoryCanvas"), name = Value(o, TC + "InfoContainer/TreasureName");
             Assert.Equal("<color=#FFFFFF>Held 0</color>", Value(o, "InventoryTreasureName"));
@@ -141,16 +140,40 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TutorialWelcomesANewSaveAndGoesOnFromTheSavedStep()
+        public void TutorialRunsFromTheWelcomeToTheShopAndGoesOnFromTheSavedStep()
         {
             string f = Play.NewFolder();
             string a = Run(f, TUT, "tap 100", BAR + "button0", CAPTAIN, "wait 1", TUT);
             Assert.Equal(Text("Tutorial", 0), Value(a, "TutorialText"));
             Assert.Equal(Text("Tutorial", 2), Value(a, "TutorialText", 1));
-            string b = Run(f, "tap 700", BAR + "button0", CAPTAIN, "wait 1", TUT, BAR + "button1", CREW, "wait 1", TUT, "tap 60", "touch CargoBox(Clone)", "wait 1", TUT);
-            Assert.Equal(Text("Tutorial", 3), Value(b, "TutorialText"));
-            Assert.Equal(Text("Tutorial", 5), Value(b, "TutorialText", 1));
-            Assert.Equal(2, Regex.Matches(b, "TutorialText").Count);
+            string b = Run(f, "tap 700", BAR + "button0", CAPTAIN, "wait 1", TUT, BAR + "button1", CREW, "wait 1", TUT, "tap 60", "touch CargoBox(Clone)", "wait 1", TUT,
+                CLOSE, BAR + "Warehouse", "wait 2", TUT, CLOSE, "wait 1", "drag -20 5 10 " + W + "wheel", "wait 20", TUT);
+            Assert.Equal(new[] { 3, 5, 35, 36 }.Select(i => Text("Tutorial", i)), All(b, "TutorialText"));
+            // A start at the wheel's first prize: the next prize shows its text again, and the free reroll lands on the treasure.
+            Pref(f, "NUM_BOXES", "5"); Gems(f, 100);
+            string c = Run(f, Spin("-20 5 10"), TUT, CLOSE, "wait 1", "click ReplaySet/ReplayButton", "wait 8", TUT, "show Menu/UI/Top", CLOSE, ACCEPT, "wait 2",
+                "click " + TC + "RevealTreasureButton", "wait 3", "click " + TC + "GetTreasureButton", "wait 4", "click " + TOP + "GemsShopButton", "wait 3", TUT);
+            Assert.Equal(new[] { 36, 37, 9 }.Select(i => Text("Tutorial", i)), All(c, "TutorialText"));
+            Assert.Equal("100", Value(c, TOP + "Gems"));
+            Assert.Contains("clicked " + TC + "GetTreasureButton", c);
+            string prefs = File.ReadAllText(Path.Combine(f, "p", "playerprefs.json"));
+            Assert.All(new[] { 6, 13, 14, 15, 16, 17, 18 }, i => Assert.Contains("\"TUTORIAL_STATUS_" + i + "\":[\"int\",\"1\"]", prefs));
+            Assert.DoesNotContain("TutorialText", Run(f, TUT));   // a finished mission may bring the missions step, with no text until the missions open
+        }
+
+        [Fact]
+        public void FirstMissionAndFirstFameStartTheirTutorialSteps()
+        {
+            string f = Play.NewFolder();
+            // The main chain is done; the next kill finishes the first mission, and the crew beats the level-100 boss.
+            foreach (int i in Enumerable.Range(0, 19).Except(new[] { 4, 9, 10, 11, 12 })) Pref(f, "TUTORIAL_STATUS_" + i, "1");
+            Pref(f, "WORLD_LEVEL", "99"); Pref(f, "CREW0", "1200"); Pref(f, "ACTIVE_MISSIONS", "1"); Pref(f, "MISSION_1_TYPE", "6");
+            Obscured(f, "MISSION_1_COMPLETION_VALUE", "4"); Obscured(f, "MISSION_1_COMPLETION_GOAL", "5");
+            string o = Run(f, "wait 15", TUT, CLOSE, "click " + TOP + "MissionsButton", "wait 2", TUT, CLOSE, "click MissionCanvas/CloseButton", "click ResetButton",
+                "click BuyConfirmation(Clone)/Popup/YesButton", "wait 4", TUT, CLOSE, BAR + "button2", MERCHANT, "wait 1", TUT, CLOSE, "click ArtifactsCanvas/closeMenuButton", INV, "wait 1", TUT);
+            Assert.Equal(new[] { 25, 4, 26, 27, 28 }.Select(i => Text("Tutorial", i)), All(o, "TutorialText"));
+            string prefs = File.ReadAllText(Path.Combine(f, "p", "playerprefs.json"));
+            Assert.All(new[] { 4, 9, 10, 11, 12 }, i => Assert.Contains("\"TUTORIAL_STATUS_" + i + "\":[\"int\",\"1\"]", prefs));
         }
 
         [Fact]
@@ -177,6 +200,13 @@ namespace Game.Tests
                 "wait 5", "tap 20", "show Menu/UI/Top/Canvas/WorldSubLevel", "show Tutorial(Clone)");
             Assert.Matches("WorldSubLevel: [1-9]", o);
             Assert.Contains("nothing at Tutorial(Clone)", o);
+        }
+
+        [Fact]
+        public void WelcomeTextComesOnScreen()
+        {
+            InProcess(() => { }, "wait 5");
+            Assert.Equal(UnityEngine.Vector3.zero, Global.GlobalVariables.tutorialPopup.transform.position);
         }
     }
 }

@@ -64,8 +64,8 @@ namespace Game.Tests
             StandIn.Engine.RegisterScene(0, () => { Host.Scene0.Build(); scene(); });
             Host.Prefabs.Make();
             StandIn.Engine.LoadScene(0);
-            try { return string.Concat(commands.Select(Host.Game.Run)); }
-            finally { StandIn.Engine.Reset(); }
+            // The engine is left as the commands leave it, to be read, until the next in-process start.
+            return string.Concat(commands.Select(Host.Game.Run));
         }
 
         /// Every value shown for a path ending so ("PATH: value" lines), in order.
@@ -88,7 +88,7 @@ namespace Game.Tests
             return x.Descendants("pantalla").First(p => (string)p.Attribute("id") == screen).Elements("t").First(t => (string)t.Attribute("id") == id + "").Value;
         }
 
-        // Saved state written before a start the way the game saves it (player "p"): player prefs, anti-cheat prefs, the server's gem balance.
+        // Saved state written before a start the way the game saves it (player "p"): player prefs, a held treasure with one effect, anti-cheat prefs, the server's gem balance.
         public static void Pref(string f, string key, string value, string type = "int")
         {
             string file = Path.Combine(f, "p", "playerprefs.json");
@@ -96,6 +96,11 @@ namespace Game.Tests
             var d = File.Exists(file) ? JsonSerializer.Deserialize<Dictionary<string, string[]>>(File.ReadAllText(file)) : new Dictionary<string, string[]>();
             d[key] = new[] { type, value };
             File.WriteAllText(file, JsonSerializer.Serialize(d));
+        }
+        public static void Treasure(string f, int i, string quantity, string description, string type)
+        {
+            Pref(f, "TRS_ID_" + i, "<slot><name>Held " + i + "</name><type>Common</type><color>#FFFFFF</color><frameimage>t_comun</frameimage><treasureimage>trs_goblet_0</treasureimage>" +
+                "<effects><effect quantity=\"" + quantity + "\" description=\"" + description + "\" type=\"" + type + "\" /></effects><expression>%</expression></slot>", "string");
         }
         public static void Obscured(string f, string key, string value) { Directory.CreateDirectory(Path.Combine(f, "p")); File.AppendAllText(Path.Combine(f, "p", "obscuredprefs.txt"), key + "\t" + value + "\n"); }
         public static void Gems(string f, double gems)
