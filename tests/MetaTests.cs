@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -57,6 +58,23 @@ namespace Game.Tests
             Assert.NotEqual("1", Value(a, TOP + "WorldLevel"));
             foreach (string shown in new[] { "Money", "WorldLevel", "WorldSubLevel", "DPT", "Fame" })
                 Assert.True(Value(a, TOP + shown) == Value(b, TOP + shown) && Value(b, TOP + shown) == Value(again, TOP + shown), shown);
+        }
+
+        [Fact]
+        public void DownloadIntoTheGameThatHoldsTheItemsKeepsEachOnce()
+        {
+            string folder = Play.NewFolder(), items = "click InventoryCanvas/artifactsButtonGO\nshow InventoryCanvas\nclick InventoryCanvas/treasuresButtonGO\nshow InventoryCanvas";
+            // The merchant offers an artifact; two treasures are held.
+            Pref(folder, "CREW0", "20"); Pref(folder, "NUM_ARTIFACTS_GENERATED", "1"); Pref(folder, "ARTIFACT_PLACEHOLDER_0", "11"); Obscured(folder, "OBTAINED_FAME", "10");
+            for (int i = 0; i < 2; i++)
+                Treasure(folder, i, "+10", "crew DPS", "DPS");
+            string o = Play.Run(folder, "p", "wait 5", "click Content/ArtifactsButton", "click ArtifactsCanvas/Offers/Offer 0", "click ArtifactsCanvas/buyButton", "wait 4",
+                "show " + TOP, OPTIONS, "click " + INFO + "CloudUploadButton", "click " + WIN + "FacebookLogin", "wait 2", "click " + WIN + "CloseMenuButton",
+                "click " + INFO + "CloudDownloadButton", "wait 3", "show " + TOP, items, "click " + INFO + "CloudDownloadButton", "wait 3", "show " + WIN, "show " + TOP, items, "quit");
+            Assert.Equal(En("Options", 43), Value(o, WIN + "InfoText"));
+            foreach (string shown in new[] { "DPS", "DPT" }) Assert.Equal(new[] { Value(o, TOP + shown) }, All(o, TOP + shown).Distinct());
+            Assert.Equal(new[] { 2, 4 }, new[] { "Artifacts", "Treasures" }.Select(view => Regex.Matches(o, "\\[InventoryCanvas/" + view + "ScrollView/Content/Slot\\(Clone\\)\\]").Count));
+            Assert.DoesNotMatch("ART_ID_1|TRS_ID_2", File.ReadAllText(Path.Combine(folder, "p", "playerprefs.json")));
         }
 
         [Fact]
