@@ -149,7 +149,7 @@ public class LoginController : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// Clears the cached ids so the next attempt reads them again. Only HttpCode 1001 is reported
+	/// Clears the cached ids so the next attempt reads them again. Only AccountNotFound is reported
 	/// to listeners.
 	/// </summary>
 	public void OnDeviceIDHasAccountError(PlayFabError error)
@@ -157,7 +157,7 @@ public class LoginController : MonoBehaviour
 		LoginController.androidID = string.Empty;	
 		LoginController.iosID = string.Empty;
 		
-		if(OnPlayFabError != null && error.HttpCode == 1001)
+		if(OnPlayFabError != null && error.Error == PlayFabErrorCode.AccountNotFound)
 		{
 			OnPlayFabError("No account matches this device id.", PlayFabAPIMethods.LoginWithDeviceId);
 		}	
@@ -251,7 +251,7 @@ public class LoginController : MonoBehaviour
 	{
 		CloudSync.OnGoogleLinkAccountEvent += new CloudSync.CallGoogleLogin(LinkGoogleAccount);
 		// These two codes start the recovery chain: unlink the device id, sign in with Google,
-		// then relink the device id.
+		// then relink the device id. Any other error raises the fail event straight away.
 		if (error.Error == PlayFabErrorCode.LinkedAccountAlreadyClaimed || error.Error == PlayFabErrorCode.AccountAlreadyLinked)
 		{
 			//unlink old device id account
@@ -268,6 +268,13 @@ public class LoginController : MonoBehaviour
 				   }
 				}
 			);
+		}
+		else
+		{
+			if (OnGoogleLinkFailEvent != null)
+			{
+				OnGoogleLinkFailEvent();
+			}
 		}
 	}
 	
