@@ -174,11 +174,11 @@ public class SocialScreen : MonoBehaviour
         
         // These specific error codes get localized messages. Any other error shows PlayFab's raw
         // message.
-        if (error.HttpCode == 1000 || error.HttpCode == 1001)
+        if (error.Error == PlayFabErrorCode.InvalidParams || error.Error == PlayFabErrorCode.AccountNotFound)
         {
             _errorString = LM.GetText(GlobalConstants.T_SOCIAL_SCREEN, 16);
         }
-        else if (error.HttpCode == 1183)
+        else if (error.Error == PlayFabErrorCode.UsersAlreadyFriends)
         {
             _errorString = LM.GetText(GlobalConstants.T_SOCIAL_SCREEN, 17);
         }
@@ -530,7 +530,7 @@ public class SocialScreen : MonoBehaviour
                 }
                 else
                 {
-                    _spawnedFriend.transform.Find("Texts/UserName").GetComponent<Text>().text = friendsList[i].Username;
+                    _spawnedFriend.transform.Find("Texts/UserName").GetComponent<Text>().text = friendsList[i].TitleDisplayName;
                 }
                 
                 _spawnedFriend.transform.Find("Texts/UserID").GetComponent<Text>().text = friendsList[i].FriendPlayFabId;

@@ -94,11 +94,13 @@ namespace Game.Tests
             string b = Play.Run(folder, "b", "wait 5", "tap 150", EVENTS + "SocialButton", "wait 3", "show " + TOP + "WorldLevel", OPTIONS, "show " + INFO + "UserID", "quit");
             string a = Play.Run(folder, "a", "wait 5", EVENTS + "SocialButton", "wait 3", "show " + flag, "type " + FR + "ManageFriends/IdInputField NOSUCHPLAYER",
                 ADD, "wait 0.5", "show Social(Clone)/InfoPopup", "type " + FR + "ManageFriends/IdInputField " + Id(b),
-                ADD, "wait 3", "show Social(Clone)", "click " + row + "RemoveButton", "wait 1",
+                ADD, "wait 3", ADD, "wait 0.5", "show Social(Clone)", "click " + row + "RemoveButton", "wait 1",
                 "click " + FR + "ManageFriends/RemoveFriendConfirmation/Popup/YesButton", "wait 3", "show Social(Clone)", "quit");
             int add = a.LastIndexOf("clicked" + ADD.Substring(5)), yes = a.IndexOf("clicked " + FR + "ManageFriends/RemoveFriendConfirmation");
             string added = a.Substring(add, yes - add), removed = a.Substring(yes), friend = added.Substring(added.IndexOf(Id(b)));
-            Assert.NotEqual("", Value(a.Substring(0, add), "InfoPopup/MessageText"));
+            // The game's own texts: no such player, then already a friend.
+            Assert.Equal(En("SocialScreen", 16), Value(a.Substring(0, add), "InfoPopup/MessageText"));
+            Assert.Equal(En("SocialScreen", 17), Value(added, "InfoPopup/MessageText"));
             Assert.Equal(Value(b, TOP + "WorldLevel"), Value(friend, row + "Texts/Value"));
             Assert.Equal("1", Value(friend, row + "Texts/Position"));
             Assert.StartsWith("1/", Value(added, "FriendsCounterText"));
