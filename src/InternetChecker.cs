@@ -35,10 +35,16 @@ public class InternetChecker : MonoBehaviour
         isInternetActive = status;
 
         // NOTIFY FIRST ANSWER FROM THIS CLASS
-        if (OnInternetInitializedEvent != null) {
-            // Raised on every connectivity change, not only the first one.
+        if (OnInternetInitializedEvent != null && !isAlreadyInitialized) {
+            // Raised once, on the first report that has a listener; later changes only update the state.
+            isAlreadyInitialized = true;
             OnInternetInitializedEvent();
         }
+    }
+
+    void OnDestroy ()
+    {
+        NetworkConnectivity.NetworkConnectivityChangedEvent -= SetInternetAviability;
     }
 
 

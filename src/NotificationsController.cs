@@ -164,5 +164,6 @@ public class NotificationsController : MonoBehaviour, IData
     private void OnDestroy()
     {
         Warehouse.OnWarehouseReadyEvent -= AddBoxesToWarehouse;
+        NotificationService.DidLaunchWithLocalNotificationEvent -= HandleOpenedNotification;
     }
 }

@@ -304,6 +304,8 @@ public class TestSocialWindow : MonoBehaviour
 
             Button removeButton = friendPref.transform.Find("RemoveButton").GetComponent<Button>();
             int index = i;
+            // The player's own entry gets no remove button.
+            removeButton.gameObject.SetActive(result.Leaderboard[index].PlayFabId != Global.GlobalVariables.UserID);
             removeButton.onClick.AddListener
             (
                 delegate { RemoveFriend(result.Leaderboard[index].PlayFabId); }
