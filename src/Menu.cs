@@ -76,6 +76,11 @@ public class Menu : MonoBehaviour, IReseteable
 
             // Done on every accepted click, including a close.
             bgs.ResetFlagPositions();
+            // A panel still sliding up from an earlier click stops here, so a snap below stays put.
+            deckCanvas.transform.DOKill();
+            crewCanvas.transform.DOKill();
+            artifactsCanvas.transform.DOKill();
+            eventCanvas.transform.DOKill();
             // The artifacts panel is deactivated on every click and reactivated only when tab 2 is
             // chosen, so it is inactive whenever another tab or none is showing.
             artifactsCanvas.SetActive(false);
@@ -234,6 +239,10 @@ public class Menu : MonoBehaviour, IReseteable
 
 		active_tab = "none";
 
+        deckCanvas.transform.DOKill();
+        crewCanvas.transform.DOKill();
+        artifactsCanvas.transform.DOKill();
+        eventCanvas.transform.DOKill();
         deckCanvas.transform.localPosition = new Vector3(deckCanvas.transform.localPosition.x, posY, deckCanvas.transform.localPosition.z);
         crewCanvas.transform.localPosition = new Vector3(crewCanvas.transform.localPosition.x, posY, crewCanvas.transform.localPosition.z);
         artifactsCanvas.transform.localPosition = new Vector3(artifactsCanvas.transform.localPosition.x, posY, artifactsCanvas.transform.localPosition.z);

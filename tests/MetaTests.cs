@@ -144,4 +144,20 @@ namespace Game.Tests
             Assert.Contains("[" + GEMS + "]\n", o);
         }
     }
+
+    [Collection("InProcess")]
+    public class MetaInProcessTests
+    {
+        [Fact]
+        public void TabClosedOrLeftWhileSlidingUpStaysDown()
+        {
+            const string TAB = "click Menu/UI/Bottom/Menu/ButtonCanvas/button", LAYERS = "Menu/UI/Bottom/Menu/Layers/Canvas ";
+            System.Func<string, float> y = c => UnityEngine.GameObject.Find(LAYERS + c).transform.localPosition.y;
+            // Each second click comes within the panel's slide up: tab 0 closed, then (another start) tab 1 left for tab 2.
+            InProcess(() => { }, "wait 5", TAB + "0", TAB + "0", "wait 1");
+            float closed = y("Deck");
+            InProcess(() => { }, "wait 5", TAB + "1", TAB + "2", "wait 1");
+            Assert.Equal(new[] { -120f, -120f, 972f }, new[] { closed, y("Crew"), y("Artifacts") });
+        }
+    }
 }
