@@ -355,6 +355,7 @@ public class TutorialManager : MonoBehaviour {
                 GlobalVariables.wheelScript.BlockControls (false);
 
 				SetHandAsChild (GlobalVariables.spinningAcceptPrizeButtonGO);
+				MoveCursor (Vector3.zero, 50, 50, true);
 
 				TreasuresManager.tutorialSpinning5 += LaunchTutorial;
                 PlayerPrefs.SetInt("TUTORIAL_STATUS_16", Convert.ToInt32(GlobalVariables.GetTutorialCompleted(16)));

@@ -208,5 +208,17 @@ namespace Game.Tests
             InProcess(() => { }, "wait 5");
             Assert.Equal(UnityEngine.Vector3.zero, Global.GlobalVariables.tutorialPopup.transform.position);
         }
+
+        [Fact]
+        public void AfterTheFreeRerollTheHandPointsAtTheAcceptButton()
+        {
+            // Saved state: the tutorial done up to the wheel, five boxes held.
+            InProcess(() => { for (int i = 0; i < 7; i++) UnityEngine.PlayerPrefs.SetInt("TUTORIAL_STATUS_" + i, 1); UnityEngine.PlayerPrefs.SetInt("NUM_BOXES", 5); },
+                "wait 5", "click ButtonCanvas/Warehouse", "wait 2", "drag -20 5 10 SpinningWheel(Clone)/Canvas/wheel", "wait 20",
+                "wait 2", "click Tutorial(Clone)/Tutorial Popup/TutorialCanvas/CloseButton", "wait 1", "click ReplaySet/ReplayButton", "wait 8");
+            UnityEngine.Vector3 off = Global.GlobalVariables.handCursor.transform.position - Global.GlobalVariables.spinningAcceptPrizeButtonGO.transform.position;
+            Assert.InRange(off.x, -100, 100);
+            Assert.InRange(off.y, -100, 100);
+        }
     }
 }
