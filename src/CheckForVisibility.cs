@@ -101,9 +101,8 @@ public class CheckForVisibility : MonoBehaviour
         // Unsubscribe from current ones
         for (int i = 0; i < Global.GlobalVariables.visibilityItems.Count; i++)
         {
-            // This clears every subscriber on each item, not only this instance, so other
-            // listeners must also be resubscribed through the same event.
-            Global.GlobalVariables.visibilityItems[i].UnsuscribeFromAllDelegates();
+            // Only this instance's handler is removed; other listeners keep theirs.
+            Global.GlobalVariables.visibilityItems[i].OnVisibilityChanged -= ChangeVisibility;
         }
 
         // Resubscribe to current ones
@@ -121,9 +120,8 @@ public class CheckForVisibility : MonoBehaviour
         {
             for (int i = 0; i < Global.GlobalVariables.visibilityItems.Count; i++)
             {
-                // This clears all subscribers of the shared items, including those of other live
-                // instances.
-                Global.GlobalVariables.visibilityItems[i].UnsuscribeFromAllDelegates();
+                // Only this instance's handler is removed; other live instances stay subscribed.
+                Global.GlobalVariables.visibilityItems[i].OnVisibilityChanged -= ChangeVisibility;
             }
         }
 
