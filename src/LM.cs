@@ -145,7 +145,7 @@ public class LM : MonoBehaviour {
 
 	/// <summary>
 	/// Returns an empty string when the screen or id is not found, and logs a warning. Every
-	/// "pantalla" node and each child must carry an "id" attribute.
+	/// "pantalla" node and each child element must carry an "id" attribute; comments and text are skipped.
 	/// </summary>
 	public static string GetText ( string screen, int id, GameObject go = null )
 	{
@@ -162,7 +162,7 @@ public class LM : MonoBehaviour {
                 for (int j = 0; j < nodes.Count; j++)
                 {
                     // Ids are compared as text, so "07" in the XML never matches id 7.
-                    if (nodes[j].Attributes["id"].Value == id.ToString())
+                    if (nodes[j].Attributes != null && nodes[j].Attributes["id"].Value == id.ToString())
                     {
                         text = nodes[j].InnerText;
                         break;
@@ -179,8 +179,8 @@ public class LM : MonoBehaviour {
         {
 			if ( go != null )
             {
-				// go must have a parent here, since its name goes into the warning.
-				Debug.LogWarning ( "[LM] Texto no encontrado: " + screen + ": " + id + " - " + go.name + " (" + go.transform.parent.name + ")" );
+				// The parent's name goes into the warning; an object at the root has none.
+				Debug.LogWarning ( "[LM] Texto no encontrado: " + screen + ": " + id + " - " + go.name + " (" + (go.transform.parent != null ? go.transform.parent.name : "") + ")" );
 			}
             else
             {

@@ -38,6 +38,7 @@ public class PopUp : MonoBehaviour
     public GameObject gemsGO;
 
     private ChestEvent chestEvent;
+    private Vector3 infoTextPosition;
 
 
     public delegate void FinishedLoading();
@@ -50,6 +51,7 @@ public class PopUp : MonoBehaviour
 		okLeftButtonText = okLeftButton.transform.Find ("Text").GetComponent<Text>();
 		CancelButtonText = cancelButton.transform.Find ("Text").GetComponent<Text>();
 		chestEvent = GameObject.Find ("EventChest").GetComponent<ChestEvent>();
+		infoTextPosition = infoText.transform.localPosition;
 
 		// Listeners are notified once this popup has looked up its button texts and chest
 		// reference. The Set*Popup methods need those lookups done first.
@@ -102,6 +104,7 @@ public class PopUp : MonoBehaviour
 		gameObject.transform.Find ("Screen/CentralSprite").GetComponent<RectTransform> ().sizeDelta = new Vector2 (310f, 310f);
 		gameObject.transform.Find ("Screen/CentralSprite").gameObject.transform.localPosition = new Vector3 (0f, -87f, 0f);
 		gameObject.transform.Find ("Screen/Halo").gameObject.transform.localPosition = new Vector3 (0f, -87f, 0f);
+		infoText.transform.localPosition = infoTextPosition;
 		infoText.text = LM.GetText (GlobalConstants.T_POPUP, 9);
 		if (type == ChestEvent.CHEST_TYPE.GOLD) {
 			goldGO.gameObject.SetActive (true);
