@@ -193,7 +193,7 @@ public class Enemy : MonoBehaviour
         // current level and world level.
         CoinCreation();
 
-        // Hit points are zeroed before the box roll, and the box roll reads them.
+        // Hit points are zeroed before the box roll, which reads the full hit points instead.
         hitPoints = 0;
 
         if (isBoss)
@@ -353,17 +353,16 @@ public class Enemy : MonoBehaviour
         // No box is created once boxes floating in water plus stored boxes reach 5.
         if (Warehouse.boxesInWater + Warehouse.currentBoxes < 5)
         {
-            // Range(int, int) excludes the maximum, so this rolls 1 to 101. A drop chance of 100
-            // therefore still fails 1 time in 101.
-            int boxProbability = UnityEngine.Random.Range(1, 102);
+            // Range(int, int) excludes the maximum, so this rolls 1 to 100. A drop chance of 100
+            // therefore always drops.
+            int boxProbability = UnityEngine.Random.Range(1, 101);
 
             float boxDropBase = GameController.BoxDropChance;
             boxDropBase += boxDropBase * boxProbalityArtifactEffect / 100;
             boxDropBase += boxDropBase * TreasuresManager.BoxProbabilityEffect / 100;
 
-            // By this point KillEnemy has already set hitPoints to 0, so killDuration is 0 or NaN.
-            // Either way it never exceeds 1.5.
-            double killDuration = hitPoints / GameController.dps;
+            // The time the enemy's full life takes at the current DPS (hitPoints is already 0 here).
+            double killDuration = maxHitPoints / GameController.dps;
 
             // After going back to a previous level, a box can drop only if the kill took longer
             // than 1.5 seconds at the current DPS.

@@ -61,6 +61,17 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void KillsAfterTheBossTimerSentBackStillDropBoxes()
+        {
+            string f = Saved("WORLD_LEVEL=10,WORLD_SUB_LEVEL=1,CAPTAIN_LEVEL=100," + string.Join(",", Enumerable.Range(0, 19).Select(i => "TUTORIAL_STATUS_" + i + "=1")));
+            Treasure(f, 0, "2500", "cargo box", "CARGO_BOX_PROBABILITY");   // every roll drops a box
+            string o = Run(f, "wait 35", Top, "tap 10", Top, "touch CargoBox(Clone)", "quit");
+            Assert.Equal(new[] { "9", "9" }, All(o, "WorldLevel"));
+            Assert.True(N(Last(o, "Money")) > 0, o);   // taps killed there with no crew: each kill takes long
+            Assert.Contains("touched CargoBox(Clone)", o);
+        }
+
+        [Fact]
         public void BossesPayTheFameTheyShowOnlyFromLevelHundred()
         {
             string o = Run(Saved("WORLD_LEVEL=150,WORLD_SUB_LEVEL=1,CREW0=1200"), "wait 2", Top, "wait 10", Top, "quit");
