@@ -680,6 +680,8 @@ public class SkillController : MonoBehaviour, IData, IReseteable
         {
             case SKILLTYPE.AUTOTAP:
                 damageSystem.CancelInvoke("AutoTap");
+                slashAnimation.skeleton.A = 0;
+                slashAnimation.state.ClearTracks();
                 break;
             case SKILLTYPE.CRITICAL_CHANCE_INCREASE:
                 break;
@@ -690,6 +692,7 @@ public class SkillController : MonoBehaviour, IData, IReseteable
                 GameController.DamageSkillDPS = 1f;
                 break;
             case SKILLTYPE.TAP_DAMAGE_INCREASE:
+                GameController.DamageSkillDPT = 1f;
                 break;
         }
         isActive = false;

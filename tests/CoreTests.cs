@@ -163,10 +163,11 @@ namespace Game.Tests
         [Fact]
         public void PrestigeTwiceInOneRunTurnsQueuedFameIntoFame()
         {
-            string f = Saved("WORLD_LEVEL=300,HIGHEST_ZONE=300,CREW0=1000,CAPTAIN_LEVEL=40,SKILL_AUTO_TAP=1",
+            string f = Saved("WORLD_LEVEL=300,HIGHEST_ZONE=300,CREW0=1000,CAPTAIN_LEVEL=40,SKILL_AUTO_TAP=1,SKILL_TAP_DAMAGE=1",
                 "QUEUED_FAME\t7;OBTAINED_FAME\t3;LAST_SAVED_TIME\t" + DateTime.Now.AddDays(-1).ToBinary());
             // The offline gold of a day at level 300, taken after the first reset, buys 2000 crew levels: one queued fame.
-            var c = new List<string> { "wait 3", Top, "click ResetButton", Yes, "wait 4", Top, "show Crew (0)/Level", "show Captain", "show Skill 0/level scroll",
+            // The tap damage skill is in use when the run is reset: taps after it deal the plain level-1 damage.
+            var c = new List<string> { "wait 3", Use + "4Button", Top, "click ResetButton", Yes, "wait 4", Top, "show Crew (0)/Level", "show Captain", "show Skill 0/level scroll",
                 "click GoldScreen(Clone)/NormalGoldButton", Group, "click Flags_BuyGroup/x100" };
             for (int i = 0; i < 20; i++) c.Add("click Crew (" + i % 10 + ")/BuyButton");
             c.AddRange(new[] { Top + "/Fame", "click ResetButton", Yes, "wait 4", Top, "tap 20", Top + "/Money", "quit" });
