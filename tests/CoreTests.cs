@@ -134,13 +134,13 @@ namespace Game.Tests
         [Fact]
         public void SkillsBoostWhileActiveAndReloadWithTheValuesBought()
         {
-            string f = Saved("GAME_MONEY=s50000000000"), skills = "show Canvas Deck/layer 0/ScrollView/Content", dps = Top + "/DPS";
+            string f = Saved("GAME_MONEY=s20000000000000000"), skills = "show Canvas Deck/layer 0/ScrollView/Content", dps = Top + "/DPS";
             string o = Run(f, "wait 3", "click Skill 1/BuyButton", "click Skill 1/BuyButton", "click Skill 2/BuyButton", "click Skill 2/BuyButton",
-                "click Skill 3/BuyButton", Group, X10, "click Crew (0)/BuyButton", dps, Use + "1Button", dps, "wait 31", dps, skills, "quit");
+                "click Skill 3/BuyButton", "click Skill 4/BuyButton", "click Skill 4/BuyButton", Group, X10, "click Crew (0)/BuyButton", dps, Use + "1Button", dps, "wait 31", dps, skills, "quit");
             double[] d = All(o, "DPS").Select(N).ToArray();
             Assert.Equal(new[] { d[0] * (1 + N(Last(o, "Skill 1/status_text")) / 100), d[0] }, new[] { d[1], d[2] });
             string again = Run(f, "wait 3", skills, "quit");
-            foreach (string t in new[] { "Skill 1/status_text", "Skill 2/status_text", "Skill 3/status_text", "Skill 2/level scroll/nivel" })
+            foreach (string t in new[] { "Skill 1/status_text", "Skill 2/status_text", "Skill 3/status_text", "Skill 4/status_text", "Skill 2/level scroll/nivel", "Skill 4/level scroll/nivel" })
                 Assert.Equal(Last(o, t), Last(again, t));
         }
 
