@@ -18,6 +18,7 @@ public class TextsManager : MonoBehaviour
 
     private GameObject[] textClones = new GameObject[poolSize];
     private WaitForSeconds shortWait = new WaitForSeconds(0.1f);
+    private WaitForSeconds fadeWait = new WaitForSeconds(1f);
 
     private void Start()
     {
@@ -84,7 +85,7 @@ public class TextsManager : MonoBehaviour
 
     /// <summary>
     /// Starts the 1 s fade after 0.1 s, then moves the object to x -2000 at once. The upward tween
-    /// started in InstantiateText is not stopped here.
+    /// started in InstantiateText is not stopped here. Once faded, the clone goes back to the pool.
     /// </summary>
     IEnumerator SetAlphaToText(Text text, Image img)
     {
@@ -94,6 +95,9 @@ public class TextsManager : MonoBehaviour
         img.CrossFadeAlpha(0, 1, false);
 
         text.gameObject.transform.localPosition = new Vector3(-2000, 0, 0);
+
+        yield return fadeWait;
+        fastPool.FastDestroy(text.gameObject);
     }
 
     public void CreateObjects()

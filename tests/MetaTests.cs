@@ -125,7 +125,8 @@ namespace Game.Tests
         {
             string o = Play.Run(Fighter(), "p", "wait 5", "show " + TOP + "DPT", EVENTS + "TavernButton\nwait 2", FIGHT, "tap 110", "show Game/TextCanvas", "wait 8",
                 "show Game/UICanvas", "click " + PAUSE + "continueButton", "wait 5", "show " + TOP, EVENTS + "TavernButton\nwait 2", "show " + POSTER, "quit");
-            Assert.Contains("DamageText(Clone): " + Value(o, TOP + "DPT").Split(' ')[0] + "\n", o);
+            // Each damage number goes back to the pool once it has faded (1.1 s): none is left after the taps.
+            Assert.DoesNotContain("DamageText(Clone)", o);
             Assert.Equal(En("ShichibukaiNames", 0) + " " + En("Shichibukai", 8), Value(o, PAUSE + "pauseScreenTextImage1"));
             Assert.True(int.Parse(Value(o, PAUSE + "dataText5_0")) > 0);
             Assert.Equal(Value(o, PAUSE + "dataText5_0"), Value(o, TOP + "EventPoints"));
