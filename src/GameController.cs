@@ -300,9 +300,9 @@ public class GameController : MonoBehaviour, IData, IReseteable {
     }
 
     /// <summary>
-    /// Amounts of 5 or more are paid in five equal parts 0.05 s apart, smaller ones in one part.
-    /// Each part is rounded up by AddMoney, so 7 gold becomes five steps of 1.4 and the balance
-    /// grows by 2 each time, 10 in total.
+    /// Amounts of 5 or more are paid in five parts 0.05 s apart, smaller ones in one part. Each
+    /// part is whole, the rounded-up running total minus the one before, so 7 gold is paid as
+    /// 2, 1, 2, 1, 1 and AddMoney's rounding adds nothing more.
     /// </summary>
     IEnumerator CAddMoneyOverTime(double value) {
         int numSteps = 1;
@@ -317,7 +317,7 @@ public class GameController : MonoBehaviour, IData, IReseteable {
             yield return moneyWaitForSeconds;
 
             if (step > 0) {
-                AddMoney(step);
+                AddMoney(System.Math.Ceiling(value * (i + 1) / numSteps) - System.Math.Ceiling(value * i / numSteps));
             }
         }
     }
@@ -693,7 +693,7 @@ public class GameController : MonoBehaviour, IData, IReseteable {
         PlayerPrefs.SetInt(TOTAL_TRIPULATION_LEVELS_UPGRADED, totalTripulationLevelsUpgraded);
 
         // An infinite or NaN damage value is reported to analytics under the player's id, with the
-        // id converted to a float; this throws if the id is not numeric.
+        // id converted to a float; an id that is not numeric is sent as 0.
         if (double.IsInfinity(dpt) || double.IsInfinity(dps) || double.IsNaN(dpt) || double.IsNaN(dps)) {
             if (PlayerPrefs.HasKey(GlobalConstants.PLAYFAB_ID) || ObscuredPrefs.HasKey(GlobalConstants.PLAYFAB_ID)) {
                 string id = "";
@@ -702,7 +702,9 @@ public class GameController : MonoBehaviour, IData, IReseteable {
                 } else {
                     id = ObscuredPrefs.GetString(GlobalConstants.PLAYFAB_ID);
                 }
-                GameAnalytics.NewDesignEvent("Checks:Corrupt", System.Convert.ToSingle(id));
+                float idValue;
+                float.TryParse(id, out idValue);
+                GameAnalytics.NewDesignEvent("Checks:Corrupt", idValue);
             }
         }
     }
@@ -751,8 +753,8 @@ public class GameController : MonoBehaviour, IData, IReseteable {
             if (ObscuredPrefs.HasKey(GlobalConstants.LAST_COMPARED_TIME)) {
                 System.TimeSpan difTime2 = GlobalMethods.CalculateTimeDifference(currentDate, GlobalMethods.ConvertKeyToDateTime(ObscuredPrefs.GetString(GlobalConstants.LAST_COMPARED_TIME)));
 
-                // Only the seconds component of the span is checked, not the total span.
-                if (difTime2.Seconds < 0) {
+                // The whole span is checked, so a clock set back by whole minutes or hours counts too.
+                if (difTime2.TotalSeconds < 0) {
                     money -= System.Convert.ToDouble(ObscuredPrefs.GetString(GlobalConstants.LAST_GIVEN_GOLD));
                     ObscuredPrefs.SetString(GlobalConstants.LAST_COMPARED_TIME, GlobalMethods.GetCurrentTime().ToBinary().ToString());
                     return;
@@ -853,8 +855,8 @@ public class GameController : MonoBehaviour, IData, IReseteable {
     }
 
     /// <summary>
-    /// Assumes crewMembers and daño_tripulantes both hold at least 25 entries. Only the
-    /// level-upgrade handler is unsubscribed here.
+    /// Assumes crewMembers and daño_tripulantes both hold at least 25 entries. The level-upgrade
+    /// and double-gold video handlers are unsubscribed here.
     /// </summary>
     void OnDestroy() {
         for (int i = 0; i < crewMembers.Length; i++) {
@@ -863,5 +865,6 @@ public class GameController : MonoBehaviour, IData, IReseteable {
         }
 
         Tripulation.OnLevelUpgraded -= OnLevelUpgraded;
+        VideoAdsManager.onDoubleGoldVideoCompleted -= DoubleGoldVideoCompleted;
     }
 }
