@@ -92,6 +92,7 @@ public class AudioManager : MonoBehaviour
 
     public void PlaySFX(SFX effectToPlay)
     {
+        sfxAS.pitch = 1f;
         switch (effectToPlay)
         {
             case SFX.Tap1:
@@ -144,8 +145,8 @@ public class AudioManager : MonoBehaviour
     public IEnumerator RandomizeCoins(AudioClip clip)
     {
         float randomPitch = Random.Range(lowPitchRange, highPitchRange);
-        sfxAS.pitch = randomPitch;
         yield return normalWait;
+        sfxAS.pitch = randomPitch;
         sfxAS.PlayOneShot(clip);
     }
 

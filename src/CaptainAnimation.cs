@@ -135,9 +135,9 @@ public class CaptainAnimation : MonoBehaviour {
 										} else if (attackNumber == 5) {
 												skelAnim.state.AddAnimation (0, a_attack_5, false, 0);
 										}
-										// attackNumber reaches 6 after the fifth attack; that tap
-										// queues nothing and resets to 1.
-										if (attackNumber <= 5)
+										// attackNumber wraps to 1 after the fifth attack, so the
+										// next tap plays the first again.
+										if (attackNumber < 5)
 												attackNumber++;
 										else
 												attackNumber = 1;
@@ -169,7 +169,7 @@ public class CaptainAnimation : MonoBehaviour {
 					} else if (attackNumber == 5) {
 							skelAnim.state.AddAnimation (0, a_attack_5, false, 0);
 					}
-					if (attackNumber <= 5)
+					if (attackNumber < 5)
 							attackNumber++;
 					else
 							attackNumber = 1;
@@ -196,7 +196,7 @@ public class CaptainAnimation : MonoBehaviour {
 				} else if (attackNumber == 5) {
 						skelAnim.state.AddAnimation (0, a_attack_5, false, 0);
 				}
-				if (attackNumber <= 5)
+				if (attackNumber < 5)
 						attackNumber++;
 				else
 						attackNumber = 1;

@@ -736,9 +736,9 @@ public class Tripulation : MonoBehaviour, IData, IReseteable
 
         levelUpEffect.gameObject.transform.position = new Vector3(crewGO.transform.position.x, crewGO.transform.position.y, crewGO.transform.position.z - 1f);
         // The level is still the old value here, so level+1 is the first level of this batch. The
-        // green effect plays only when a milestone was crossed and that level is a 25-step above
-        // 1000. Otherwise the normal effect plays only if no level-up animation is running.
-        if (auxSkillBough > 0 && level + 1 > 1000 && (level + 1) % 25 == 0)
+        // green effect plays when a milestone was crossed or that level is a 25-step above 1000.
+        // Otherwise the normal effect plays only if no level-up animation is running.
+        if (auxSkillBough > 0 || (level + 1 > 1000 && (level + 1) % 25 == 0))
         {
             levelUpEffect.skeleton.SetToSetupPose();
             levelUpEffect.state.SetAnimation(0, "Idle_green", false);
