@@ -61,6 +61,17 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void KillsAfterTheBossTimerSentBackStillDropBoxes()
+        {
+            string f = Saved("WORLD_LEVEL=10,WORLD_SUB_LEVEL=1,CAPTAIN_LEVEL=100," + string.Join(",", Enumerable.Range(0, 19).Select(i => "TUTORIAL_STATUS_" + i + "=1")));
+            Treasure(f, 0, "2500", "cargo box", "CARGO_BOX_PROBABILITY");   // every roll drops a box
+            string o = Run(f, "wait 35", Top, "tap 10", Top, "touch CargoBox(Clone)", "quit");
+            Assert.Equal(new[] { "9", "9" }, All(o, "WorldLevel"));
+            Assert.True(N(Last(o, "Money")) > 0, o);   // taps killed there with no crew: each kill takes long
+            Assert.Contains("touched CargoBox(Clone)", o);
+        }
+
+        [Fact]
         public void BossesPayTheFameTheyShowOnlyFromLevelHundred()
         {
             string o = Run(Saved("WORLD_LEVEL=150,WORLD_SUB_LEVEL=1,CREW0=1200"), "wait 2", Top, "wait 10", Top, "quit");
@@ -123,13 +134,13 @@ namespace Game.Tests
         [Fact]
         public void SkillsBoostWhileActiveAndReloadWithTheValuesBought()
         {
-            string f = Saved("GAME_MONEY=s50000000000"), skills = "show Canvas Deck/layer 0/ScrollView/Content", dps = Top + "/DPS";
+            string f = Saved("GAME_MONEY=s20000000000000000"), skills = "show Canvas Deck/layer 0/ScrollView/Content", dps = Top + "/DPS";
             string o = Run(f, "wait 3", "click Skill 1/BuyButton", "click Skill 1/BuyButton", "click Skill 2/BuyButton", "click Skill 2/BuyButton",
-                "click Skill 3/BuyButton", Group, X10, "click Crew (0)/BuyButton", dps, Use + "1Button", dps, "wait 31", dps, skills, "quit");
+                "click Skill 3/BuyButton", "click Skill 4/BuyButton", "click Skill 4/BuyButton", Group, X10, "click Crew (0)/BuyButton", dps, Use + "1Button", dps, "wait 31", dps, skills, "quit");
             double[] d = All(o, "DPS").Select(N).ToArray();
             Assert.Equal(new[] { d[0] * (1 + N(Last(o, "Skill 1/status_text")) / 100), d[0] }, new[] { d[1], d[2] });
             string again = Run(f, "wait 3", skills, "quit");
-            foreach (string t in new[] { "Skill 1/status_text", "Skill 2/status_text", "Skill 3/status_text", "Skill 2/level scroll/nivel" })
+            foreach (string t in new[] { "Skill 1/status_text", "Skill 2/status_text", "Skill 3/status_text", "Skill 4/status_text", "Skill 2/level scroll/nivel", "Skill 4/level scroll/nivel" })
                 Assert.Equal(Last(o, t), Last(again, t));
         }
 
@@ -152,10 +163,11 @@ namespace Game.Tests
         [Fact]
         public void PrestigeTwiceInOneRunTurnsQueuedFameIntoFame()
         {
-            string f = Saved("WORLD_LEVEL=300,HIGHEST_ZONE=300,CREW0=1000,CAPTAIN_LEVEL=40,SKILL_AUTO_TAP=1",
+            string f = Saved("WORLD_LEVEL=300,HIGHEST_ZONE=300,CREW0=1000,CAPTAIN_LEVEL=40,SKILL_AUTO_TAP=1,SKILL_TAP_DAMAGE=1",
                 "QUEUED_FAME\t7;OBTAINED_FAME\t3;LAST_SAVED_TIME\t" + DateTime.Now.AddDays(-1).ToBinary());
             // The offline gold of a day at level 300, taken after the first reset, buys 2000 crew levels: one queued fame.
-            var c = new List<string> { "wait 3", Top, "click ResetButton", Yes, "wait 4", Top, "show Crew (0)/Level", "show Captain", "show Skill 0/level scroll",
+            // The tap damage skill is in use when the run is reset: taps after it deal the plain level-1 damage.
+            var c = new List<string> { "wait 3", Use + "4Button", Top, "click ResetButton", Yes, "wait 4", Top, "show Crew (0)/Level", "show Captain", "show Skill 0/level scroll",
                 "click GoldScreen(Clone)/NormalGoldButton", Group, "click Flags_BuyGroup/x100" };
             for (int i = 0; i < 20; i++) c.Add("click Crew (" + i % 10 + ")/BuyButton");
             c.AddRange(new[] { Top + "/Fame", "click ResetButton", Yes, "wait 4", Top, "tap 20", Top + "/Money", "quit" });
