@@ -495,12 +495,16 @@ public class S_Controller : MonoBehaviour
 			request.Amount = points;
 
 			PlayFabClientAPI.AddUserVirtualCurrency (request, OnVirtualCurrencySuccesful, OnVirtualCurrencyFailed);
+		} else if (!hasSetBossStatus) {
+			SetBossStatus ();
 		}
 	}
 
 	private void OnVirtualCurrencyFailed (PlayFabError error)
 	{
-		
+		if (!hasSetBossStatus) {
+			SetBossStatus ();
+		}
 	}
 
 	private void OnVirtualCurrencySuccesful (ModifyUserVirtualCurrencyResult result)
@@ -592,6 +596,7 @@ public class S_Controller : MonoBehaviour
 
 	private void GetInfoFailed (PlayFabError error)
 	{
+		BuyConfirmation.ShowLoading (false);
 		replayButton.interactable = true;
 		replayButton.transform.DOShakeScale (0.6f, 0.5f, 10, 90, true);
 	}
@@ -604,8 +609,6 @@ public class S_Controller : MonoBehaviour
 			request.Amount = gemsCost;
 			request.VirtualCurrency = StoreController.VC;
 			PlayFabClientAPI.SubtractUserVirtualCurrency (request, OnSubstractedVirtualCurrency, OnSubstractionFailed);
-
-			replayButton.interactable = true;
 		} else {
 			replayButton.interactable = true;
 			BuyConfirmation.ShowLoading (false);
@@ -615,6 +618,7 @@ public class S_Controller : MonoBehaviour
 
 	private void OnSubstractionFailed (PlayFabError error)
 	{
+		replayButton.interactable = true;
 		BuyConfirmation.ShowLoading (false);
 	}
 

@@ -109,7 +109,10 @@ public class S_TavernController : MonoBehaviour, IData
         if (PlayFabClientAPI.IsClientLoggedIn())
             GetServerData();
         else
+        {
+            viewContent.SetActive(true);
             BuyConfirmation.ShowLoading(false);
+        }
     }
 
     private void GetServerData()
@@ -137,6 +140,7 @@ public class S_TavernController : MonoBehaviour, IData
 
     void OnDataFailed(PlayFabError error)
     {
+        viewContent.SetActive(true);
         BuyConfirmation.ShowLoading(false);
     }
 
@@ -202,7 +206,7 @@ public class S_TavernController : MonoBehaviour, IData
         }
         else if (BossesStatus[BossID] == 2)
         {
-            fightButton.transform.DOLocalMoveY(-415, 0.2f).SetEase(Ease.InOutCubic);
+            fightButton.transform.DOLocalMoveY(backButton.transform.localPosition.y, 0.2f).SetEase(Ease.InOutCubic);
         }
         yield return new WaitForSeconds(0.5f);
         gameSelectedScreen.SetActive(false);
@@ -249,6 +253,7 @@ public class S_TavernController : MonoBehaviour, IData
 
     void GetInfoFailed(PlayFabError error)
     {
+        BuyConfirmation.ShowLoading(false);
         gemsButton.interactable = true;
         gemsButton.transform.DOShakeScale(0.6f, 0.5f, 10, 90, true);
     }
@@ -263,7 +268,6 @@ public class S_TavernController : MonoBehaviour, IData
         {
             BuyConfirmation.ShowLoading(false);
             PlayFabClientAPI.SubtractUserVirtualCurrency(new SubtractUserVirtualCurrencyRequest() { Amount = gemsCost, VirtualCurrency = StoreController.VC }, subtractResult => OnSubstractedVirtualCurrency(subtractResult), error => OnSubstractionFailed(error), null);
-            gemsButton.interactable = true;
         }
         else
         {
@@ -275,6 +279,7 @@ public class S_TavernController : MonoBehaviour, IData
 
     void OnSubstractionFailed(PlayFabError error)
     {
+        gemsButton.interactable = true;
         BuyConfirmation.ShowLoading(false);
     }
 
@@ -314,6 +319,7 @@ public class S_TavernController : MonoBehaviour, IData
     /// </summary>
     public void OnDestroy()
     {
+        S_WantedPoster.OnPosterDataSet -= PosterInitialized;
         posterDictionary.Clear();
         posterSprites = null;
     }

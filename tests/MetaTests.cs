@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -142,6 +143,49 @@ namespace Game.Tests
             Assert.Equal(En("Shichibukai", 6), Value(o, PAUSE + "pauseScreenTextImage1"));
             Assert.Equal("50", Value(o, "ButtonFightWithGems/Text"));
             Assert.Contains("[" + GEMS + "]\n", o);
+        }
+
+        [Fact]
+        public void ARematchTappedTwiceWhileItsChargeIsPendingIsPaidOnce()
+        {
+            string f = Fighter();
+            Play.Run(f, "p", "wait 5", "quit");
+            Gems(f, 200); Pref(f, "S_BOSS0", "1");   // the boss was lost before
+            Play.Run(f, "p", "wait 5", EVENTS + "TavernButton\nwait 2", FIGHT.Replace("ButtonFight\n", "ButtonFightWithGems\nclick " + GEMS + "\n"), "wait 40",
+                "click " + PAUSE + "replayButton", "click " + PAUSE + "replayButton", "wait 3", "quit");
+            Assert.Equal("100", Value(Play.Run(f, "p", "wait 5", "show " + TOP + "Gems", "quit"), TOP + "Gems"));
+        }
+
+        [Fact]
+        public void OfflineTheTavernShowsItsPostersAndAWonFightMarksTheBossDefeated()
+        {
+            string o = Play.Run(new Dictionary<string, string> { ["GAME_OFFLINE"] = "1" }, Fighter(), "p", "wait 5", EVENTS + "TavernButton\nwait 2",
+                "show Tavern/Scroll View/Viewport/Content/WantedPoster_0", FIGHT, "tap 110", "wait 8", "show " + PAUSE + "pauseScreenTextImage1",
+                "click " + PAUSE + "continueButton", "wait 5", EVENTS + "TavernButton\nwait 2", "show " + POSTER, "quit");
+            Assert.Equal(En("Tavern", 4) + " 25", Value(o, "WantedPoster_0/Texts/Level"));   // the default unlock level
+            Assert.Equal(En("ShichibukaiNames", 0) + " " + En("Shichibukai", 8), Value(o, PAUSE + "pauseScreenTextImage1"));
+            Assert.Contains("[" + POSTER + "] (not now)", o);
+        }
+    }
+
+    [Collection("InProcess")]
+    public class MetaInProcessTests
+    {
+        [Fact]
+        public void GemFightWhoseBalanceRequestFailsHidesTheLoadingAndCanBeTappedAgain()
+        {
+            const string GEMS = "Tavern/BossSelectedScreen/ButtonFightWithGems";
+            // A player past the first boss's unlock level who lost to it before.
+            InProcess(() => { UnityEngine.PlayerPrefs.SetInt("WORLD_LEVEL", 26); UnityEngine.PlayerPrefs.SetInt("HIGHEST_ZONE", 26); UnityEngine.PlayerPrefs.SetInt("S_BOSS0", 1); },
+                "wait 5", "click Menu/UI/Bottom/Menu/ButtonCanvas/button3", "click Menu/UI/Bottom/Menu/Layers/Canvas Events/layer 0/ScrollView/Content/TavernButton", "wait 2",
+                "click Tavern/TavernTutorial/BackgroundButton", "click Tavern/Scroll View/Viewport/Content/WantedPoster_0/SelectBossButton", "wait 1");
+            string o;
+            StandIn.Device.Online = false;   // the network drops before the device reports it
+            try { o = Host.Game.Run("click " + GEMS) + Host.Game.Run("wait 2") + Host.Game.Run("show " + GEMS); }
+            finally { StandIn.Device.Online = true; }
+            Assert.Contains("clicked " + GEMS, o);
+            Assert.Contains("[" + GEMS + "]\n", o);
+            Assert.Null(UnityEngine.GameObject.Find("Loading(Clone)"));
         }
     }
 }
