@@ -255,6 +255,7 @@ public class Wheel : MonoBehaviour, IData
     {
         if (show)
         {
+            rotatingWheel.transform.DOKill();
             rotatingWheel.transform.DORotate(new Vector3(rotatingWheel.transform.rotation.x, rotatingWheel.transform.rotation.y, -160), 0.1f, RotateMode.Fast)
                 .SetEase(Ease.Linear).SetLoops(-1, LoopType.Incremental);
             videoButton.gameObject.SetActive(false);
@@ -651,6 +652,10 @@ public class Wheel : MonoBehaviour, IData
         else if (selectedPrize == 3)
         {
             TryRetrieveGems();
+            if (!isFinalPrizeVisible)
+            {
+                return; // Offline the wheel was set for another spin, so it stays open
+            }
         }
         else
         {
@@ -765,6 +770,9 @@ public class Wheel : MonoBehaviour, IData
 
     void GetInfoFailed(PlayFabError error)
     {
+        rerollButton.interactable = true;
+        acceptButton.interactable = true;
+        BuyConfirmation.ShowLoading(false);
         rerollButton.transform.DOShakeScale(0.6f, 0.5f, 10, 90, true);
     }
 

@@ -140,6 +140,18 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AGemPrizeAcceptedOfflineLeavesTheWheelForAnotherSpin()
+        {
+            string f = Play.NewFolder();
+            Pref(f, "NUM_BOXES", "5");
+            string o = Run(f, BAR + "Warehouse", "wait 2", "drag -1 1 3 " + W + "wheel", "wait 10", "drag -12 5 5 " + W + "wheel", "wait 20", "show " + W + "FinalPrize",
+                "online off", ACCEPT, "wait 3", "show " + W + "wheel", "online on", "wait 1", "drag -12 5 5 " + W + "wheel", "wait 20", "show " + W + "FinalPrize", ACCEPT, "wait 3", "show " + TOP + "Gems");
+            Assert.Equal(Value(o, W + "wheel/Prizes/prize_3/prize_text"), Value(o, W + "FinalPrize/prize_text"));   // the wheel still open after the offline accept
+            Assert.Equal(Value(o, W + "FinalPrize/prize_text"), Value(o, W + "FinalPrize/prize_text", 1));   // spun again: the gems
+            Assert.InRange(N(o, TOP + "Gems"), N(o, W + "FinalPrize/prize_text"), N(o, W + "FinalPrize/prize_text") + 1);
+        }
+
+        [Fact]
         public void TutorialRunsFromTheWelcomeToTheShopAndGoesOnFromTheSavedStep()
         {
             string f = Play.NewFolder();
@@ -200,6 +212,22 @@ namespace Game.Tests
                 "wait 5", "tap 20", "show Menu/UI/Top/Canvas/WorldSubLevel", "show Tutorial(Clone)");
             Assert.Matches("WorldSubLevel: [1-9]", o);
             Assert.Contains("nothing at Tutorial(Clone)", o);
+        }
+
+        [Fact]
+        public void RerollWhoseBalanceRequestFailsLeavesThePrizeButtonsUsable()
+        {
+            const string W = "SpinningWheel(Clone)/Canvas/";
+            InProcess(() => { UnityEngine.GameObject.Find("GlobalVariables").GetComponent<Global.GlobalVariables>().forceNoTutorial = true; UnityEngine.PlayerPrefs.SetInt("NUM_BOXES", 5); },
+                "wait 5", "click ButtonCanvas/Warehouse", "wait 2", "drag -20 5 10 " + W + "wheel", "wait 20");
+            string o;
+            StandIn.Device.Online = false;   // the network drops before the device reports it
+            try { o = Host.Game.Run("click ReplaySet/ReplayButton") + Host.Game.Run("wait 2") + Host.Game.Run("show " + W); }
+            finally { StandIn.Device.Online = true; }
+            Assert.Contains("clicked ReplaySet/ReplayButton", o);
+            Assert.Contains("[" + W + "Empty/Canvas/ReplaySet/ReplayButton]\n", o);
+            Assert.Contains("[" + W + "Empty/Canvas/ReplaySet/AcceptPrizeButton]\n", o);
+            Assert.Null(UnityEngine.GameObject.Find("Loading(Clone)"));
         }
 
         [Fact]
