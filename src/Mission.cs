@@ -79,6 +79,7 @@ public class Mission : MonoBehaviour {
 
 		if (avoidMissions == null)
 		{
+			missionsToAvoid = new List<MissionManager.MISSION_TYPE>();
 			missionsToAvoid.Add(MissionManager.MISSION_TYPE.ACCUMULATE_MONEY);
 			missionsToAvoid.Add(MissionManager.MISSION_TYPE.OPEN_CHESTS);
 			missionsToAvoid.Add(MissionManager.MISSION_TYPE.ROLL_ROULETTE);

@@ -82,7 +82,7 @@ public class S_WantedPoster : MonoBehaviour
         textDeadOrAlive.text = LM.GetText(GlobalConstants.T_TAVERN, 0);
         textName.text = LM.GetText(GlobalConstants.T_SHICHIBUKAI_NAMES, id);
         textSurname.text = LM.GetText(GlobalConstants.T_SHICHIBUKAI_SURNAMES, id);
-        textReward.text = "200";
+        textReward.text = GlobalVariables.bossEventPointsReward.ToString();
         cross = gameObject.transform.Find("Cross").gameObject;
         cross.SetActive(false);
 
