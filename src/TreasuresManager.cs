@@ -660,7 +660,10 @@ public class TreasuresManager : MonoBehaviour, IData, ISetVisibility
 
         yield return showTrsWait;
         // Alpha is zeroed instantly, a zero duration that ignores time scale, before the objects
-        // are enabled. This stops the texts from flashing at full alpha for a frame.
+        // are enabled. This stops the texts from flashing at full alpha for a frame. The frame and
+        // image, which FadeOut left at alpha 0, come back at full alpha.
+        treasureFrame.CrossFadeAlpha(1, 0, true);
+        treasureImg.CrossFadeAlpha(1, 0, true);
         treasureNameText.CrossFadeAlpha(0, 0, true);
         treasureTypeText.CrossFadeAlpha(0, 0, true);
         treasureEffectsText.CrossFadeAlpha(0, 0, true);
@@ -849,11 +852,11 @@ public class TreasuresManager : MonoBehaviour, IData, ISetVisibility
         BackEndManager.SendEventVirtualCurrencyModified();
         UpdateRerollCostText();
         StartCoroutine(SetupInitialComposition());
-        // These are enabled right away here, but SetupInitialComposition disables them again after
-        // its wait. They stay off until the next reveal.
-        generateTreasureGO.interactable = true;
-        getTreasureGO.interactable = true;
-        discardTreasureButton.interactable = true;
+        // These stay off through the wait, so the fading card can be neither kept, discarded nor
+        // paid for again, and until the next reveal.
+        generateTreasureGO.interactable = false;
+        getTreasureGO.interactable = false;
+        discardTreasureButton.interactable = false;
     }
 
     void UpdateRerollCostText()
@@ -1042,8 +1045,8 @@ public class TreasuresManager : MonoBehaviour, IData, ISetVisibility
         orText.CrossFadeAlpha(0, .5f, false);
         treasureFrame.CrossFadeAlpha(0, .5f, false);
         treasureImg.CrossFadeAlpha(0, .5f, false);
-        // The frame and image fade to alpha 0 and are never faded back in here. A later reveal
-        // relies on their alpha being restored elsewhere.
+        // The frame and image fade to alpha 0 and are never faded back in here. The next reveal
+        // (ShowTreasure) restores their alpha.
         showTreasureButton.transform.localPosition = showTreasureOriginalPos;
         getTreasureGO.interactable = false;
         generateTreasureGO.interactable = false;
@@ -1322,8 +1325,8 @@ public class TreasuresManager : MonoBehaviour, IData, ISetVisibility
     }
 
     /// <summary>
-    /// Never subscribed in the shown code, so the -= in OnDestroy does nothing. DestroyInstance
-    /// stays subscribed to the static event after this object is destroyed.
+    /// Never subscribed in the shown code, so its -= in OnDestroy does nothing. OnDestroy also
+    /// drops DestroyInstance, which Start subscribes to the static event.
     /// </summary>
     void DestroyObject()
     {
@@ -1334,5 +1337,6 @@ public class TreasuresManager : MonoBehaviour, IData, ISetVisibility
     {
         OnProcessBuyQueue -= ProcessTreasureInQueue;
         OnDestroyEvent -= DestroyObject;
+        OnDestroyEvent -= DestroyInstance;
     }
 }

@@ -77,11 +77,14 @@ namespace Game.Tests
             Assert.Equal("45", Value(poor, TC + "GenerateNewTreasure/CostText", 2));
             Assert.Contains("nothing at " + TC, poor);
             Assert.DoesNotContain("TreasuresScrollView/Content/Slot(Clone)", poor);
-            Gems(f, 100); Pref(f, "NUM_BOXES", "5");
-            string rich = Run(f, Treasure, "click " + TC + "GenerateNewTreasure", "wait 3", "show " + TC, "show Menu/UI/Top");
+            Gems(f, 200); Pref(f, "NUM_BOXES", "5");
+            // While the paid-for card fades out, neither a second reroll nor a keep is taken.
+            string rich = Run(f, Treasure, "click " + TC + "GenerateNewTreasure", "wait 0.3", "click " + TC + "GenerateNewTreasure", "click " + TC + "GetTreasureButton",
+                "wait 3", "show " + TC, "show Menu/UI/Top");
             Assert.Equal("90", Value(rich, TC + "GenerateNewTreasure/CostText", 2));
             Assert.Equal("72%", Value(rich, TC + "Odds/Common", 2));
-            Assert.Equal(55, N(rich, TOP + "Gems"));
+            Assert.Equal(155, N(rich, TOP + "Gems"));
+            Assert.Contains(TC + "GetTreasureButton is not clickable now", rich);
         }
 
         [Fact]
