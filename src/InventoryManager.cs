@@ -176,7 +176,7 @@ public class InventoryManager : MonoBehaviour, IData, ISetVisibility
 
 
         slotSize = slotPrefab.GetComponent<RectTransform>().rect.size.x;
-        artifactsContainer.GetComponent<GridLayoutGroup>().cellSize.Set(slotSize, slotSize);
+        artifactsContainer.GetComponent<GridLayoutGroup>().cellSize = new Vector2(slotSize, slotSize);
     }
 
 
@@ -851,7 +851,7 @@ public class InventoryManager : MonoBehaviour, IData, ISetVisibility
         // missing index, with an upper bound of 500.
         for (int i = 0; i < 500; i++)
         {
-            if (PlayerPrefs.HasKey(Global.GlobalConstants.TRS_ID + i))
+            if (PlayerPrefs.HasKey(Global.GlobalConstants.TRS_ID + i) || ObscuredPrefs.HasKey(Global.GlobalConstants.TRS_ID + i))
             {
                 _lastTreasureID++;
             }
@@ -866,7 +866,7 @@ public class InventoryManager : MonoBehaviour, IData, ISetVisibility
 
         for (int i = 0; i < _lastTreasureID; i++)
         {
-            if (PlayerPrefs.HasKey(Global.GlobalConstants.TRS_ID + i))
+            if (PlayerPrefs.HasKey(Global.GlobalConstants.TRS_ID + i) || ObscuredPrefs.HasKey(Global.GlobalConstants.TRS_ID + i))
             {
                 XmlDocument _xml = new XmlDocument();
 
@@ -908,7 +908,7 @@ public class InventoryManager : MonoBehaviour, IData, ISetVisibility
         // Keys are counted until the first gap; artifacts stored after a gap are not loaded.
         for (int i = 0; i < ArtifactsManager.NUM_TOTAL_ARTIFACTS; i++)
         {
-            if (PlayerPrefs.HasKey(Global.GlobalConstants.ART_ID + i))
+            if (PlayerPrefs.HasKey(Global.GlobalConstants.ART_ID + i) || ObscuredPrefs.HasKey(Global.GlobalConstants.ART_ID + i))
             {
                 _lastArtifactID++;
             }

@@ -80,7 +80,7 @@ public class TreasureItem : IData
 						for(int e = 0; e < numEffects; e++)
 						{
 							effectType.Add((TreasuresManager.EFFECTS)Enum.Parse(typeof(TreasuresManager.EFFECTS), effects[e].Attributes["type"].Value));
-							effectQuantity.Add(float.Parse(effects[e].Attributes["quantity"].Value));
+							effectQuantity.Add(float.Parse(effects[e].Attributes["quantity"].Value, System.Globalization.CultureInfo.InvariantCulture));
 							effectDescription.Add(effects[e].Attributes["description"].Value);
 						}
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -90,11 +91,29 @@ namespace Game.Tests
         [Fact]
         public void HeldBossLifeTreasureShortensTheBoss()
         {
-            string[] f = { Play.NewFolder(), Play.NewFolder() };
+            string[] f = { Play.NewFolder(), Play.NewFolder(), Play.NewFolder() };
             foreach (string d in f) { Pref(d, "WORLD_LEVEL", "5"); Pref(d, "HIGHEST_ZONE", "5"); }
             Treasure(f[1], 0, "50", "boss life", "BOSS_LIFE");
-            double[] life = f.Select(d => N(Run(d, "show " + TOP + "EnemyHitpoints"), TOP + "EnemyHitpoints")).ToArray();
+            // The same amount written with a decimal point, held on a phone set to German (a decimal comma).
+            Treasure(f[2], 0, "50.0", "boss life", "BOSS_LIFE");
+            var german = new Dictionary<string, string> { ["LANG"] = "de_DE.UTF-8", ["LC_ALL"] = "de_DE.UTF-8" };
+            double[] life = f.Select(d => N(Play.Run(d == f[2] ? german : null, d, "p", "wait 5", "show " + TOP + "EnemyHitpoints", "quit"), TOP + "EnemyHitpoints")).ToArray();
             Assert.Equal(Math.Ceiling(life[0] / 2), life[1]);   // shown as -50%
+            Assert.Equal(life[1], life[2]);
+        }
+
+        [Fact]
+        public void ArtifactAndTreasureSavedOnlyInTheProtectedPrefsAreHeld()
+        {
+            string f = Play.NewFolder();
+            // The clockwork parrot (id 5) and a treasure, as the protected prefs alone keep them.
+            Obscured(f, "ART_ID_0", "<slot id=\"5\"><name>Clockwork Parrot</name><id>5</id><category>ALL_SKILL_COOLDOWN</category><influence>skill</influence><effect>-2</effect>" +
+                "<expression>%</expression><effectdesc>cooldown of all skills</effectdesc><maxlvl>20</maxlvl><upgradecost>2</upgradecost><currentupgradecost>1</currentupgradecost>" +
+                "<currenteffect>-2</currenteffect><currentlvl>1</currentlvl><optionalInfo>-</optionalInfo><basedps>10</basedps><currentdps>10</currentdps><price>2</price></slot>");
+            Obscured(f, "TRS_ID_0", "<slot><name>Held 0</name><type>Common</type><color>#FFFFFF</color><frameimage>t_comun</frameimage><treasureimage>trs_goblet_0</treasureimage>" +
+                "<effects><effect quantity=\"+10\" description=\"crew DPS\" type=\"DPS\" /></effects><expression>%</expression></slot>");
+            string o = Run(f, INV, "show InventoryCanvas", "click InventoryCanvas/treasuresButtonGO", "show InventoryCanvas");
+            Assert.Equal(new[] { "Clockwork Parrot", "<color=#FFFFFF>Held 0</color>" }, All(o, "InventoryCanvas/Description/TreasureName"));
         }
 
         [Fact]
@@ -203,6 +222,16 @@ namespace Game.Tests
                 "wait 5", "tap 20", "show Menu/UI/Top/Canvas/WorldSubLevel", "show Tutorial(Clone)");
             Assert.Matches("WorldSubLevel: [1-9]", o);
             Assert.Contains("nothing at Tutorial(Clone)", o);
+        }
+
+        [Fact]
+        public void InventoryGridCellsTakeTheSlotSize()
+        {
+            InProcess(() => { }, "wait 5");
+            InventoryManager inventory = UnityEngine.GameObject.Find("InventoryCanvas").GetComponent<InventoryManager>();
+            float slot = inventory.slotPrefabGO.GetComponent<UnityEngine.RectTransform>().rect.size.x;
+            UnityEngine.Vector2 cell = inventory.artifactsContainerGO.GetComponent<UnityEngine.UI.GridLayoutGroup>().cellSize;
+            Assert.Equal((slot, slot), (cell.x, cell.y));
         }
 
         [Fact]
