@@ -133,7 +133,7 @@ public class ArtifactsManager : MonoBehaviour, IData {
 	/// runs.
 	/// </summary>
 	public void BuyArtifact () {
-		if( GameController.HasEnoughFame( buyPrice )) {
+		if( GameController.HasEnoughFame( buyPrice ) && !IDsOwned.Contains( selectedID )) {
 			closeMenuButton.interactable = false;
 			SetButtonsInteractable(false, false);
 			GameController.SubstractObtainedFame(buyPrice);
@@ -151,7 +151,7 @@ public class ArtifactsManager : MonoBehaviour, IData {
 	/// <summary>
 	/// Grants an artifact without charging fame and without changing prices. An ID already in
 	/// IDsOwned is ignored. SetDataText must run first because SerializeToXML reads the text fields
-	/// it fills.
+	/// it fills; the menu's own pick and its texts come back afterwards.
 	/// </summary>
 	public void GiveArtifact(int id)
 	{
@@ -163,12 +163,15 @@ public class ArtifactsManager : MonoBehaviour, IData {
 			}
 		}
 		if (!err) {
+			int shownID = selectedID;
 			selectedID = id;
 			SetDataText();
 			SerializeToXML();
 			InventoryManager.AddArtifactToInventory(xmlSerialized);
 			numArtifactsObtained ++;
 			IDsOwned.Add(selectedID);
+			selectedID = shownID;
+			SetDataText();
 		}
 
 	}
@@ -254,9 +257,9 @@ public class ArtifactsManager : MonoBehaviour, IData {
 			OnArtifactSelected(IDsShown[0]);
 		}
 		SetButtonsInteractable (false, true);
-		// Rerolling is pointless when all remaining artifacts already fit in the placeholders.
-		// This uses the leftover count after the draw in GetRandomArtifacts.
-		if (IDsAvailables.Count <= placeholders.Length) {
+		// Rerolling is pointless when no artifact is left undrawn. This uses the leftover count
+		// after the draw in GetRandomArtifacts.
+		if (IDsAvailables.Count <= 0) {
 			rerollButton.interactable = false;
 		}
 		
@@ -369,6 +372,7 @@ public class ArtifactsManager : MonoBehaviour, IData {
 						string artName = artifactsList[j].Attributes["image"].Value;
 						int artID = IDsShown[i];
 						placeholders[i].GetComponent <SpriteRenderer> ().sprite = artifactsDictionary[artName];
+						placeholders[i].transform.GetComponentInParent <Button> ().onClick.RemoveAllListeners ();
 						placeholders[i].transform.GetComponentInParent <Button> ().onClick.AddListener (() => { OnArtifactSelected(artID); } );
 						active = true;
 						break;
@@ -653,6 +657,8 @@ public class ArtifactsManager : MonoBehaviour, IData {
 					PlayerPrefs.GetInt (GlobalConstants.ARTIFACT_PLACEHOLDER_ + i) : ObscuredPrefs.GetInt (GlobalConstants.ARTIFACT_PLACEHOLDER_ + i);
 				
 				// compruebo todos los artefactos que existen que no tenga el jugador
+				// (one list per slot, without those already on show)
+				IDsAvailables.Clear ();
 				for (int j = 0; j < totalNumArtifacts; j++) {
 					check = true;
 					// compruebo los que tenemos
@@ -663,7 +669,7 @@ public class ArtifactsManager : MonoBehaviour, IData {
 						}
 					}
 					// si no los tenemos los añadimos
-					if( check ) {
+					if( check && !IDsShown.Contains( j )) {
 						IDsAvailables.Add(j);
 					}
 				}

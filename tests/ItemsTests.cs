@@ -225,6 +225,27 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ArtifactGrantedWhileTheMerchantIsOpenLeavesThePickToBuyAndIsNotSoldAgain()
+        {
+            const string OFFER = "click ArtifactsCanvas/Offers/Offer ", NAME = "ArtifactsCanvas/artifactName", BUY = "click ArtifactsCanvas/buyButton";
+            // A new game with fame to spend: the merchant's three offers are looked at, offer 1 is picked.
+            string o = InProcess(() => CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.SetLong("OBTAINED_FAME", 100),
+                "wait 5", "click Content/ArtifactsButton", OFFER + "0", "show ArtifactsCanvas", OFFER + "2", "show ArtifactsCanvas", OFFER + "1", "show ArtifactsCanvas");
+            string[] names = All(o, NAME);
+            int[] ids = names.Select(name => Enumerable.Range(0, ArtifactsManager.NUM_TOTAL_ARTIFACTS).First(i => Play.Text("english", "ArtifactNames", i) == name)).ToArray();
+            ArtifactsManager merchant = UnityEngine.GameObject.Find("ArtifactsCanvas").GetComponent<ArtifactsManager>();
+            // Offer 0's artifact is granted (as a store pack gives it): buying it as well is refused.
+            merchant.GiveArtifact(ids[0]);
+            string p = string.Concat(new[] { "show ArtifactsCanvas", OFFER + "0", BUY, "wait 4", OFFER + "1" }.Select(Host.Game.Run));
+            // Offer 2's is granted next: the buy that follows, with no new pick, buys offer 1.
+            merchant.GiveArtifact(ids[1]);
+            p += string.Concat(new[] { BUY, "wait 4", "show Menu/UI/Top" }.Select(Host.Game.Run));
+            Assert.Equal(names[2], Value(p, NAME));
+            Assert.Equal(98, N(p, "Top/Canvas/Fame"));
+            Assert.Equal(new[] { names[0], names[1], names[2] }, InventoryManager.allArtifacts.Select(a => a.name));
+        }
+
+        [Fact]
         public void InventoryGridCellsTakeTheSlotSize()
         {
             InProcess(() => { }, "wait 5");
