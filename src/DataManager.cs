@@ -163,10 +163,9 @@ public class DataManager : MonoBehaviour
         //Skins And lvl
         int skinsCount = Global.GlobalVariables.skinsDictionary.Count;
         string skinsLvlKey = "lvl";
-        // Starts at 1, so the skin id 0 entry is never uploaded, although the restore loop reads
-        // from 0. Skin levels use the skin name plus "lvl", e.g. a skin named X is stored under X
-        // and Xlvl.
-        for (int i = 1; i < skinsCount; i++)
+        // Starts at 0, as the restore loop does. Skin levels use the skin name plus "lvl", e.g. a
+        // skin named X is stored under X and Xlvl.
+        for (int i = 0; i < skinsCount; i++)
         {
             string skinName_ = Global.GlobalVariables.skinsDictionary[(SkinsManager.SKINS_ID)i].name;
             if (ObscuredPrefs.HasKey(skinName_))
@@ -461,11 +460,16 @@ public class DataManager : MonoBehaviour
                 DataObjects.Insert(0, lc_);
             }
 
+            // A holder moved to the end is not met again, and the one that took its index is
+            // checked from the top.
             if (DataObjects[i].ToString() == "GameController (LevelController)")
             {
                 IData lc_ = DataObjects[i];
                 DataObjects.Remove(lc_);
                 DataObjects.Add(lc_);
+                totalObjs_--;
+                i--;
+                continue;
             }
 
             if (DataObjects[i].ToString() == "FriendsArtifact (FriendsArtifact)")
@@ -473,6 +477,9 @@ public class DataManager : MonoBehaviour
                 IData lc_ = DataObjects[i];
                 DataObjects.Remove(lc_);
                 DataObjects.Add(lc_);
+                totalObjs_--;
+                i--;
+                continue;
             }
 
             if (DataObjects[i].ToString() == "MissionsManager (MissionManager)")
@@ -480,6 +487,8 @@ public class DataManager : MonoBehaviour
                 IData lc_ = DataObjects[i];
                 DataObjects.Remove(lc_);
                 DataObjects.Add(lc_);
+                totalObjs_--;
+                i--;
             }
         }
     }
@@ -545,6 +554,8 @@ public class DataManager : MonoBehaviour
                 var temp = ReseteableObjects[i];
                 ReseteableObjects.Remove(temp);
                 ReseteableObjects.Add(temp);
+                totalObjs_--;
+                i--;
             }
         }
     }

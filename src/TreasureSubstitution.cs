@@ -356,6 +356,7 @@ public class TreasureSubstitution : MonoBehaviour, ISetVisibility {
 		newTreasureGO.SetActive (false);
 
 		StoreController.OnFailedVirtualPurchase -= OnSlotFailed;
+		InventoryManager.OnBuySlotFailed -= OnSlotFailed;
 
 		int timesGotTreasure;
 		if (ObscuredPrefs.HasKey (GlobalConstants.TIMES_GOT_TREASURE)) {
