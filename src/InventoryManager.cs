@@ -210,9 +210,9 @@ public class InventoryManager : MonoBehaviour, IData, ISetVisibility
 
         string savedIDName = Global.GlobalConstants.ART_ID + allArtifacts[id].saveID;
             
-        // Every saved artifact key from 0 up to NUM_TOTAL_ARTIFACTS is deleted, not only the sold
-        // one, because the indices shift after removal; the remaining artifacts are expected to be
-        // written back under their new saveIDs by a later SaveData.
+        // Every saved artifact key from 0 up to NUM_TOTAL_ARTIFACTS is deleted, plain or protected,
+        // not only the sold one, because the indices shift after removal; the remaining artifacts
+        // are expected to be written back under their new saveIDs by a later SaveData.
         for (int i = 0; i < ArtifactsManager.NUM_TOTAL_ARTIFACTS; i++)
         {
                 
@@ -220,6 +220,7 @@ public class InventoryManager : MonoBehaviour, IData, ISetVisibility
             {
                 PlayerPrefs.DeleteKey(Global.GlobalConstants.ART_ID + i);
             }
+            ObscuredPrefs.DeleteKey(Global.GlobalConstants.ART_ID + i);
         }
 
         // The sold artifact's effect is taken off before it goes.

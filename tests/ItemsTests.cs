@@ -112,8 +112,11 @@ namespace Game.Tests
                 "<currenteffect>-2</currenteffect><currentlvl>1</currentlvl><optionalInfo>-</optionalInfo><basedps>10</basedps><currentdps>10</currentdps><price>2</price></slot>");
             Obscured(f, "TRS_ID_0", "<slot><name>Held 0</name><type>Common</type><color>#FFFFFF</color><frameimage>t_comun</frameimage><treasureimage>trs_goblet_0</treasureimage>" +
                 "<effects><effect quantity=\"+10\" description=\"crew DPS\" type=\"DPS\" /></effects><expression>%</expression></slot>");
-            string o = Run(f, INV, "show InventoryCanvas", "click InventoryCanvas/treasuresButtonGO", "show InventoryCanvas");
+            string o = Run(f, INV, "show InventoryCanvas", "click InventoryCanvas/treasuresButtonGO", "show InventoryCanvas", "click InventoryCanvas/artifactsButtonGO",
+                "click InventoryCanvas/sellArtifactButtonGO", "click SellArtifact(Clone)/sellNormalButton", "wait 3");
             Assert.Equal(new[] { "Clockwork Parrot", "<color=#FFFFFF>Held 0</color>" }, All(o, "InventoryCanvas/Description/TreasureName"));
+            // Sold, it stays sold after a restart.
+            Assert.DoesNotContain("ArtifactsScrollView/Content/Slot(Clone)", Run(f, INV, "show InventoryCanvas"));
         }
 
         [Fact]
