@@ -245,7 +245,7 @@ namespace Game.Tests
             p += string.Concat(new[] { BUY, "wait 4", "show Menu/UI/Top" }.Select(Host.Game.Run));
             Assert.Equal(names[2], Value(p, NAME));
             Assert.Equal(98, N(p, "Top/Canvas/Fame"));
-            Assert.Equal(new[] { names[0], names[1], names[2] }, InventoryManager.allArtifacts.Select(a => a.name));
+            Assert.Equal(names, InventoryManager.allArtifacts.Select(a => a.name));
         }
 
         [Fact]
