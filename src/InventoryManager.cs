@@ -176,7 +176,7 @@ public class InventoryManager : MonoBehaviour, IData, ISetVisibility
 
 
         slotSize = slotPrefab.GetComponent<RectTransform>().rect.size.x;
-        artifactsContainer.GetComponent<GridLayoutGroup>().cellSize.Set(slotSize, slotSize);
+        artifactsContainer.GetComponent<GridLayoutGroup>().cellSize = new Vector2(slotSize, slotSize);
     }
 
 
@@ -210,9 +210,9 @@ public class InventoryManager : MonoBehaviour, IData, ISetVisibility
 
         string savedIDName = Global.GlobalConstants.ART_ID + allArtifacts[id].saveID;
             
-        // Every saved artifact key from 0 up to NUM_TOTAL_ARTIFACTS is deleted, not only the sold
-        // one, because the indices shift after removal; the remaining artifacts are expected to be
-        // written back under their new saveIDs by a later SaveData.
+        // Every saved artifact key from 0 up to NUM_TOTAL_ARTIFACTS is deleted, plain or protected,
+        // not only the sold one, because the indices shift after removal; the remaining artifacts
+        // are expected to be written back under their new saveIDs by a later SaveData.
         for (int i = 0; i < ArtifactsManager.NUM_TOTAL_ARTIFACTS; i++)
         {
                 
@@ -220,6 +220,7 @@ public class InventoryManager : MonoBehaviour, IData, ISetVisibility
             {
                 PlayerPrefs.DeleteKey(Global.GlobalConstants.ART_ID + i);
             }
+            ObscuredPrefs.DeleteKey(Global.GlobalConstants.ART_ID + i);
         }
 
         // The sold artifact's effect is taken off before it goes.
@@ -851,7 +852,7 @@ public class InventoryManager : MonoBehaviour, IData, ISetVisibility
         // missing index, with an upper bound of 500.
         for (int i = 0; i < 500; i++)
         {
-            if (PlayerPrefs.HasKey(Global.GlobalConstants.TRS_ID + i))
+            if (PlayerPrefs.HasKey(Global.GlobalConstants.TRS_ID + i) || ObscuredPrefs.HasKey(Global.GlobalConstants.TRS_ID + i))
             {
                 _lastTreasureID++;
             }
@@ -866,7 +867,7 @@ public class InventoryManager : MonoBehaviour, IData, ISetVisibility
 
         for (int i = 0; i < _lastTreasureID; i++)
         {
-            if (PlayerPrefs.HasKey(Global.GlobalConstants.TRS_ID + i))
+            if (PlayerPrefs.HasKey(Global.GlobalConstants.TRS_ID + i) || ObscuredPrefs.HasKey(Global.GlobalConstants.TRS_ID + i))
             {
                 XmlDocument _xml = new XmlDocument();
 
@@ -908,7 +909,7 @@ public class InventoryManager : MonoBehaviour, IData, ISetVisibility
         // Keys are counted until the first gap; artifacts stored after a gap are not loaded.
         for (int i = 0; i < ArtifactsManager.NUM_TOTAL_ARTIFACTS; i++)
         {
-            if (PlayerPrefs.HasKey(Global.GlobalConstants.ART_ID + i))
+            if (PlayerPrefs.HasKey(Global.GlobalConstants.ART_ID + i) || ObscuredPrefs.HasKey(Global.GlobalConstants.ART_ID + i))
             {
                 _lastArtifactID++;
             }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -77,21 +78,45 @@ namespace Game.Tests
             Assert.Equal("45", Value(poor, TC + "GenerateNewTreasure/CostText", 2));
             Assert.Contains("nothing at " + TC, poor);
             Assert.DoesNotContain("TreasuresScrollView/Content/Slot(Clone)", poor);
-            Gems(f, 100); Pref(f, "NUM_BOXES", "5");
-            string rich = Run(f, Treasure, "click " + TC + "GenerateNewTreasure", "wait 3", "show " + TC, "show Menu/UI/Top");
+            Gems(f, 200); Pref(f, "NUM_BOXES", "5");
+            // While the paid-for card fades out, neither a second reroll nor a keep is taken.
+            string rich = Run(f, Treasure, "click " + TC + "GenerateNewTreasure", "wait 0.3", "click " + TC + "GenerateNewTreasure", "click " + TC + "GetTreasureButton",
+                "wait 3", "show " + TC, "show Menu/UI/Top");
             Assert.Equal("90", Value(rich, TC + "GenerateNewTreasure/CostText", 2));
             Assert.Equal("72%", Value(rich, TC + "Odds/Common", 2));
-            Assert.Equal(55, N(rich, TOP + "Gems"));
+            Assert.Equal(155, N(rich, TOP + "Gems"));
+            Assert.Contains(TC + "GetTreasureButton is not clickable now", rich);
         }
 
         [Fact]
         public void HeldBossLifeTreasureShortensTheBoss()
         {
-            string[] f = { Play.NewFolder(), Play.NewFolder() };
+            string[] f = { Play.NewFolder(), Play.NewFolder(), Play.NewFolder() };
             foreach (string d in f) { Pref(d, "WORLD_LEVEL", "5"); Pref(d, "HIGHEST_ZONE", "5"); }
             Treasure(f[1], 0, "50", "boss life", "BOSS_LIFE");
-            double[] life = f.Select(d => N(Run(d, "show " + TOP + "EnemyHitpoints"), TOP + "EnemyHitpoints")).ToArray();
+            // The same amount written with a decimal point, held on a phone set to German (a decimal comma).
+            Treasure(f[2], 0, "50.0", "boss life", "BOSS_LIFE");
+            var german = new Dictionary<string, string> { ["LANG"] = "de_DE.UTF-8", ["LC_ALL"] = "de_DE.UTF-8" };
+            double[] life = f.Select(d => N(Play.Run(d == f[2] ? german : null, d, "p", "wait 5", "show " + TOP + "EnemyHitpoints", "quit"), TOP + "EnemyHitpoints")).ToArray();
             Assert.Equal(Math.Ceiling(life[0] / 2), life[1]);   // shown as -50%
+            Assert.Equal(life[1], life[2]);
+        }
+
+        [Fact]
+        public void ArtifactAndTreasureSavedOnlyInTheProtectedPrefsAreHeld()
+        {
+            string f = Play.NewFolder();
+            // The clockwork parrot (id 5) and a treasure, as the protected prefs alone keep them.
+            Obscured(f, "ART_ID_0", "<slot id=\"5\"><name>Clockwork Parrot</name><id>5</id><category>ALL_SKILL_COOLDOWN</category><influence>skill</influence><effect>-2</effect>" +
+                "<expression>%</expression><effectdesc>cooldown of all skills</effectdesc><maxlvl>20</maxlvl><upgradecost>2</upgradecost><currentupgradecost>1</currentupgradecost>" +
+                "<currenteffect>-2</currenteffect><currentlvl>1</currentlvl><optionalInfo>-</optionalInfo><basedps>10</basedps><currentdps>10</currentdps><price>2</price></slot>");
+            Obscured(f, "TRS_ID_0", "<slot><name>Held 0</name><type>Common</type><color>#FFFFFF</color><frameimage>t_comun</frameimage><treasureimage>trs_goblet_0</treasureimage>" +
+                "<effects><effect quantity=\"+10\" description=\"crew DPS\" type=\"DPS\" /></effects><expression>%</expression></slot>");
+            string o = Run(f, INV, "show InventoryCanvas", "click InventoryCanvas/treasuresButtonGO", "show InventoryCanvas", "click InventoryCanvas/artifactsButtonGO",
+                "click InventoryCanvas/sellArtifactButtonGO", "click SellArtifact(Clone)/sellNormalButton", "wait 3");
+            Assert.Equal(new[] { "Clockwork Parrot", "<color=#FFFFFF>Held 0</color>" }, All(o, "InventoryCanvas/Description/TreasureName"));
+            // Sold, it stays sold after a restart.
+            Assert.DoesNotContain("ArtifactsScrollView/Content/Slot(Clone)", Run(f, INV, "show InventoryCanvas"));
         }
 
         [Fact]
@@ -228,6 +253,37 @@ namespace Game.Tests
             Assert.Contains("[" + W + "Empty/Canvas/ReplaySet/ReplayButton]\n", o);
             Assert.Contains("[" + W + "Empty/Canvas/ReplaySet/AcceptPrizeButton]\n", o);
             Assert.Null(UnityEngine.GameObject.Find("Loading(Clone)"));
+        }
+
+        [Fact]
+        public void ArtifactGrantedWhileTheMerchantIsOpenLeavesThePickToBuyAndIsNotSoldAgain()
+        {
+            const string OFFER = "click ArtifactsCanvas/Offers/Offer ", NAME = "ArtifactsCanvas/artifactName", BUY = "click ArtifactsCanvas/buyButton";
+            // A new game with fame to spend: the merchant's three offers are looked at, offer 1 is picked.
+            string o = InProcess(() => CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.SetLong("OBTAINED_FAME", 100),
+                "wait 5", "click Content/ArtifactsButton", OFFER + "0", "show ArtifactsCanvas", OFFER + "2", "show ArtifactsCanvas", OFFER + "1", "show ArtifactsCanvas");
+            string[] names = All(o, NAME);
+            int[] ids = names.Select(name => Enumerable.Range(0, ArtifactsManager.NUM_TOTAL_ARTIFACTS).First(i => Play.Text("english", "ArtifactNames", i) == name)).ToArray();
+            ArtifactsManager merchant = UnityEngine.GameObject.Find("ArtifactsCanvas").GetComponent<ArtifactsManager>();
+            // Offer 0's artifact is granted (as a store pack gives it): buying it as well is refused.
+            merchant.GiveArtifact(ids[0]);
+            string p = string.Concat(new[] { "show ArtifactsCanvas", OFFER + "0", BUY, "wait 4", OFFER + "1" }.Select(Host.Game.Run));
+            // Offer 2's is granted next: the buy that follows, with no new pick, buys offer 1.
+            merchant.GiveArtifact(ids[1]);
+            p += string.Concat(new[] { BUY, "wait 4", "show Menu/UI/Top" }.Select(Host.Game.Run));
+            Assert.Equal(names[2], Value(p, NAME));
+            Assert.Equal(98, N(p, "Top/Canvas/Fame"));
+            Assert.Equal(names, InventoryManager.allArtifacts.Select(a => a.name));
+        }
+
+        [Fact]
+        public void InventoryGridCellsTakeTheSlotSize()
+        {
+            InProcess(() => { }, "wait 5");
+            InventoryManager inventory = UnityEngine.GameObject.Find("InventoryCanvas").GetComponent<InventoryManager>();
+            float slot = inventory.slotPrefabGO.GetComponent<UnityEngine.RectTransform>().rect.size.x;
+            UnityEngine.Vector2 cell = inventory.artifactsContainerGO.GetComponent<UnityEngine.UI.GridLayoutGroup>().cellSize;
+            Assert.Equal((slot, slot), (cell.x, cell.y));
         }
 
         [Fact]

@@ -190,11 +190,7 @@ namespace Game.Tests
             Assert.Contains("[" + GEMS + "]\n", o);
             Assert.Null(UnityEngine.GameObject.Find("Loading(Clone)"));
         }
-    }
 
-    [Collection("InProcess")]
-    public class MetaInProcessTests
-    {
         [Fact]
         public void TabClosedOrLeftWhileSlidingUpStaysDown()
         {
