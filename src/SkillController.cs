@@ -1193,8 +1193,8 @@ public class SkillController : MonoBehaviour, IData, IReseteable
 
     void BuyResetCooldown()
     {
-        // It subscribes on every tap and is only removed in OnDestroy, so repeated taps leave
-        // several handlers attached.
+        // It subscribes on every tap; a second tap while the popup is open closes it, and closing
+        // clears every handler, so at most one is attached when the purchase is confirmed.
         BuyConfirmation.confirmBuy += BuyResetCooldownAction;
 
         BuyConfirmation.ShowScreen(true, 0);
