@@ -540,15 +540,15 @@ public class ArtifactsManager : MonoBehaviour, IData {
 	}
 	
 	void UpdateFameTexts(){
-		buyArtifactPrice.text = Utils.ParseNumber ((long) buyPrice ).ToString();
-		rerollArtifactsPrice.text = Utils.ParseNumber ((long) rerollPrice ).ToString();
+		buyArtifactPrice.text = Utils.ParseNumber (buyPrice ).ToString();
+		rerollArtifactsPrice.text = Utils.ParseNumber (rerollPrice ).ToString();
 	}
 	
 	void UpdateCosts () {
 		// Each purchase multiplies the buy price by 1.9 and the reroll price by 1.5, rounding up.
 		// From 2 and 1: buy goes 2, 4, 8, 16 and reroll goes 1, 2, 3, 5.
-		buyPrice 		= (ObscuredLong) (long) Math.Ceiling ((long) buyPrice * 1.9);
-		rerollPrice 	= (ObscuredLong) (long) Math.Ceiling ((long) rerollPrice * 1.5);
+		buyPrice 		= (long) Math.Ceiling (buyPrice * 1.9);
+		rerollPrice 	= (long) Math.Ceiling (rerollPrice * 1.5);
 	}
 	
 	/// <summary>
