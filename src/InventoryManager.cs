@@ -537,7 +537,7 @@ public class InventoryManager : MonoBehaviour, IData, ISetVisibility
             // The sell dialog is created once and reused, being reinitialized on each click.
             if (sellArtifactInstance == null)
             {
-                sellArtifactInstance = Instantiate(sellArtifactPrefab) as GameObject;
+                sellArtifactInstance = Instantiate(sellArtifactPrefab);
             }
 
             sellArtifactInstance.GetComponent<SellArtifact>().Init(allArtifacts[selectedID].saveID, allArtifacts[selectedID].price, allArtifacts[selectedID].artifactImage);

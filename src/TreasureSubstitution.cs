@@ -373,7 +373,7 @@ public class TreasureSubstitution : MonoBehaviour, ISetVisibility {
 				// positive multiple of 3 before it is incremented, e.g. counts 3, 6, 9; without a
 				// stored RATING_STATE it never appears.
 				if (ratingState == 0 && timesGotTreasure > 0 && timesGotTreasure % 3 == 0) {
-					GameObject ratingScreen = (GameObject) Resources.Load("Prefabs/UI/Rating Screen") as GameObject;
+					GameObject ratingScreen = (GameObject) Resources.Load("Prefabs/UI/Rating Screen");
 					Instantiate (ratingScreen);
 				}
 			}
