@@ -863,7 +863,7 @@ public class InventoryManager : MonoBehaviour, IData, ISetVisibility
         }
 
         // The storage used is decided once from key 0 and applied to every treasure.
-        bool lastTreasureWasOnlyProtected = PlayerPrefs.HasKey(Global.GlobalConstants.TRS_ID + "0");
+        bool treasuresInPlainPrefs = PlayerPrefs.HasKey(Global.GlobalConstants.TRS_ID + "0");
 
         for (int i = 0; i < _lastTreasureID; i++)
         {
@@ -871,7 +871,7 @@ public class InventoryManager : MonoBehaviour, IData, ISetVisibility
             {
                 XmlDocument _xml = new XmlDocument();
 
-                if (lastTreasureWasOnlyProtected)
+                if (treasuresInPlainPrefs)
                 {
                     _xml.LoadXml(PlayerPrefs.GetString(Global.GlobalConstants.TRS_ID + i));
                 }
@@ -922,11 +922,11 @@ public class InventoryManager : MonoBehaviour, IData, ISetVisibility
         List<XmlDocument> _loadedArtifacts = new List<XmlDocument>();
 
         // So the load won't fail and also will cast Items the right way
-        bool lastArtifactWasOnlyProtected = true;
+        bool artifactsInPlainPrefs = true;
         if (_lastArtifactID > 0)
         {
             // With no plain key at index 0 the whole set is read from ObscuredPrefs.
-            lastArtifactWasOnlyProtected = (PlayerPrefs.HasKey(Global.GlobalConstants.ART_ID + 0)) ? true : false;
+            artifactsInPlainPrefs = (PlayerPrefs.HasKey(Global.GlobalConstants.ART_ID + 0)) ? true : false;
         }
         
 
@@ -936,7 +936,7 @@ public class InventoryManager : MonoBehaviour, IData, ISetVisibility
             {
                 XmlDocument _xml = new XmlDocument();
 
-                if (lastArtifactWasOnlyProtected)
+                if (artifactsInPlainPrefs)
                 {
                     _xml.LoadXml(PlayerPrefs.GetString(Global.GlobalConstants.ART_ID + i));
                 }
@@ -968,7 +968,7 @@ public class InventoryManager : MonoBehaviour, IData, ISetVisibility
                     {
                         paraNoTeDupliques = true;
 
-                        if (lastArtifactWasOnlyProtected)
+                        if (artifactsInPlainPrefs)
                         {                            
                             PlayerPrefs.DeleteKey(Global.GlobalConstants.ART_ID + i);
                         }
