@@ -298,9 +298,7 @@ public class InventoryManager : MonoBehaviour, IData, ISetVisibility
 
         PlayerPrefs.DeleteKey(Global.GlobalConstants.TRS_ID + id);
 
-        TreasureItem _newItem = new TreasureItem(id, xml);
-
-        allTreasures.Insert(id, _newItem);
+        allTreasures.Insert(id, new TreasureItem(id, xml));
 
 
         allTreasuresSlots[id].GetComponent<Image>().sprite = allTreasures[id].frameImage;
