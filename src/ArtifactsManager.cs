@@ -155,14 +155,14 @@ public class ArtifactsManager : MonoBehaviour, IData {
 	/// </summary>
 	public void GiveArtifact(int id)
 	{
-		bool err = false;
+		bool isOwned = false;
 		for (int i = 0; i < IDsOwned.Count; i++) {
 			if (IDsOwned[i] == id) {
-				err = true;
+				isOwned = true;
 				break;
 			}
 		}
-		if (!err) {
+		if (!isOwned) {
 			int shownID = selectedID;
 			selectedID = id;
 			SetDataText();
@@ -652,7 +652,7 @@ public class ArtifactsManager : MonoBehaviour, IData {
 			for (int i = 0; i < numShown; i++) {
 				
 				bool check;
-				bool isOwned = false;
+				bool isRestored = false;
 				int savedID = PlayerPrefs.HasKey (GlobalConstants.ARTIFACT_PLACEHOLDER_ + i) ? 
 					PlayerPrefs.GetInt (GlobalConstants.ARTIFACT_PLACEHOLDER_ + i) : ObscuredPrefs.GetInt (GlobalConstants.ARTIFACT_PLACEHOLDER_ + i);
 				
@@ -678,7 +678,7 @@ public class ArtifactsManager : MonoBehaviour, IData {
 				for (int j = 0; j < IDsAvailables.Count; j++) {
 					if( savedID == IDsAvailables[j]) {
 						IDsShown.Insert (IDsShown.Count, savedID);
-						isOwned = true;
+						isRestored = true;
 						break;
 					}
 				}
@@ -686,7 +686,7 @@ public class ArtifactsManager : MonoBehaviour, IData {
 				// When a saved slot cannot be restored, a full set of random picks is appended
 				// rather than one replacement. IDsShown can end up longer than placeholders, and
 				// SetSprites only uses the first placeholders.Length entries.
-				if( !isOwned ) { // si no lo tiene, genero uno aleatorio
+				if( !isRestored ) { // si no lo tiene, genero uno aleatorio
 					// Muestro también los que de los que no hemos comprado
 					if (IDsAvailables.Count < numPlacehold) {
 						numPlacehold = IDsAvailables.Count;
