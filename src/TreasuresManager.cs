@@ -1079,13 +1079,13 @@ public class TreasuresManager : MonoBehaviour, IData, ISetVisibility
     }
 
     /// <summary>
-    /// The type argument decides whether hiding also moves the queue along. Only pass true once the
-    /// current treasure's queue entry has been handled.
+    /// The checkQueue argument decides whether hiding also moves the queue along. Only pass true
+    /// once the current treasure's queue entry has been handled.
     /// </summary>
-    public void Exit(bool type = false)
+    public void Exit(bool checkQueue = false)
     {
         SetVisibility = false;
-        if (type)
+        if (checkQueue)
         {
             CheckTreasuresInQueue();
         }
