@@ -448,25 +448,25 @@ public class DataManager : MonoBehaviour
         {
             if (DataObjects[i].ToString() == "GameController (GameController)")
             {
-                IData lc_ = DataObjects[i];
-                DataObjects.Remove(lc_);
-                DataObjects.Insert(0, lc_);
+                IData holder_ = DataObjects[i];
+                DataObjects.Remove(holder_);
+                DataObjects.Insert(0, holder_);
             }
 
             if (DataObjects[i].ToString() == "InventoryCanvas (InventoryManager)")
             {
-                IData lc_ = DataObjects[i];
-                DataObjects.Remove(lc_);
-                DataObjects.Insert(0, lc_);
+                IData holder_ = DataObjects[i];
+                DataObjects.Remove(holder_);
+                DataObjects.Insert(0, holder_);
             }
 
             // A holder moved to the end is not met again, and the one that took its index is
             // checked from the top.
             if (DataObjects[i].ToString() == "GameController (LevelController)")
             {
-                IData lc_ = DataObjects[i];
-                DataObjects.Remove(lc_);
-                DataObjects.Add(lc_);
+                IData holder_ = DataObjects[i];
+                DataObjects.Remove(holder_);
+                DataObjects.Add(holder_);
                 totalObjs_--;
                 i--;
                 continue;
@@ -474,9 +474,9 @@ public class DataManager : MonoBehaviour
 
             if (DataObjects[i].ToString() == "FriendsArtifact (FriendsArtifact)")
             {
-                IData lc_ = DataObjects[i];
-                DataObjects.Remove(lc_);
-                DataObjects.Add(lc_);
+                IData holder_ = DataObjects[i];
+                DataObjects.Remove(holder_);
+                DataObjects.Add(holder_);
                 totalObjs_--;
                 i--;
                 continue;
@@ -484,9 +484,9 @@ public class DataManager : MonoBehaviour
 
             if (DataObjects[i].ToString() == "MissionsManager (MissionManager)")
             {
-                IData lc_ = DataObjects[i];
-                DataObjects.Remove(lc_);
-                DataObjects.Add(lc_);
+                IData holder_ = DataObjects[i];
+                DataObjects.Remove(holder_);
+                DataObjects.Add(holder_);
                 totalObjs_--;
                 i--;
             }
@@ -545,15 +545,15 @@ public class DataManager : MonoBehaviour
         {
             if (ReseteableObjects[i].ToString() == "GameController (GameController)")
             {
-                var temp = ReseteableObjects[i];
-                ReseteableObjects.Remove(temp);
-                ReseteableObjects.Insert(0, temp);
+                var holder = ReseteableObjects[i];
+                ReseteableObjects.Remove(holder);
+                ReseteableObjects.Insert(0, holder);
             }
             if (ReseteableObjects[i].ToString() == "Captain (Captain)")
             {
-                var temp = ReseteableObjects[i];
-                ReseteableObjects.Remove(temp);
-                ReseteableObjects.Add(temp);
+                var holder = ReseteableObjects[i];
+                ReseteableObjects.Remove(holder);
+                ReseteableObjects.Add(holder);
                 totalObjs_--;
                 i--;
             }
