@@ -311,23 +311,23 @@ public class ArtifactsManager : MonoBehaviour, IData {
 	/// than slots, only that many are shown. With none left, IDsShown is empty.
 	/// </summary>
 	public void GetRandomArtifacts () {
-		bool check;
+		bool notOwned;
 		int numPlacehold = placeholders.Length;
 		
 		IDsShown.Clear ();
 		IDsAvailables.Clear ();
 		// compruebo todos los artefactos que existen
 		for (int i = 0; i < totalNumArtifacts; i++) {
-			check = true;
+			notOwned = true;
 			// compruebo los que tenemos
 			for (int j = 0; j < IDsOwned.Count; j++) {
 				if( IDsOwned[j] == i ) {
-					check = false;
+					notOwned = false;
 					break;
 				}
 			}
 			// si no los tenemos los añadimos
-			if( check ) {
+			if( notOwned ) {
 				IDsAvailables.Add(i);
 			}
 		}
@@ -651,7 +651,7 @@ public class ArtifactsManager : MonoBehaviour, IData {
 			int numPlacehold = placeholders.Length;
 			for (int i = 0; i < numShown; i++) {
 				
-				bool check;
+				bool notOwned;
 				bool isRestored = false;
 				int savedID = PlayerPrefs.HasKey (GlobalConstants.ARTIFACT_PLACEHOLDER_ + i) ? 
 					PlayerPrefs.GetInt (GlobalConstants.ARTIFACT_PLACEHOLDER_ + i) : ObscuredPrefs.GetInt (GlobalConstants.ARTIFACT_PLACEHOLDER_ + i);
@@ -660,16 +660,16 @@ public class ArtifactsManager : MonoBehaviour, IData {
 				// (one list per slot, without those already on show)
 				IDsAvailables.Clear ();
 				for (int j = 0; j < totalNumArtifacts; j++) {
-					check = true;
+					notOwned = true;
 					// compruebo los que tenemos
 					for (int k = 0; k < IDsOwned.Count; k++) {
 						if( IDsOwned[k] == j ) {
-							check = false;
+							notOwned = false;
 							break;
 						}
 					}
 					// si no los tenemos los añadimos
-					if( check && !IDsShown.Contains( j )) {
+					if( notOwned && !IDsShown.Contains( j )) {
 						IDsAvailables.Add(j);
 					}
 				}
