@@ -115,11 +115,11 @@ public class ArtifactItem : IData {
 
         price = long.Parse(infoItems.Item(0).ChildNodes.Item(15).InnerText);
 
-        int x;
+        int parsedMaxLvl;
         // The maxlevel attribute must exist; a non-integer value is stored as -1.
-        if (!int.TryParse(artifactData.Item(id).FirstChild.Attributes["maxlevel"].Value, out x))
-            x = -1;
-        maxLvl = x;
+        if (!int.TryParse(artifactData.Item(id).FirstChild.Attributes["maxlevel"].Value, out parsedMaxLvl))
+            parsedMaxLvl = -1;
+        maxLvl = parsedMaxLvl;
         artifactImage = ArtifactsManager.GetImageByID(id);
         frameImage = Global.GlobalVariables.GetImageByString("t_legendario");
     }
