@@ -178,8 +178,7 @@ public class TreasuresManager : MonoBehaviour, IData, ISetVisibility
 
         for (int i = 0; i < nodesCount; i++)
         {
-            XmlNodeList list = nodes[i].ChildNodes;
-            totalNumTreasures += list.Count;
+            totalNumTreasures += nodes[i].ChildNodes.Count;
         }
 
         treasureEffectsText.text = string.Empty;
