@@ -765,7 +765,7 @@ public class GameController : MonoBehaviour, IData, IReseteable {
 
             // Whole days, hours, minutes and seconds become total seconds; 1 day 2 h gives 93600.
             // An int covers about 68 years.
-            int saveSeconds = ((int)difTime.Days * 86400) + ((int)difTime.Hours * 3600) + ((int)difTime.Minutes * 60) + (int)difTime.Seconds;
+            int saveSeconds = (difTime.Days * 86400) + (difTime.Hours * 3600) + (difTime.Minutes * 60) + difTime.Seconds;
 
             ObscuredPrefs.SetString(GlobalConstants.LAST_COMPARED_TIME, GlobalMethods.GetCurrentTime().ToBinary().ToString());
 
