@@ -60,7 +60,7 @@ public class GameController : MonoBehaviour, IData, IReseteable {
     public Text dps_text;
     private static Text dps_textGO;
     public static Text money_text;
-    private static int numTripulantes = 25;
+    private static int numTripulantes = CrewManager.MAX_CREW_MEMBERS;
     private static double[] daño_tripulantes;
     private static double daño_capitan = 1;
     private WaitForSeconds moneyWaitForSeconds = new WaitForSeconds(0.05f);
@@ -116,8 +116,8 @@ public class GameController : MonoBehaviour, IData, IReseteable {
         obtainedFame = 0;
         bonusDamageSkillDPS = 1;
         bonusDamageSkillDPT = 1;
-        daño_tripulantes = new double[25];
-        numTripulantes = 25;
+        daño_tripulantes = new double[CrewManager.MAX_CREW_MEMBERS];
+        numTripulantes = CrewManager.MAX_CREW_MEMBERS;
         daño_capitan = 1;
         increaseDPSArtifactEffect = 0;
         tripulationCostArtifactEffect = 0;
@@ -137,7 +137,7 @@ public class GameController : MonoBehaviour, IData, IReseteable {
         dpsDailyRewardBonus = 1;
         // Fixed at 25 slots, matching the 25 "Crew (i)" objects looked up below and the 25 damage
         // entries in daño_tripulantes.
-        crewMembers = new Tripulation[25];
+        crewMembers = new Tripulation[CrewManager.MAX_CREW_MEMBERS];
         captain = null;
         totalMoneyReward = 0;
         totalTripulationLevelsUpgraded = 0;
@@ -146,7 +146,7 @@ public class GameController : MonoBehaviour, IData, IReseteable {
         DataManager.DataObjects.Add(this);
 
         //Load crew members
-        for (int i = 0; i < 25; ++i) {
+        for (int i = 0; i < CrewManager.MAX_CREW_MEMBERS; ++i) {
             // Each Find must succeed; a missing or renamed crew object throws here and leaves
             // later slots null, which then breaks UpdateCrewValues and OnDestroy.
             crewMembers[i] = GameObject.Find("Menu/UI/Bottom/Menu/Layers/Canvas Crew/layer 0/ScrollView/Content/Crew (" + i + ")").GetComponent<Tripulation>();
