@@ -582,19 +582,18 @@ public class LevelController : MonoBehaviour, IData, IReseteable
 	public static long CalculateStoreFame()
 	{
 		int probability = (int)fameProbabilityArtifactEffect;
-		int baseFame = (int)fameQuantityArtifactEffect;
-		int unused = highestZone >= 100 ? 1 : 0;
+		int quantityEffect = (int)fameQuantityArtifactEffect;
+		int fameSum = highestZone >= 100 ? 1 : 0;
 
 		// Example with both effects 0 and highestZone 110: start at 1, i=105 adds (25/25)^1.3 = 1,
 		// i=110 adds (30/25)^1.3 ≈ 1.27 truncated to 1, total 3; then 3 * 0.20 = 0.6 truncates to
 		// 0, plus 7 gives 7.
 		for (int i = 105; i <= highestZone; i += 5)
 		{
-			unused += (int)(System.Math.Pow((i - 80) / 25.0, 1.3) * (1 + (baseFame / 100.0)));
+			fameSum += (int)(System.Math.Pow((i - 80) / 25.0, 1.3) * (1 + (quantityEffect / 100.0)));
 		}
 		
-		long storeFameToGive = (long)(unused * ((20 + probability) / 100.0)) + 7;	
-		return storeFameToGive;
+		return (long)(fameSum * ((20 + probability) / 100.0)) + 7;
 	}
 
 	public void LoadData()
