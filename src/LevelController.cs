@@ -698,7 +698,7 @@ public class LevelController : MonoBehaviour, IData, IReseteable
 		ds.StopGame(true);
 		if (transitionScreen == null)
 		{
-			transitionScreen = Instantiate(transitionScreenPrefab) as GameObject;
+			transitionScreen = Instantiate(transitionScreenPrefab);
 		}
 		worldCompletedText = transitionScreen.transform.Find("Canvas/t_WorldCompleted").GetComponent<Text>();
 		newLevelText = transitionScreen.transform.Find("Canvas/t_NewLevelText").GetComponent<Text>();
