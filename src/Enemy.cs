@@ -410,13 +410,13 @@ public class Enemy : MonoBehaviour
 
     public string GetRealName()
     {
-        string tmp = GetEnemyName();
+        string skeletonDataName = GetEnemyName();
 
         // Only names E_1_0 through E_10_0 map to localized names, at indices 0 to 9. Every other
         // name gives an empty string.
         for (int i = 1; i < 11; i++)
         {
-            if (tmp == "E_" + i + "_0_SkeletonData")
+            if (skeletonDataName == "E_" + i + "_0_SkeletonData")
             {
                 return LM.GetText(Global.GlobalConstants.T_ENEMY_NAMES, i - 1);
             }
