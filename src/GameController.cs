@@ -751,10 +751,10 @@ public class GameController : MonoBehaviour, IData, IReseteable {
 
         if (ObscuredPrefs.HasKey(GlobalConstants.LAST_SAVED_TIME)) {
             if (ObscuredPrefs.HasKey(GlobalConstants.LAST_COMPARED_TIME)) {
-                System.TimeSpan difTime2 = GlobalMethods.CalculateTimeDifference(currentDate, GlobalMethods.ConvertKeyToDateTime(ObscuredPrefs.GetString(GlobalConstants.LAST_COMPARED_TIME)));
+                System.TimeSpan difTimeCompared = GlobalMethods.CalculateTimeDifference(currentDate, GlobalMethods.ConvertKeyToDateTime(ObscuredPrefs.GetString(GlobalConstants.LAST_COMPARED_TIME)));
 
                 // The whole span is checked, so a clock set back by whole minutes or hours counts too.
-                if (difTime2.TotalSeconds < 0) {
+                if (difTimeCompared.TotalSeconds < 0) {
                     money -= System.Convert.ToDouble(ObscuredPrefs.GetString(GlobalConstants.LAST_GIVEN_GOLD));
                     ObscuredPrefs.SetString(GlobalConstants.LAST_COMPARED_TIME, GlobalMethods.GetCurrentTime().ToBinary().ToString());
                     return;
