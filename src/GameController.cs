@@ -60,7 +60,7 @@ public class GameController : MonoBehaviour, IData, IReseteable {
     public Text dps_text;
     private static Text dps_textGO;
     public static Text money_text;
-    private static int numTripulantes = 25;
+    private static int numTripulantes = CrewManager.MAX_CREW_MEMBERS;
     private static double[] daño_tripulantes;
     private static double daño_capitan = 1;
     private WaitForSeconds moneyWaitForSeconds = new WaitForSeconds(0.05f);
@@ -116,8 +116,8 @@ public class GameController : MonoBehaviour, IData, IReseteable {
         obtainedFame = 0;
         bonusDamageSkillDPS = 1;
         bonusDamageSkillDPT = 1;
-        daño_tripulantes = new double[25];
-        numTripulantes = 25;
+        daño_tripulantes = new double[CrewManager.MAX_CREW_MEMBERS];
+        numTripulantes = CrewManager.MAX_CREW_MEMBERS;
         daño_capitan = 1;
         increaseDPSArtifactEffect = 0;
         tripulationCostArtifactEffect = 0;
@@ -137,7 +137,7 @@ public class GameController : MonoBehaviour, IData, IReseteable {
         dpsDailyRewardBonus = 1;
         // Fixed at 25 slots, matching the 25 "Crew (i)" objects looked up below and the 25 damage
         // entries in daño_tripulantes.
-        crewMembers = new Tripulation[25];
+        crewMembers = new Tripulation[CrewManager.MAX_CREW_MEMBERS];
         captain = null;
         totalMoneyReward = 0;
         totalTripulationLevelsUpgraded = 0;
@@ -146,7 +146,7 @@ public class GameController : MonoBehaviour, IData, IReseteable {
         DataManager.DataObjects.Add(this);
 
         //Load crew members
-        for (int i = 0; i < 25; ++i) {
+        for (int i = 0; i < CrewManager.MAX_CREW_MEMBERS; ++i) {
             // Each Find must succeed; a missing or renamed crew object throws here and leaves
             // later slots null, which then breaks UpdateCrewValues and OnDestroy.
             crewMembers[i] = GameObject.Find("Menu/UI/Bottom/Menu/Layers/Canvas Crew/layer 0/ScrollView/Content/Crew (" + i + ")").GetComponent<Tripulation>();
@@ -751,10 +751,10 @@ public class GameController : MonoBehaviour, IData, IReseteable {
 
         if (ObscuredPrefs.HasKey(GlobalConstants.LAST_SAVED_TIME)) {
             if (ObscuredPrefs.HasKey(GlobalConstants.LAST_COMPARED_TIME)) {
-                System.TimeSpan difTime2 = GlobalMethods.CalculateTimeDifference(currentDate, GlobalMethods.ConvertKeyToDateTime(ObscuredPrefs.GetString(GlobalConstants.LAST_COMPARED_TIME)));
+                System.TimeSpan difTimeCompared = GlobalMethods.CalculateTimeDifference(currentDate, GlobalMethods.ConvertKeyToDateTime(ObscuredPrefs.GetString(GlobalConstants.LAST_COMPARED_TIME)));
 
                 // The whole span is checked, so a clock set back by whole minutes or hours counts too.
-                if (difTime2.TotalSeconds < 0) {
+                if (difTimeCompared.TotalSeconds < 0) {
                     money -= System.Convert.ToDouble(ObscuredPrefs.GetString(GlobalConstants.LAST_GIVEN_GOLD));
                     ObscuredPrefs.SetString(GlobalConstants.LAST_COMPARED_TIME, GlobalMethods.GetCurrentTime().ToBinary().ToString());
                     return;
@@ -765,7 +765,7 @@ public class GameController : MonoBehaviour, IData, IReseteable {
 
             // Whole days, hours, minutes and seconds become total seconds; 1 day 2 h gives 93600.
             // An int covers about 68 years.
-            int saveSeconds = ((int)difTime.Days * 86400) + ((int)difTime.Hours * 3600) + ((int)difTime.Minutes * 60) + (int)difTime.Seconds;
+            int saveSeconds = (difTime.Days * 86400) + (difTime.Hours * 3600) + (difTime.Minutes * 60) + difTime.Seconds;
 
             ObscuredPrefs.SetString(GlobalConstants.LAST_COMPARED_TIME, GlobalMethods.GetCurrentTime().ToBinary().ToString());
 
