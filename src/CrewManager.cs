@@ -59,7 +59,7 @@ public class CrewManager : MonoBehaviour, IReseteable {
 		GameObject content = GameObject.Find ("Menu/UI/Bottom/Menu/Layers/Canvas Crew/layer 0/ScrollView/Content");
 		// Assumes the content holds at least 25 children in crew order; the index doubles as the
 		// crew id.
-		for(int i = 0; i < 25;++i)
+		for(int i = 0; i < MAX_CREW_MEMBERS;++i)
 		{
 			crewMembers.Add(content.transform.GetChild(i).gameObject);
 		}
