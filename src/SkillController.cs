@@ -936,7 +936,7 @@ public class SkillController : MonoBehaviour, IData, IReseteable
                         // the starting point of the rebuild, with the same steps Buy uses.
                         for(var i = 1; i < level; i++)
                         {
-                            tps = Mathf.RoundToInt(tps + 1);
+                            tps = Mathf.RoundToInt(tps + upgrade_skill_0);
                         }
                     }
 
@@ -994,7 +994,7 @@ public class SkillController : MonoBehaviour, IData, IReseteable
                     {
                         for (var i = 1; i < level; i++)
                         {
-                            criticalDamage = Mathf.RoundToInt(criticalDamage + 2);
+                            criticalDamage = Mathf.RoundToInt(criticalDamage + upgrade_skill_3);
                         }
                     }
 
