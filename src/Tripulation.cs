@@ -221,8 +221,7 @@ public class Tripulation : MonoBehaviour, IData, IReseteable
         // 0 that is ceil(5 * 0.9624^2) = ceil(4.63) = 5. Rounding happens before the level and the
         // bonuses are applied. The idol power is truncated to an int, so any fraction of it is
         // dropped.
-        double result = Math.Ceiling(base_cost / 10f * Math.Pow((1 - 0.0188f * Math.Min((id + 2), 14)), (id + 2))) * level * skillDamageBonus * GameController.GlobalDamageBonus * GameController.DamageSkillDPS* GameController.DPSDailyBonus * (1+ GameController.IncreaseDPSArtifactEffect / 100) * (1+(TreasuresManager.DPSEffect+ ArtifactsManager.DPSEffect)/100) * FriendsArtifact.ExtraDps * (int)GameController.GetPowerIdol();
-        return result;
+        return Math.Ceiling(base_cost / 10f * Math.Pow((1 - 0.0188f * Math.Min((id + 2), 14)), (id + 2))) * level * skillDamageBonus * GameController.GlobalDamageBonus * GameController.DamageSkillDPS* GameController.DPSDailyBonus * (1+ GameController.IncreaseDPSArtifactEffect / 100) * (1+(TreasuresManager.DPSEffect+ ArtifactsManager.DPSEffect)/100) * FriendsArtifact.ExtraDps * (int)GameController.GetPowerIdol();
     }
     private double GetCurrentDps(bool actualiseEvoMultiplier = true)
     {
@@ -243,8 +242,7 @@ public class Tripulation : MonoBehaviour, IData, IReseteable
             evo = evo_multiplier;
         }
 
-        double result = Math.Ceiling(base_cost / 10f * Math.Pow((1 - 0.0188f * Math.Min((id + 2), 14)), (id + 2))) * level * skillDamageBonus  * GameController.GlobalDamageBonus * evo *  GameController.DamageSkillDPS  * GameController.DPSDailyBonus * (1 + GameController.IncreaseDPSArtifactEffect / 100) * (1 + (TreasuresManager.DPSEffect+ ArtifactsManager.DPSEffect) / 100) * FriendsArtifact.ExtraDps * (int)GameController.GetPowerIdol();
-        return result;
+        return Math.Ceiling(base_cost / 10f * Math.Pow((1 - 0.0188f * Math.Min((id + 2), 14)), (id + 2))) * level * skillDamageBonus  * GameController.GlobalDamageBonus * evo *  GameController.DamageSkillDPS  * GameController.DPSDailyBonus * (1 + GameController.IncreaseDPSArtifactEffect / 100) * (1 + (TreasuresManager.DPSEffect+ ArtifactsManager.DPSEffect) / 100) * FriendsArtifact.ExtraDps * (int)GameController.GetPowerIdol();
     }
     private double GetNextDpsUpgradeFunction()
     {
@@ -255,8 +253,7 @@ public class Tripulation : MonoBehaviour, IData, IReseteable
             // current if GetCurrentDps ran after the level changed.
             evo = evo_multiplier;
         }
-        double result = Math.Ceiling(base_cost / 10f * Math.Pow((1 - 0.0188f * Math.Min((id + 2), 14)), (id + 2))) * (level + 1) * skillDamageBonus * GameController.GlobalDamageBonus * evo * GameController.DamageSkillDPS * GameController.DPSDailyBonus * (1 + GameController.IncreaseDPSArtifactEffect / 100) * (1 + (TreasuresManager.DPSEffect+ ArtifactsManager.DPSEffect) / 100) * FriendsArtifact.ExtraDps * (int)GameController.GetPowerIdol();
-        return result;
+        return Math.Ceiling(base_cost / 10f * Math.Pow((1 - 0.0188f * Math.Min((id + 2), 14)), (id + 2))) * (level + 1) * skillDamageBonus * GameController.GlobalDamageBonus * evo * GameController.DamageSkillDPS * GameController.DPSDailyBonus * (1 + GameController.IncreaseDPSArtifactEffect / 100) * (1 + (TreasuresManager.DPSEffect+ ArtifactsManager.DPSEffect) / 100) * FriendsArtifact.ExtraDps * (int)GameController.GetPowerIdol();
     }
     /// <summary>
     /// The parameter shadows the field. It predicts the DPS at level+1 for the given level and uses
@@ -269,15 +266,13 @@ public class Tripulation : MonoBehaviour, IData, IReseteable
         {
             evo = evo_multiplier;
         }
-        double result = Math.Ceiling(base_cost / 10d * Math.Pow((1 - 0.0188f * Math.Min((id + 2), 14)), (id + 2))) * (level + 1) * skillDamageBonus * GameController.GlobalDamageBonus * evo * GameController.DamageSkillDPS * GameController.DPSDailyBonus * (1 + GameController.IncreaseDPSArtifactEffect / 100) * (1 + (TreasuresManager.DPSEffect+ ArtifactsManager.DPSEffect) / 100) * FriendsArtifact.ExtraDps * (int)GameController.GetPowerIdol();
-        return result;
+        return Math.Ceiling(base_cost / 10d * Math.Pow((1 - 0.0188f * Math.Min((id + 2), 14)), (id + 2))) * (level + 1) * skillDamageBonus * GameController.GlobalDamageBonus * evo * GameController.DamageSkillDPS * GameController.DPSDailyBonus * (1 + GameController.IncreaseDPSArtifactEffect / 100) * (1 + (TreasuresManager.DPSEffect+ ArtifactsManager.DPSEffect) / 100) * FriendsArtifact.ExtraDps * (int)GameController.GetPowerIdol();
     }
     private double GetCurrentCost()
     {
         // Cost grows 7% per level. For id 0 at level 10 with no artifact, that is round(50 *
         // 1.07^10) = round(98.36) = 98.
-        double result = Math.Round(base_cost * Math.Pow(1.07f, level) * (1 + GameController.TripulationCostArtifactEffect / 100));
-        return result;
+        return Math.Round(base_cost * Math.Pow(1.07f, level) * (1 + GameController.TripulationCostArtifactEffect / 100));
     }
     /// <summary>
     /// Same as GetCurrentCost, but for an arbitrary level. Buying the level just before a milestone
@@ -290,8 +285,7 @@ public class Tripulation : MonoBehaviour, IData, IReseteable
         {
             aux = 5;
         }
-        double result = Math.Round(aux * base_cost * Math.Pow(1.07f, level) * (1 + GameController.TripulationCostArtifactEffect / 100));
-        return result;
+        return Math.Round(aux * base_cost * Math.Pow(1.07f, level) * (1 + GameController.TripulationCostArtifactEffect / 100));
     }
     #endregion
     private void Init(bool isReset = false)
