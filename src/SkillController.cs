@@ -919,7 +919,7 @@ public class SkillController : MonoBehaviour, IData, IReseteable
                     level = loadFromPlayerPrefs ? PlayerPrefs.GetInt(GlobalConstants.SKILL_AUTO_TAP) : ObscuredPrefs.GetInt(GlobalConstants.SKILL_AUTO_TAP);
                     if(level > 0)
                     {
-                        CheckIfBought();
+                        MarkAsBought();
                     }
                     // The cost is rebuilt from the base value set in Init: base * factor^level.
                     // Example: autotap at level 2 is 10000 * 200^2 = 400,000,000. This must run
@@ -953,7 +953,7 @@ public class SkillController : MonoBehaviour, IData, IReseteable
                     level = loadFromPlayerPrefs ? PlayerPrefs.GetInt(GlobalConstants.SKILL_CRITICAL_CHANCE) : ObscuredPrefs.GetInt(GlobalConstants.SKILL_CRITICAL_CHANCE);
                     if (level > 0)
                     {
-                        CheckIfBought();
+                        MarkAsBought();
                     }
                     cost *= Math.Pow(180, level);
 
@@ -982,7 +982,7 @@ public class SkillController : MonoBehaviour, IData, IReseteable
                     level = loadFromPlayerPrefs ? PlayerPrefs.GetInt(GlobalConstants.SKILL_CRITICAL_DAMAGE) : ObscuredPrefs.GetInt(GlobalConstants.SKILL_CRITICAL_DAMAGE);
                     if (level > 0)
                     {
-                        CheckIfBought();
+                        MarkAsBought();
                     }
                     cost *= Math.Pow(170, level);
 
@@ -1011,7 +1011,7 @@ public class SkillController : MonoBehaviour, IData, IReseteable
                     level = loadFromPlayerPrefs ? PlayerPrefs.GetInt(GlobalConstants.SKILL_DPS_INCREASE) : ObscuredPrefs.GetInt(GlobalConstants.SKILL_DPS_INCREASE);
                     if (level > 0)
                     {
-                        CheckIfBought();
+                        MarkAsBought();
                     }
                     cost *= Math.Pow(190, level);
 
@@ -1040,7 +1040,7 @@ public class SkillController : MonoBehaviour, IData, IReseteable
                     level = loadFromPlayerPrefs ? PlayerPrefs.GetInt(GlobalConstants.SKILL_TAP_DAMAGE) : ObscuredPrefs.GetInt(GlobalConstants.SKILL_TAP_DAMAGE);
                     if (level > 0)
                     {
-                        CheckIfBought();
+                        MarkAsBought();
                     }
                     cost *= Math.Pow(160, level);
 
@@ -1116,7 +1116,7 @@ public class SkillController : MonoBehaviour, IData, IReseteable
         }
     }
 
-    void CheckIfBought()
+    void MarkAsBought()
     {
         isBought = true;
 
