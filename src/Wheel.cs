@@ -528,10 +528,10 @@ public class Wheel : MonoBehaviour, IData
         prize += (prize * goldQuantityArtifactEffect / 100d);
 
         prizeMoney[0] = 0; //TREASURE 
-        prizeMoney[1] = (double)(prize * (UnityEngine.Random.Range(15, 25))); //BAG
-        prizeMoney[2] = (double)(prize * (UnityEngine.Random.Range(25, 40))); //CHEST
-        prizeMoney[3] = (double)(UnityEngine.Random.Range(20f, 30f)); //GEMS 
-        prizeMoney[4] = (double)(prize * (UnityEngine.Random.Range(10, 15))); //COINS
+        prizeMoney[1] = prize * (UnityEngine.Random.Range(15, 25)); //BAG
+        prizeMoney[2] = prize * (UnityEngine.Random.Range(25, 40)); //CHEST
+        prizeMoney[3] = UnityEngine.Random.Range(20f, 30f); //GEMS 
+        prizeMoney[4] = prize * (UnityEngine.Random.Range(10, 15)); //COINS
 
         prizeTexts[0].text = string.Empty;
         prizeTexts[1].text = Utils.ParseNumber(prizeMoney[1]);
