@@ -471,24 +471,24 @@ public class Wheel : MonoBehaviour, IData
                             showingPrize = true;
                             theSpeed = Vector3.zero;
                             ShowPrize();
-                            float randomValue4 = UnityEngine.Random.Range(1, 101);
+                            float randomValue = UnityEngine.Random.Range(1, 101);
                             if (Advertisement.IsReady() && GameController.BoxDropChance < 9f)
                             {
-                                if (randomValue4 > 90)
+                                if (randomValue > 90)
                                 {
                                     videoButton.gameObject.SetActive(true);
                                 }
                             }
                             else if (Advertisement.IsReady() && GameController.BoxDropChance < 15f)
                             {
-                                if (randomValue4 > 92)
+                                if (randomValue > 92)
                                 {
                                     videoButton.gameObject.SetActive(true);
                                 }
                             }
                             else if (Advertisement.IsReady() && GameController.BoxDropChance < 20f)
                             {
-                                if (randomValue4 > 95)
+                                if (randomValue > 95)
                                 {
                                     videoButton.gameObject.SetActive(true);
                                 }
@@ -496,7 +496,7 @@ public class Wheel : MonoBehaviour, IData
                             else if (Advertisement.IsReady() && GameController.BoxDropChance >= 20f)
                             {
                                 {
-                                    if (randomValue4 > 97)
+                                    if (randomValue > 97)
                                     {
                                         videoButton.gameObject.SetActive(true);
                                     }
@@ -662,9 +662,9 @@ public class Wheel : MonoBehaviour, IData
             double dividedTotalCoins = prizeMoney[selectedPrize] / 5d;
             for (int i = 0; i < 5; i++)
             {
-                int minRandom = UnityEngine.Random.Range(-20, 20);
-                int maxRandom = UnityEngine.Random.Range(-20, 20);
-                Vector3 newPos = new Vector3(finalPrizeGo.transform.position.x + minRandom, finalPrizeGo.transform.position.y + maxRandom, -10.0f);
+                int offsetX = UnityEngine.Random.Range(-20, 20);
+                int offsetY = UnityEngine.Random.Range(-20, 20);
+                Vector3 newPos = new Vector3(finalPrizeGo.transform.position.x + offsetX, finalPrizeGo.transform.position.y + offsetY, -10.0f);
 
                 cm.CreateCoin(dividedTotalCoins, newPos, "wheel");
             }
