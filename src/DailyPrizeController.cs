@@ -169,8 +169,7 @@ public class DailyPrizeController : MonoBehaviour {
 
             ObscuredPrefs.SetInt(GlobalConstants.LAST_REWARD, availableReward);
 
-            string tmp = timer.ToString(FMT);
-            ObscuredPrefs.SetString(GlobalConstants.LAST_REWARD_TIME, tmp);
+            ObscuredPrefs.SetString(GlobalConstants.LAST_REWARD_TIME, timer.ToString(FMT));
 
         }
         
