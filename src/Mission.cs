@@ -191,7 +191,7 @@ public class Mission : MonoBehaviour {
 
 	private void SetRewardInfo()
 	{
-		prizeText.text = LM.GetText(Global.GlobalConstants.T_MISSIONS, 16) + ": " + Utils.ParseNumber((double)rewardQuantity);
+		prizeText.text = LM.GetText(Global.GlobalConstants.T_MISSIONS, 16) + ": " + Utils.ParseNumber(rewardQuantity);
 
 		//Prize for money
 		switch (rewardType)
@@ -212,7 +212,7 @@ public class Mission : MonoBehaviour {
 	{
 		if ((!isMissionLoaded) || (isMissionLoaded && !isMissionCompletedFromLoad))
 		{
-			rewardQuantity = (ObscuredDouble)GetRandomRewardQuantity(completionGoal);
+			rewardQuantity = GetRandomRewardQuantity(completionGoal);
 		}
 		SetRewardInfo();
 
@@ -570,7 +570,7 @@ public class Mission : MonoBehaviour {
 		switch (rewardType)
 		{
 			case REWARD_TYPE.MONEY:
-				GameController.AddMoney((double)rewardQuantity, true, false);
+				GameController.AddMoney(rewardQuantity, true, false);
 				RewardVisualEffect.StartEffect(RewardVisualEffect.TYPE.COINS, (int)(double)rewardQuantity);
 				break;
 			case REWARD_TYPE.GEMS:

@@ -331,7 +331,7 @@ public class MissionManager : MonoBehaviour, IData, IReseteable {
 					PlayerPrefs.SetInt (MISSION_1_REWARD_TYPE, (int)activeMissions [0].rewardType);
 					// The bool is stored as 1 or 0 and read back with != 0.
 					PlayerPrefs.SetInt (MISSION_1_COMPLETED, Convert.ToInt32(activeMissions [0].isMissionCompleted));
-					ObscuredPrefs.SetDouble (MISSION_1_REWARD_QUANTITY, (double)activeMissions [0].rewardQuantity);
+					ObscuredPrefs.SetDouble (MISSION_1_REWARD_QUANTITY, activeMissions [0].rewardQuantity);
 					ObscuredPrefs.SetDouble (MISSION_1_COMPLETION_VALUE, activeMissions [0].completionValue);
 					ObscuredPrefs.SetDouble (MISSION_1_COMPLETION_GOAL, activeMissions [0].completionGoal);
 				}
@@ -340,7 +340,7 @@ public class MissionManager : MonoBehaviour, IData, IReseteable {
 					PlayerPrefs.SetInt (MISSION_2_TYPE, (int)activeMissions [1].missionType);
 					PlayerPrefs.SetInt (MISSION_2_REWARD_TYPE, (int)activeMissions [1].rewardType);
 					PlayerPrefs.SetInt (MISSION_2_COMPLETED, Convert.ToInt32(activeMissions [1].isMissionCompleted));
-					ObscuredPrefs.SetDouble (MISSION_2_REWARD_QUANTITY, (double)activeMissions [1].rewardQuantity);
+					ObscuredPrefs.SetDouble (MISSION_2_REWARD_QUANTITY, activeMissions [1].rewardQuantity);
 					ObscuredPrefs.SetDouble (MISSION_2_COMPLETION_VALUE, activeMissions [1].completionValue);
 					ObscuredPrefs.SetDouble (MISSION_2_COMPLETION_GOAL, activeMissions [1].completionGoal);
 				}
@@ -349,7 +349,7 @@ public class MissionManager : MonoBehaviour, IData, IReseteable {
 					PlayerPrefs.SetInt (MISSION_3_TYPE, (int)activeMissions [2].missionType);
 					PlayerPrefs.SetInt (MISSION_3_REWARD_TYPE, (int)activeMissions [2].rewardType);
 					PlayerPrefs.SetInt (MISSION_3_COMPLETED, Convert.ToInt32(activeMissions [2].isMissionCompleted));
-					ObscuredPrefs.SetDouble (MISSION_3_REWARD_QUANTITY, (double)activeMissions [2].rewardQuantity);
+					ObscuredPrefs.SetDouble (MISSION_3_REWARD_QUANTITY, activeMissions [2].rewardQuantity);
 					ObscuredPrefs.SetDouble (MISSION_3_COMPLETION_VALUE, activeMissions [2].completionValue);
 					ObscuredPrefs.SetDouble (MISSION_3_COMPLETION_GOAL, activeMissions [2].completionGoal);
 				}
