@@ -467,9 +467,9 @@ public class S_Controller : MonoBehaviour
 		yield return mediumWait;
 
 		AnimateText (dataText5_0.gameObject);
-		int t1 = int.Parse(dataText3_0.text);
-		int t2 = int.Parse(dataText4_0.text);
-		eventPoints = (float)(t1 + t2);
+		int rewardPoints = int.Parse(dataText3_0.text);
+		int timeBonusPoints = int.Parse(dataText4_0.text);
+		eventPoints = (float)(rewardPoints + timeBonusPoints);
 		totalPoints = basePoints + eventPoints;
 		for (int i = 0; i < step; i++) {
 			acc += totalPoints / step;
