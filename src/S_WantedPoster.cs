@@ -151,12 +151,12 @@ public class S_WantedPoster : MonoBehaviour
             cross.SetActive(false);
         }
 
-        bool boss = false;
+        bool selectable = false;
         if (LevelController.worldLevel >= unlockableLevel && S_TavernController.BossesStatus[id] != 2)
         {
-            boss = true;
+            selectable = true;
         }
-        if (boss)
+        if (selectable)
         {
             selectBossButton.interactable = true;
             _alpha.a = 0;
