@@ -284,14 +284,14 @@ public class LoginController : MonoBehaviour
 	private void OnGoogleDeviceIDUnlinked(UnlinkAndroidDeviceIDResult result)
 	{
 		//sign in with google account
-		var reqDeviceIDLogin = new LoginWithGoogleAccountRequest
+		var reqGoogleLogin = new LoginWithGoogleAccountRequest
 		{
 			TitleId = PlayFabSettings.TitleId,
 			CreateAccount = false,
 			ServerAuthCode = this.GoogleToken
 		};
 		
-		PlayFabClientAPI.LoginWithGoogleAccount(reqDeviceIDLogin, OnGoogleSignInResult,
+		PlayFabClientAPI.LoginWithGoogleAccount(reqGoogleLogin, OnGoogleSignInResult,
 		(PlayFabError error) =>
 		{ 
 			if (OnGoogleLinkFailEvent != null)
@@ -465,14 +465,14 @@ public class LoginController : MonoBehaviour
 	private void OnFacebookAndroidDeviceIDUnlinked(UnlinkAndroidDeviceIDResult result)
 	{
 		//sign in with facebook account
-		var reqDeviceIDLogin = new LoginWithFacebookRequest
+		var reqFacebookLogin = new LoginWithFacebookRequest
 		{
 			TitleId = PlayFabSettings.TitleId,
 			CreateAccount = false,
 			AccessToken = AccessToken.CurrentAccessToken.TokenString
 		};
 		
-		PlayFabClientAPI.LoginWithFacebook(reqDeviceIDLogin, OnFacebookSignInResult,
+		PlayFabClientAPI.LoginWithFacebook(reqFacebookLogin, OnFacebookSignInResult,
 		(PlayFabError error) =>
 		{ 
 			if (OnFacebookLinkFailEvent != null)
@@ -486,14 +486,14 @@ public class LoginController : MonoBehaviour
 	private void OnFacebookIOSDeviceIDUnlinked(UnlinkIOSDeviceIDResult result)
 	{
 		//sign in with facebook account
-		var reqDeviceIDLogin = new LoginWithFacebookRequest
+		var reqFacebookLogin = new LoginWithFacebookRequest
 		{
 			TitleId = PlayFabSettings.TitleId,
 			CreateAccount = false,
 			AccessToken = AccessToken.CurrentAccessToken.TokenString
 		};
 		
-		PlayFabClientAPI.LoginWithFacebook(reqDeviceIDLogin, OnFacebookSignInResult,
+		PlayFabClientAPI.LoginWithFacebook(reqFacebookLogin, OnFacebookSignInResult,
 		(PlayFabError error) =>
 		{ 
 			if (OnFacebookLinkFailEvent != null)
