@@ -17,7 +17,7 @@ public class BackEndManager : MonoBehaviour {
     public delegate void CallLoginEvent();
     public delegate void VirtualCurrencyUpdate(int vc);
     public delegate void EventPointsUpdate(int vc);
-    public delegate void OnVCSubtractedEvent(string str, int i);
+    public delegate void OnVCModifiedEvent(string itemID, int id);
 
 
     #endregion
@@ -30,7 +30,7 @@ public class BackEndManager : MonoBehaviour {
 
     public static event EventPointsUpdate OnEventPointsUpdate;
 
-    public static event OnVCSubtractedEvent OnVCModified;
+    public static event OnVCModifiedEvent OnVCModified;
 
 
     #endregion
