@@ -24,9 +24,9 @@ namespace Global {
         private const int NUMBER_BOSSES = 3;
         /// <summary>
         /// Holds one status per boss, indexed 0 to NUMBER_BOSSES - 1; LoadData and Reset only touch
-        /// indexes below NUMBER_BOSSES, so the literal 3 must stay equal to it.
+        /// indexes below NUMBER_BOSSES.
         /// </summary>
-        private static int[] bossesStatus = new int[3];
+        private static int[] bossesStatus = new int[NUMBER_BOSSES];
         public static int replayCost;
 
         // ---------------------------------------------------------//
