@@ -236,7 +236,7 @@ namespace Global {
 
         // ---------------------------------------------------------//
 
-        void UpdateUserIDText (string path) {
+        void UpdateUserIDText (string sessionTicket) {
             // The plain PlayerPrefs entry wins over the ObscuredPrefs one; if neither exists,
             // UserID keeps its old value.
             if (PlayerPrefs.HasKey (GlobalConstants.PLAYFAB_ID)) {
