@@ -23,12 +23,12 @@ namespace Global {
         /// matches. A node without an id attribute throws.
         /// </summary>
         public static int TotalChildrenNodes(string screenName) {
-            XmlNodeList popUpNodes = LM.XMLDoc.GetElementsByTagName("pantalla");
+            XmlNodeList screenNodes = LM.XMLDoc.GetElementsByTagName("pantalla");
             int totalChildren = 0;
-            int n = popUpNodes.Count;
+            int n = screenNodes.Count;
             for (int i = 0; i < n; i++) {
-                if (popUpNodes[i].Attributes["id"].Value == screenName) {
-                    totalChildren = popUpNodes[i].ChildNodes.Count;
+                if (screenNodes[i].Attributes["id"].Value == screenName) {
+                    totalChildren = screenNodes[i].ChildNodes.Count;
                 }
             }
             return totalChildren;
