@@ -77,8 +77,7 @@ namespace Global {
         public static double GetDamageToKillHighestEnemy() {
             // Uses the same formula as the enemy coin base but in float, so at high levels it can
             // overflow to infinity where the double version does not.
-            double hitsNeededToKillBoss = Mathf.Ceil(10 * (Mathf.Pow(1.6f, (Mathf.Min(LevelController.worldLevel, 140) - 1)) + Mathf.Min(LevelController.worldLevel, 140) - 1) * Mathf.Pow(1.15f, Mathf.Max(LevelController.worldLevel - 140, 0)));
-            return hitsNeededToKillBoss;
+            return Mathf.Ceil(10 * (Mathf.Pow(1.6f, (Mathf.Min(LevelController.worldLevel, 140) - 1)) + Mathf.Min(LevelController.worldLevel, 140) - 1) * Mathf.Pow(1.15f, Mathf.Max(LevelController.worldLevel - 140, 0)));
         }
 
         public static void SaveCurrentTime(DateTime currentTime) {
@@ -89,22 +88,19 @@ namespace Global {
 
         public static DateTime GetCurrentTime() {
             // Local time; the saved value also keeps the Local kind.
-            var currentTime = DateTime.Now;
-            return currentTime;
+            return DateTime.Now;
         }
 
         public static DateTime ConvertKeyToDateTime(string savedKey) {
             long number;
             // If parsing fails, number stays 0, which converts to DateTime.MinValue.
             long.TryParse(savedKey, out number);
-            var savedTime = DateTime.FromBinary(number);
-            return savedTime;
+            return DateTime.FromBinary(number);
         }
 
         public static TimeSpan CalculateTimeDifference(DateTime currentTime, DateTime oldTime) {
             // Negative when oldTime is later than currentTime.
-            var timeDifference = currentTime.Subtract(oldTime);
-            return timeDifference;
+            return currentTime.Subtract(oldTime);
         }
     }
 }
