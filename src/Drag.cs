@@ -31,10 +31,10 @@ public class Drag : MonoBehaviour {
 	/// </summary>
 	void OnMouseDown()
 	{
-		Vector3 sqAlienPos = _cachedTransform.position;
+		Vector3 objectPosition = _cachedTransform.position;
 
-		_screenPoint = MainCamera.WorldToScreenPoint(sqAlienPos);
-		_offset = sqAlienPos - MainCamera.ScreenToWorldPoint(new Vector3(
+		_screenPoint = MainCamera.WorldToScreenPoint(objectPosition);
+		_offset = objectPosition - MainCamera.ScreenToWorldPoint(new Vector3(
 			Input.mousePosition.x, Input.mousePosition.y, _screenPoint.z));
 	}
 		
