@@ -51,7 +51,7 @@ namespace UnityEngine.UI
 			{
 				vTemp = new UIVertex();
 
-				var spriteVertex = (Vector2)sprite.vertices[i];
+				var spriteVertex = sprite.vertices[i];
 				var ratio = new Vector2(
 					(spriteVertex.x - spriteBoundsCenter.x) * spriteBoundsExtent.x + 0.5f, 
 					(spriteVertex.y - spriteBoundsCenter.y) * spriteBoundsExtent.y + 0.5f);
