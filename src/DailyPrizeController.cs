@@ -195,19 +195,19 @@ public class DailyPrizeController : MonoBehaviour {
     void InstantiateDailyRewardScreen()
     {
         GameObject resource = Resources.Load("Prefabs/UI/DailyRewards") as GameObject;
-        GameObject prefab = Instantiate(resource);
+        GameObject screen = Instantiate(resource);
 
-        prefab.transform.position = new Vector3(5000f, prefab.transform.position.y, prefab.transform.position.z);
+        screen.transform.position = new Vector3(5000f, screen.transform.position.y, screen.transform.position.z);
 
         for (int i = 0; i < 5; i++)
         {
-            daily_prizes[i] = prefab.transform.Find("Prize_Groups/Day_" + (i + 1)).GetComponent<DailyPrize>();
+            daily_prizes[i] = screen.transform.Find("Prize_Groups/Day_" + (i + 1)).GetComponent<DailyPrize>();
             daily_prizes[i].Init(int.Parse(serverResults.Data["day" + (i + 1)]));
         }
 
-        prefab.transform.position = new Vector3(0f, prefab.transform.position.y, prefab.transform.position.z);
+        screen.transform.position = new Vector3(0f, screen.transform.position.y, screen.transform.position.z);
 
-        boat = prefab.transform.Find("Boat").gameObject;
+        boat = screen.transform.Find("Boat").gameObject;
 
         boat.transform.localPosition = boat_positions[availableReward - 1];
     }
