@@ -619,8 +619,8 @@ public class DataManager : MonoBehaviour
             DataObjects.RemoveAt(i);
         DataObjects = null;
 
-        int total_observers_1 = ReseteableObjects.Count;
-        for (int i = total_observers_1 - 1; i >= 0; i--)
+        int total_reseteables_ = ReseteableObjects.Count;
+        for (int i = total_reseteables_ - 1; i >= 0; i--)
             ReseteableObjects.RemoveAt(i);
         ReseteableObjects = null;
     }

@@ -339,9 +339,9 @@ public class GameController : MonoBehaviour, IData, IReseteable {
     }
 
     /// <summary>
-    /// Fame rises from world level 80 in steps of 25. If worldLevel is an integer type, the
-    /// division truncates first: level 155 gives (75/25)^1.3 = 3^1.3 ≈ 4.17, floored to 4. Below
-    /// level 80 the base is negative, Pow returns NaN and the cast result is undefined.
+    /// Fame rises from world level 80 in steps of 25. worldLevel is an int, so the division
+    /// truncates first: level 155 gives (75/25)^1.3 = 3^1.3 ≈ 4.17, floored to 4. Below
+    /// level 56 the base is negative, Pow returns NaN and the cast result is undefined.
     /// </summary>
     public static long CalculateFame() {
         return (long)System.Math.Floor(System.Math.Pow((LevelController.worldLevel - 80) / 25, 1.3));
